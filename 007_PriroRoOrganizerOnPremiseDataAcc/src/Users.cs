@@ -1,0 +1,40 @@
+using System.Net;
+using PriroRo.Organizer.IDataAccess;
+using EasyHttp.Infrastructure;
+using LazyCache;
+using Newtonsoft.Json;
+
+namespace PriroRo.Organizer.OnPremiseDataAccess
+{
+    public class Users : IUsers
+    {
+        public virtual Permissions? GetPermissions(string userName, string password)
+        {
+            try
+            {
+                // The arguments are not sent; the server identifies the user by the token header.
+                return ServiceReference.EasyHttpClient.Get("/auth/permissions").Deserialize<Permissions>();
+            }
+            catch (HttpException e)
+            {
+                if (e.StatusCode == HttpStatusCode.NotFound)
+                    return null;
+                throw;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Permissions are cached under one fixed key, so the arguments passed on later calls are
+    /// ignored.
+    /// </summary>
+    public class UsersWithCache : Users
+    {
+        IAppCache cache = new CachingService();
+
+        public override Permissions? GetPermissions(string userName, string password)
+        {
+            return cache.GetOrAdd("IUser-GetPermissions", () => base.GetPermissions(userName, password));
+        }
+    }
+}

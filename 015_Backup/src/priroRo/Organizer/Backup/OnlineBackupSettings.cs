@@ -1,0 +1,83 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace priroRo.Organizer.Backup
+{
+    [Localizable(false)]
+    [XmlRoot(ElementName = "Settings")]
+    public class OnlineBackupSettings
+    {
+        static OnlineBackupSettings settings = null;
+        static DateTime settingsFileLastModified = DateTime.MinValue;
+        static object thisLock = new object();
+
+        private OnlineBackupSettings()
+        {
+        }
+
+        public string Email { get; set; }
+
+        public string Password { get; set; }
+
+        public int BackupFrequency { get; set; }
+
+        public DateTime LastSuccessfulRun { get; set; }
+
+        public string LastError { get; set; }
+
+        public static OnlineBackupSettings Instance
+        {
+            get
+            {
+                if (File.Exists(SettingsFilePath) && File.GetLastWriteTime(SettingsFilePath) != settingsFileLastModified)
+                    settings = null;
+
+                if (settings == null)
+                {
+                    lock (thisLock)
+                    {
+                        if (File.Exists(SettingsFilePath) && File.ReadAllLines(SettingsFilePath).Count() > 0)
+                        {
+                            var serializer = new XmlSerializer(typeof(OnlineBackupSettings));
+                            var objectReader = new FileStream(SettingsFilePath, FileMode.Open);
+
+                            settings = (OnlineBackupSettings)serializer.Deserialize(objectReader);
+                            objectReader.Close();
+                            settingsFileLastModified = File.GetLastWriteTime(SettingsFilePath);
+                        }
+                        else
+                        {
+                            settings = new OnlineBackupSettings();
+                        }
+                    }
+                }
+                return settings;
+            }
+        }
+
+        private static string SettingsFilePath
+        {
+            get
+            {
+                string docFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "priroRo LLC", "priroRo Organizer Server", "OnlineBackupSettings.xml");
+                Directory.CreateDirectory(Path.GetDirectoryName(docFilePath));
+                return docFilePath;
+            }
+        }
+
+        public void Save()
+        {
+            lock (thisLock)
+            {
+                var serializer = new XmlSerializer(typeof(OnlineBackupSettings));
+                var objectWriter = new StreamWriter(SettingsFilePath);
+
+                serializer.Serialize(objectWriter, this);
+                objectWriter.Close();
+            }
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using Caliburn.Micro;
+using priroRo.Organizer.OP.Manager.Events;
+using priroRo.Organizer.OP.Manager.Models;
+using PostSharp.Patterns.Diagnostics;
+
+namespace priroRo.Organizer.OP.Manager.ViewModels
+{
+    public class SaveBackupConfigurationViewModel : Screen
+    {
+        readonly IEventAggregator _eventAggregator;
+        readonly BackupConfigurationModel _model;
+
+        public SaveBackupConfigurationViewModel(IEventAggregator eventAggregator)
+        {
+            _model = IoC.Get<BackupConfigurationModel>();
+            _eventAggregator = eventAggregator;
+        }
+
+        [Log(AttributePriority = 1)]
+        protected override void OnActivate()
+        {
+            // Saving runs on activation, so it happens as soon as the wizard shows this step, with
+            // no user action needed.
+            base.OnActivate();
+
+            // Save the configuration
+            App.Configuration.BackupMode = _model.BackupMode;
+            App.Configuration.BackupUserName = _model.Username;
+            App.Configuration.BackupPassword = _model.Password;
+            // Status from an earlier backup is cleared so it is not shown against the new
+            // configuration.
+            App.Configuration.LastBackupCreated = null;
+            App.Configuration.LastBackupError = string.Empty;
+            App.Configuration.Write();
+        }
+
+        [Log(AttributePriority = 1)]
+        public void Finish()
+        {
+            // Sent before the finish message, which makes the wizard close.
+            _eventAggregator.PublishOnUIThread(new ApplicationConfiguredMessage());
+            _eventAggregator.PublishOnUIThread(new BackupWizardFinishMessage());
+        }
+    }
+}
