@@ -20,12 +20,8 @@ namespace priroRo.Organizer.OP.SQLiteDAL
             }
             else
             {
-                using (MemoryStream stream = new MemoryStream())
-                {
-                    // Saves as PNG whatever the stored bitmap's own format is.
-                    Resource.Document.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-                    doc.Thumbnail = stream.ToArray();
-                }
+                // The stored default image is already PNG bytes.
+                doc.Thumbnail = Resource.Document;
             }
         }
     }

@@ -48,12 +48,12 @@ namespace priroRo.Organizer.OP.SQLiteDAL.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        ///   Looks up a localized resource of type System.Byte[] (PNG bytes).
         /// </summary>
-        internal static System.Drawing.Bitmap Document {
+        internal static byte[] Document {
             get {
                 object obj = ResourceManager.GetObject("Document", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return ((byte[])(obj));
             }
         }
     }
