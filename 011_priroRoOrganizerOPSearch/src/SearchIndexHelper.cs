@@ -1,4 +1,4 @@
-using priroRo.Organizer.OP.DAL;
+using priroRo.Organizer.OP.SQLiteDAL;
 using PriroRo.Organizer.Lucene;
 using Hangfire;
 using System;
@@ -15,13 +15,13 @@ namespace priroRo.Organizer.OP.Search
         /// Hangfire reads this attribute to route jobs onto the dedicated search queue.
         /// </summary>
         [Queue(SEARCH_QUEUE)]
-        public static void IndexDocument(Guid id)
+        public static void IndexDocument(string documentId)
         {
             using (var context = new priroRoOrganizerContext())
             {
                 // Labels and groups must come with the query, since the context is disposed before
                 // the index call returns; SingleOrDefault throws if two rows share the id.
-                var document = context.Documents.AsDocumentAggregate().SingleOrDefault(d => d.ID == id);
+                var document = context.Documents.AsDocumentAggregate().SingleOrDefault(d => d.DocumentId == documentId);
                 // A missing document is skipped silently, so a job queued for a since-removed id
                 // still succeeds.
                 if(document != null)
@@ -33,7 +33,7 @@ namespace priroRo.Organizer.OP.Search
             }
         }
 
-        private static PriroRo.Organizer.Lucene.Entities.Document ConvertToIndexableDocument(global::priroRo.Organizer.OP.DAL.Document document)
+        private static PriroRo.Organizer.Lucene.Entities.Document ConvertToIndexableDocument(global::priroRo.Organizer.OP.SQLiteDAL.Document document)
         {
             var luceneDocument = new PriroRo.Organizer.Lucene.Entities.Document
             {
@@ -47,7 +47,7 @@ namespace priroRo.Organizer.OP.Search
                 IsDeleted = document.IsDeleted
             };
 
-            foreach(global::priroRo.Organizer.OP.DAL.Label label in document.Labels)
+            foreach(global::priroRo.Organizer.OP.SQLiteDAL.Label label in document.Labels)
             {
                 var luceneLabel = new PriroRo.Organizer.Lucene.Entities.Label
                 {

@@ -9,7 +9,7 @@ using ICSharpCode.SharpZipLib;
 using PriroRo.Organizer.Lucene.Entities;
 using Lucene.Net.Search;
 using Lucene.Net.Analysis.Standard;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using BoboBrowse.Net;
 using BoboBrowse.Net.Facets;
 using BoboBrowse.Net.Facets.Impl;
@@ -20,7 +20,7 @@ using System.Security.Cryptography;
 using System.Reflection;
 using System.Diagnostics;
 using Field = Lucene.Net.Documents.Field;
-using NumericField = Lucene.Net.Documents.NumericField;
+using Int64Field = Lucene.Net.Documents.Int64Field;
 
 namespace PriroRo.Organizer.Lucene
 {
@@ -90,13 +90,13 @@ namespace PriroRo.Organizer.Lucene
         public static void AddUpdateFileToLuceneIndex(Document document)
         {
             var documentContent = GetFileText(document.FileName);
-            var analyzer = new StandardAnalyzer(global::Lucene.Net.Util.Version.LUCENE_30);
+            var analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
             lock (INDEX_LOCK)
             {
-                using (var writer = new IndexWriter(Directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                using (var writer = new IndexWriter(Directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                 {
                     AddFileToLuceneIndex(document, documentContent, writer);
-                    analyzer.Close();
+                    analyzer.Dispose();
                 }
             }
         }
@@ -106,13 +106,13 @@ namespace PriroRo.Organizer.Lucene
         /// </summary>
         public static void AddUpdateFileToLuceneIndex(Document document, string documentContent)
         {
-            var analyzer = new StandardAnalyzer(global::Lucene.Net.Util.Version.LUCENE_30);
+            var analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
             lock (INDEX_LOCK)
             {
-                using (var writer = new IndexWriter(Directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                using (var writer = new IndexWriter(Directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                 {
                     AddFileToLuceneIndex(document, documentContent, writer);
-                    analyzer.Close();
+                    analyzer.Dispose();
                 }
             }
         }
@@ -123,14 +123,14 @@ namespace PriroRo.Organizer.Lucene
         /// </summary>
         public static void DeleteFileFromLuceneIndex(string filename)
         {
-            var analyzer = new StandardAnalyzer(global::Lucene.Net.Util.Version.LUCENE_30);
+            var analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
             lock (INDEX_LOCK)
             {
-                using (var writer = new IndexWriter(Directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                using (var writer = new IndexWriter(Directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                 {
                     var filenameQuery = new TermQuery(new Term(FILE_NAME, filename));
                     writer.DeleteDocuments(filenameQuery);
-                    analyzer.Close();
+                    analyzer.Dispose();
                 }
             }
         }
@@ -141,13 +141,13 @@ namespace PriroRo.Organizer.Lucene
         /// </summary>
         public static void DeleteDocumentFromLuceneIndex(Guid id)
         {
-            var analyzer = new StandardAnalyzer(global::Lucene.Net.Util.Version.LUCENE_30);
+            var analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
             lock (INDEX_LOCK)
             {
-                using (var writer = new IndexWriter(Directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                using (var writer = new IndexWriter(Directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                 {
                     writer.DeleteDocuments(new Term(DOCUMENT_ID, id.ToString()));                            
-                    analyzer.Close();
+                    analyzer.Dispose();
                 }
             }
         }
@@ -160,13 +160,13 @@ namespace PriroRo.Organizer.Lucene
         {
             try
             {
-                var analyzer = new StandardAnalyzer(global::Lucene.Net.Util.Version.LUCENE_30);
+                var analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
                 lock (INDEX_LOCK)
                 {
-                    using (var writer = new IndexWriter(Directory, analyzer, true, IndexWriter.MaxFieldLength.UNLIMITED))
+                    using (var writer = new IndexWriter(Directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer) { OpenMode = OpenMode.CREATE }))
                     {
                         writer.DeleteAll();
-                        analyzer.Close();
+                        analyzer.Dispose();
                     }
                 }
 
@@ -185,13 +185,13 @@ namespace PriroRo.Organizer.Lucene
         /// </summary>
         public static void Optimize()
         {
-            var analyzer = new StandardAnalyzer(global::Lucene.Net.Util.Version.LUCENE_30);
+            var analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
             lock (INDEX_LOCK)
             {
-                using (var writer = new IndexWriter(Directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                using (var writer = new IndexWriter(Directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                 {
-                    analyzer.Close();
-                    writer.Optimize();                       
+                    analyzer.Dispose();
+                    writer.ForceMerge(1);                       
                 }
             }
         }
@@ -210,9 +210,9 @@ namespace PriroRo.Organizer.Lucene
                 // Stored and NOT_ANALYZED so DeleteFileFromLuceneIndex can match the whole file
                 // name.
                 doc.Add(new Field(FILE_NAME, document.FileName, global::Lucene.Net.Documents.Field.Store.YES, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
-                // Kept exactly as Path.GetExtension returns it, with the dot and original case;
-                // GetDocumentFilterQuery matches these terms exactly.
-                doc.Add(new Field(FILE_EXT, Path.GetExtension(document.FileName), global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+                // Kept with the dot and in lower case, the form GetDocumentFilterQuery matches
+                // exactly.
+                doc.Add(new Field(FILE_EXT, Path.GetExtension(document.FileName).ToLowerInvariant(), global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
                 doc.Add(new Field(FILE_TEXT, documentContent, global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
                 doc.Add(new Field(DOCUMENT_NAME, document.Name ?? "", global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
                 // Unanalyzed copy of Name used only for sorting, because the analyzed
@@ -222,8 +222,8 @@ namespace PriroRo.Organizer.Lucene
                 doc.Add(new Field(DOCUMENT_COMMENT, document.Comments ?? "", global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
                 // Dates are indexed as Ticks in numeric fields so that range queries and LONG
                 // sorting work on them.
-                doc.Add(new NumericField(DOCUMENT_CREATED_DATE, global::Lucene.Net.Documents.Field.Store.NO, true).SetLongValue(document.DateImported.Ticks));
-                doc.Add(new NumericField(DOCUMENT_MODIFIED_DATE, global::Lucene.Net.Documents.Field.Store.NO, true).SetLongValue(document.DateLastUpdated.Ticks));
+                doc.Add(new Int64Field(DOCUMENT_CREATED_DATE, document.DateImported.Ticks, global::Lucene.Net.Documents.Field.Store.NO));
+                doc.Add(new Int64Field(DOCUMENT_MODIFIED_DATE, document.DateLastUpdated.Ticks, global::Lucene.Net.Documents.Field.Store.NO));
                 // Keywords and group names are joined into one analyzed field for text search. A
                 // group name appears once for each of its labels.
                 doc.Add(new Field(DOCUMENT_LABELS, string.Join(" ", document.Labels.Select(l => l.Keyword).ToList()), global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
@@ -250,14 +250,14 @@ namespace PriroRo.Organizer.Lucene
         /// <summary>
         /// PDFs are read in-process; any other type goes through an external program whose standard
         /// output becomes the text. Any failure yields an empty string, so indexing still goes
-        /// ahead. The ".pdf" check is case-sensitive.
+        /// ahead. The ".pdf" check ignores case.
         /// </summary>
         public static string GetFileText(string filename)
         {
             var filePath = Path.Combine(DocumentDirectory, filename);
             var ext = Path.GetExtension(filePath);
 
-            if (ext == ".pdf")
+            if (string.Equals(ext, ".pdf", StringComparison.OrdinalIgnoreCase))
                 return GetPdfFileText(filePath);
             else
             {
@@ -410,7 +410,7 @@ namespace PriroRo.Organizer.Lucene
             {
                 // A read-only reader is opened for each search, so it sees every commit made
                 // before this point.
-                var boboBrowser = new BoboBrowser(BoboIndexReader.GetInstance(IndexReader.Open(Directory, true), handlers));
+                var boboBrowser = new BoboBrowser(BoboIndexReader.GetInstance(DirectoryReader.Open(Directory), handlers));
 
                 BrowseResult res = boboBrowser.Browse(req);
 
@@ -420,7 +420,7 @@ namespace PriroRo.Organizer.Lucene
                 for (int i = 0; i < res.Hits.Length; i++)
                 {
                     var doc = boboBrowser.Doc(res.Hits[i].DocId);
-                    result.FilteredDocuments.Add(new Guid(doc.GetField(DOCUMENT_ID).StringValue));
+                    result.FilteredDocuments.Add(new Guid(doc.GetField(DOCUMENT_ID).GetStringValue()));
                 }
 
                 // Counts cover the whole filtered set. Only LABEL_ID counts are returned, even
@@ -441,15 +441,15 @@ namespace PriroRo.Organizer.Lucene
             {
                 // Covers midnight at the start of FromDate through midnight at the end of
                 // ThroughDate, both ends inclusive; the same day in both gives one full day plus
-                // the next midnight tick.
+                // the next midnight tick. Without a ThroughDate the range has no upper end.
                 var from = fromDate.Value.Date.Ticks;
-                var to = throughDate.Value.Date.AddDays(1).Ticks;
+                var to = throughDate.HasValue ? throughDate.Value.Date.AddDays(1).Ticks : long.MaxValue;
 
                 // Any value other than "CREATED" filters on the modified date.
                 if (dateFilter == "CREATED")
-                    dateQuery = NumericRangeQuery.NewLongRange(DOCUMENT_CREATED_DATE, from, to, true, true);
+                    dateQuery = NumericRangeQuery.NewInt64Range(DOCUMENT_CREATED_DATE, from, to, true, true);
                 else
-                    dateQuery = NumericRangeQuery.NewLongRange(DOCUMENT_MODIFIED_DATE, from, to, true, true);
+                    dateQuery = NumericRangeQuery.NewInt64Range(DOCUMENT_MODIFIED_DATE, from, to, true, true);
             }
 
             return dateQuery;
@@ -473,8 +473,8 @@ namespace PriroRo.Organizer.Lucene
                 else if(searchQuery.StartsWith("NOT"))              //automatically match all when only a NOT is present
                     searchQuery = "*:* AND " + searchQuery;
 
-                var analyzer = new StandardAnalyzer(global::Lucene.Net.Util.Version.LUCENE_30);
-                var queryParser = new MultiFieldQueryParser(global::Lucene.Net.Util.Version.LUCENE_30, new[] 
+                var analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
+                var queryParser = new MultiFieldQueryParser(LuceneVersion.LUCENE_48, new[] 
                     {
                         DOCUMENT_NAME, 
                         DOCUMENT_COMMENT,
@@ -526,13 +526,13 @@ namespace PriroRo.Organizer.Lucene
         {
             // Any other SortOrder leaves Sort unset, so the request keeps its default order.
             if (criteria.SortOrder == "Ascending")
-                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_CREATED_DATE, global::Lucene.Net.Search.SortField.LONG, false)).GetSort();
+                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_CREATED_DATE, SortFieldType.INT64, false)).GetSort();
             else if (criteria.SortOrder == "Descending")
-                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_CREATED_DATE, global::Lucene.Net.Search.SortField.LONG, true)).GetSort();
+                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_CREATED_DATE, SortFieldType.INT64, true)).GetSort();
             else if (criteria.SortOrder == "NameAZ")
-                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_NAME_FOR_SORTING, global::Lucene.Net.Search.SortField.STRING, false)).GetSort();
+                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_NAME_FOR_SORTING, SortFieldType.STRING, false)).GetSort();
             else if (criteria.SortOrder == "NameZA")
-                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_NAME_FOR_SORTING, global::Lucene.Net.Search.SortField.STRING, true)).GetSort();
+                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_NAME_FOR_SORTING, SortFieldType.STRING, true)).GetSort();
 
             return request;
         }
