@@ -59,6 +59,16 @@ namespace priroRo.Organizer.OP.Common
         public string LastBackupError { get; set; }
 
         /// <summary>
+        /// The address of the off-site backup service.
+        /// </summary>
+        public string OffSiteBackupServiceUrl { get; set; }
+
+        /// <summary>
+        /// The address of the blob storage that holds off-site backups.
+        /// </summary>
+        public string OffSiteBackupStorageUrl { get; set; }
+
+        /// <summary>
         /// The account information we have for the currently logged in user.
         /// </summary>
         public string Account { get; set; }
@@ -145,6 +155,8 @@ namespace priroRo.Organizer.OP.Common
             BackupPassword = string.Empty;
             LastBackupCreated = null;
             LastBackupError = string.Empty;
+            OffSiteBackupServiceUrl = "https://archive-service.example";
+            OffSiteBackupStorageUrl = "https://archivestore.example";
 
             Account = string.Empty;
         }
