@@ -99,6 +99,11 @@ namespace priroRo.Organizer.OP.Common
         public string DatabaseFilePath { get; set; }
 
         /// <summary>
+        /// The path to the database that holds the server's background jobs.
+        /// </summary>
+        public string HangfireDatabaseFilePath { get; set; }
+
+        /// <summary>
         /// Path to the server running file
         /// </summary>
         public string ServerRunningMarkerFilePath { get; set; }
@@ -143,6 +148,7 @@ namespace priroRo.Organizer.OP.Common
             SearchIndexDirectoryPath = Path.Combine(ApplicationDataDirectoryPath, "_Search-Index-Do-Not-Delete");
             DatabaseFilePath = Path.Combine(ApplicationDataDirectoryPath, "priroRoOrganizer.db");
             ServerRunningMarkerFilePath = Path.Combine(ApplicationDataDirectoryPath, "Server.running");
+            HangfireDatabaseFilePath = Path.Combine(ApplicationDataDirectoryPath, "Hangfire.db");
 
             InstallationMode = Common.InstallationMode.NotConfigured;
             VersioningEnabled = true;

@@ -8,7 +8,7 @@ using priroRo.Organizer.OP.SQLiteDAL;
 using PriroRo.Organizer.Lucene;
 using priroRo.Organizer.Reporting.Clients;
 using Hangfire;
-using Hangfire.SQLite;
+using Hangfire.Storage.SQLite;
 using Humanizer;
 using Microsoft.EntityFrameworkCore;
 using Nancy;
@@ -44,6 +44,15 @@ namespace priroRo.Organizer.OP.Server
             logger.Info("Server Version: " + typeof(priroRoOrganizerService).Assembly.GetName().Version);
 
             logger.Info("Start Called.");
+
+            // Set before Start returns, since the endpoint serves requests from then on, before
+            // AfterStart has finished.
+            // Configure Lucene Search
+            AdvanceSearch.DocumentDirectory = Settings.RepositoryDirectory;
+            AdvanceSearch.IndexDirectory = Settings.SearchIndexDirectory;
+
+            // Configure Nancy
+            JsonSettings.RetainCasing = true;
 
             // A marker file left over from an earlier run is removed here, so the file exists only
             // once this run's AfterStart has finished. A failed delete is ignored.
@@ -104,13 +113,6 @@ namespace priroRo.Organizer.OP.Server
               });
 
 
-            // Configure Lucene Search
-            AdvanceSearch.DocumentDirectory = Settings.RepositoryDirectory;
-            AdvanceSearch.IndexDirectory = Settings.SearchIndexDirectory;
-
-            // Configure Nancy
-            JsonSettings.RetainCasing = true;
-
             // Configure Hangfire
             logger.Info("Initiating Hangfire");
             var options = new SQLiteStorageOptions
@@ -119,7 +121,7 @@ namespace priroRo.Organizer.OP.Server
             };
             // Storage must be configured before the recurring job is registered and before the job
             // servers are created, since both use it.
-            GlobalConfiguration.Configuration.UseSQLiteStorage("SQLiteHangfire", options);
+            GlobalConfiguration.Configuration.UseSQLiteStorage(Settings.Configuration.HangfireDatabaseFilePath, options);
             // The fixed id makes each start update the same hourly job instead of adding another
             // one.
             RecurringJob.AddOrUpdate("off-site-backup", () => OffSiteBackup.Start(), Cron.Hourly);

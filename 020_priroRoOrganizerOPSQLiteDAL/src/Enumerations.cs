@@ -37,6 +37,7 @@ namespace priroRo.Organizer.OP.SQLiteDAL
         Document_Edit = 16,
         Document_Delete = 32,
         Document_Export = 64,
-        Document_External_Open = 128
+        Document_External_Open = 128,
+        AllPermissions = Label_Add | Label_Edit | Label_Delete | Document_Add | Document_Edit | Document_Delete | Document_Export | Document_External_Open
     }
 }

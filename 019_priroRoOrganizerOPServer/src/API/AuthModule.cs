@@ -18,7 +18,7 @@ namespace priroRo.Organizer.OP.Server.API
             {
                 if (Context.CurrentUser != null)
                 {
-                    if (Settings.Configuration.InstallationMode == InstallationMode.SingleUser)
+                    if (Settings.Configuration.InstallationMode == InstallationMode.SingleComputer)
                     {
                         return AllPermissions;
                     }
@@ -61,7 +61,7 @@ namespace priroRo.Organizer.OP.Server.API
 
             Post["/auth"] = x =>
             {
-                if (Settings.Configuration.InstallationMode == InstallationMode.SingleUser)
+                if (Settings.Configuration.InstallationMode == InstallationMode.SingleComputer)
                 {
                     var identity = new User() { Username = "DEFAULT", IsAdministrator = true };
                     return new
@@ -77,7 +77,7 @@ namespace priroRo.Organizer.OP.Server.API
 
                     using (priroRoOrganizerContext db = new priroRoOrganizerContext())
                     {
-                        foundUser = db.Users.SingleOrDefault(u => u.Username.ToLower() == userName.ToLower() && u.Password.Equals(password, System.StringComparison.CurrentCulture));
+                        foundUser = db.Users.SingleOrDefault(u => u.Username.ToLower() == userName.ToLower() && u.Password == password);
                     }
 
                     if (foundUser == null)

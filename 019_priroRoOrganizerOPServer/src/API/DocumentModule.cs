@@ -61,7 +61,7 @@ namespace priroRo.Organizer.OP.Server.API
 
         private object InsertDocument()
         {
-            if (!CheckUserPermission(Permission.CanInsertDocuments))
+            if (!CheckUserPermission(Permission.Document_Add))
             {
                 return HttpStatusCode.Unauthorized;
             }
@@ -81,7 +81,7 @@ namespace priroRo.Organizer.OP.Server.API
             // document.
             DB.SaveChanges();
 
-            AddLogEntry(ActionType.Insert, ObjectType.Document, document);
+            AddLogEntry(ActionType.Add, ObjectType.Document, document);
 
             AddUpdateSearchIndex(document.DocumentId);
 
@@ -244,7 +244,7 @@ namespace priroRo.Organizer.OP.Server.API
                 returnValue.FilteredNumberOfDocuments = searchResults.FilteredNumberOfDocuments;
 
                 IQueryable<Document> filteredDocs = DocumentsForClient().AsDocumentAggregate()
-                    .Where(doc => searchResults.FilteredDocuments.Contains(doc.ID));
+                    .Where(doc => searchResults.FilteredDocuments.Select(g => g.ToString()).Contains(doc.DocumentId));
 
                 // Keying by ID lets the loop below return documents in the order of the search
                 // results.
@@ -325,7 +325,7 @@ namespace priroRo.Organizer.OP.Server.API
         {
             // Holding either the edit permission or the insert permission is enough to tag a
             // document.
-            if (!CheckUserPermission(Permission.CanEditDocuments) && !CheckUserPermission(Permission.CanInsertDocuments))
+            if (!CheckUserPermission(Permission.Document_Edit) && !CheckUserPermission(Permission.Document_Add))
             {
                 return HttpStatusCode.Unauthorized;
             }
@@ -364,7 +364,7 @@ namespace priroRo.Organizer.OP.Server.API
 
         private object UpdateDocument(string id)
         {
-            if (!CheckUserPermission(Permission.CanEditDocuments))
+            if (!CheckUserPermission(Permission.Document_Edit))
             {
                 return HttpStatusCode.Unauthorized;
             }
@@ -423,12 +423,12 @@ namespace priroRo.Organizer.OP.Server.API
 
         private object DeleteDocument(Guid id)
         {
-            if (!CheckUserPermission(Permission.CanDeleteDocument))
+            if (!CheckUserPermission(Permission.Document_Delete))
             {
                 return HttpStatusCode.Unauthorized;
             }
 
-            Document document = DocumentsForClient().SingleOrDefault(d => d.ID == id);
+            Document document = DocumentsForClient().SingleOrDefault(d => d.DocumentId == id.ToString());
 
             if (document == null)
             {

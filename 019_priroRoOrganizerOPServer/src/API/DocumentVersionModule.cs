@@ -31,7 +31,7 @@ namespace priroRo.Organizer.OP.Server.API
 
         private dynamic MakeCurrent(string id, int version)
         {
-            if (CheckUserPermission(Permission.CanDeleteSelectedEntries) == false) return HttpStatusCode.Unauthorized;
+            if (CheckUserPermission(Permission.Document_Edit) == false) return HttpStatusCode.Unauthorized;
 
             // First throws when the document has no versions; Single below throws when the version
             // is missing or listed twice.

@@ -78,7 +78,7 @@ namespace priroRo.Organizer.OP.Server.API {
 			}
 
 			if(offset == 0) {
-				AddLogEntry(ActionType.DocumentDownloaded, ObjectType.Document, document);
+				AddLogEntry(ActionType.Open, ObjectType.Document, document);
 			}
 			
 			return new FileData {

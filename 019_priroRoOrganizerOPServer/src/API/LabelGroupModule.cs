@@ -38,7 +38,7 @@ namespace priroRo.Organizer.OP.Server.API
 
         private object DeleteLabelGroup(string id)
         {
-            if (!CheckUserPermission(Permission.Delete))
+            if (!CheckUserPermission(Permission.Label_Delete))
                 return HttpStatusCode.Unauthorized;
 
             var labelgroup = DB.LabelGroups.Find(id);
@@ -47,7 +47,7 @@ namespace priroRo.Organizer.OP.Server.API
                 return HttpStatusCode.NotFound;
             }
 
-            var documentIds = DB.Documents.Where(d => d.DocumentLabels.Count(l => l.Label.LabelGroup.ID == labelgroup.ID) > 0).Select(d => d.DocumentId).ToList();
+            var documentIds = DB.Documents.Where(d => d.DocumentLabels.Count(l => l.Label.LabelGroupId == labelgroup.LabelGroupId) > 0).Select(d => d.DocumentId).ToList();
             DB.LabelGroups.Remove(labelgroup);
             DB.SaveChanges();
             AddLogEntry(ActionType.Delete, ObjectType.LabelGroup, labelgroup);
@@ -57,7 +57,7 @@ namespace priroRo.Organizer.OP.Server.API
 
         private object InsertLabelGroup()
         {
-            if (!CheckUserPermission(Permission.Insert))
+            if (!CheckUserPermission(Permission.Label_Add))
                 return HttpStatusCode.Unauthorized;
 
             var labelgroup = this.BindAndValidate<LabelGroup>();
@@ -70,7 +70,7 @@ namespace priroRo.Organizer.OP.Server.API
             try
             {
                 DB.SaveChanges();
-                AddLogEntry(ActionType.Insert, ObjectType.LabelGroup, labelgroup);
+                AddLogEntry(ActionType.Add, ObjectType.LabelGroup, labelgroup);
             }
             catch (Microsoft.EntityFrameworkCore.DbUpdateException)
             {
@@ -89,7 +89,7 @@ namespace priroRo.Organizer.OP.Server.API
 
         private object UpdateLabelGroup(string id)
         {
-            if (!CheckUserPermission(Permission.Update))
+            if (!CheckUserPermission(Permission.Label_Edit))
                 return HttpStatusCode.Unauthorized;
 
             var labelGroup = this.BindAndValidate<LabelGroup>();
@@ -97,7 +97,7 @@ namespace priroRo.Organizer.OP.Server.API
             {
                 return HttpStatusCode.BadRequest;
             }
-            var documentIds = DB.Documents.Where(d => d.DocumentLabels.Count(l => l.Label.LabelGroup.ID == labelGroup.ID) > 0).Select(d => d.DocumentId).ToList();
+            var documentIds = DB.Documents.Where(d => d.DocumentLabels.Count(l => l.Label.LabelGroupId == labelGroup.LabelGroupId) > 0).Select(d => d.DocumentId).ToList();
             DB.Entry(labelGroup).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
             try
             {

@@ -40,7 +40,7 @@ namespace priroRo.Organizer.OP.Server.API
         }
         private object DeleteLabel(string id)
         {
-            if (!CheckUserPermission(Permission.Delete))
+            if (!CheckUserPermission(Permission.Label_Delete))
                 return HttpStatusCode.Unauthorized;
 
             var label = DB.Labels.SingleOrDefault(l => l.LabelId == id);
@@ -63,7 +63,7 @@ namespace priroRo.Organizer.OP.Server.API
         }
         private object InsertLabel()
         {
-            if (!CheckUserPermission(Permission.Create))
+            if (!CheckUserPermission(Permission.Label_Add))
                 return HttpStatusCode.Unauthorized;
 
             var label = this.BindAndValidate<Label>();
@@ -79,7 +79,7 @@ namespace priroRo.Organizer.OP.Server.API
             {
                 DB.SaveChanges();
 
-                AddLogEntry(ActionType.Create, ObjectType.Label, label);
+                AddLogEntry(ActionType.Add, ObjectType.Label, label);
             }
             catch (DbUpdateException)
             {
@@ -102,7 +102,7 @@ namespace priroRo.Organizer.OP.Server.API
         }
         private object UpdateLabel(string id)
         {
-            if (!CheckUserPermission(Permission.Change))
+            if (!CheckUserPermission(Permission.Label_Edit))
                 return HttpStatusCode.Unauthorized;
 
             var label = this.BindAndValidate<Label>();

@@ -97,7 +97,7 @@ namespace priroRo.Organizer.OP.Server.API
         }
     }
 
-    public class ParameterRebinder : LinqKit.ExpressionVisitor
+    public class ParameterRebinder : System.Linq.Expressions.ExpressionVisitor
     {
         private readonly Dictionary<ParameterExpression, ParameterExpression> map;
 
