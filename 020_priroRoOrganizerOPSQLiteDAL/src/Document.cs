@@ -75,14 +75,20 @@ namespace priroRo.Organizer.OP.SQLiteDAL
 
         /// <summary>
         /// Built from DocumentLabels, so it is empty unless the links were loaded. Entries are null
-        /// unless Label was included too.
+        /// unless Label was included too. Setting it (labels posted with a document) links the
+        /// document to those labels by their IDs.
         /// </summary>
         [NotMapped]
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<Label> Labels
         {
             get
             {
                 return DocumentLabels.Select(l => l.Label).ToList();
+            }
+            set
+            {
+                DocumentLabels = value.Select(l => new DocumentLabels { Document = this, LabelId = l.LabelId }).ToList();
             }
         }
 

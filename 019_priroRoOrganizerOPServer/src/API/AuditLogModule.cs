@@ -36,7 +36,7 @@ namespace priroRo.Organizer.OP.Server.API
                         l.Time,
                         l.Username,
                         Action = l.Action.ToString(),
-                        Showdetail = false
+                        HasDetails = false
                     });
         }
     }

@@ -130,8 +130,8 @@ namespace priroRo.Organizer.OP.Server.API
                     DateTime start = viewModel.FromDate.Value.Date;
                     // Adding one day to ThroughDate makes the range include the whole last day: a
                     // ThroughDate on the 5th gives an upper bound of midnight at the start of the
-                    // 6th, compared with a strict less-than.
-                    DateTime finish = viewModel.ThroughDate.Value.Date.AddDays(1);
+                    // 6th, compared with a strict less-than. Without a ThroughDate there is no upper end.
+                    DateTime finish = viewModel.ThroughDate.HasValue ? viewModel.ThroughDate.Value.Date.AddDays(1) : DateTime.MaxValue;
                     if (viewModel.DateFilter == "CREATED")
                     {
                         returnVal = returnVal.Where(d => d.DateImported >= start && d.DateImported < finish);

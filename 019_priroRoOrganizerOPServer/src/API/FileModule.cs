@@ -171,7 +171,9 @@ namespace priroRo.Organizer.OP.Server.API {
 
 		private bool CheckPath(string path) {
 			if(string.IsNullOrWhiteSpace(path) || Path.IsPathRooted(path)) return false; //Do not accept Absolute Path...
-			return true;
+			// Nor a relative one that leads out of the repository, such as "../x".
+			string repository = Path.GetFullPath(RepositoryDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			return Path.GetFullPath(Path.Combine(repository, path)).StartsWith(repository);
 		}
 
 		private static Dictionary<string, FileStream> fileStreams = new Dictionary<string, FileStream>();
