@@ -8,7 +8,7 @@ using System.Net.Http.Formatting;
 using PriroRo.Organizer.Entities;
 using System;
 using System.Net.Http;
-using PriroRo.Organizer.IDataAccess.Events;
+using static PriroRo.Organizer.IDataAccess.Events;
 
 namespace PriroRo.Organizer.CloudDataAccess
 {

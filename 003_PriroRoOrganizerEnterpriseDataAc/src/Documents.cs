@@ -1,6 +1,6 @@
 using PriroRo.Organizer.Entities;
 using PriroRo.Organizer.IDataAccess;
-using PriroRo.Organizer.IDataAccess.Events;
+using static PriroRo.Organizer.IDataAccess.Events;
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -1,4 +1,4 @@
-using PriroRo.Organizer.IDataAccess.Events;
+using static PriroRo.Organizer.IDataAccess.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
 using System;
 using System.Collections.Generic;

@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 using PriroRo.Organizer.Entities;
 using PriroRo.Organizer.IDataAccess;
-using PriroRo.Organizer.IDataAccess.Events;
+using static PriroRo.Organizer.IDataAccess.Events;
 using LazyCache;
+using DocumentVersion = PriroRo.Organizer.IDataAccess.DocumentVersion;
 
 namespace PriroRo.Organizer.OnPremiseDataAccess
 {

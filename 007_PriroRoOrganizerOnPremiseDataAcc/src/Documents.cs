@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Http;
 using PriroRo.Organizer.Entities;
 using PriroRo.Organizer.IDataAccess;
-using PriroRo.Organizer.IDataAccess.Events;
+using static PriroRo.Organizer.IDataAccess.Events;
 using EasyHttp.Infrastructure;
 using Newtonsoft.Json;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using PriroRo.Organizer.Entities;
 using PriroRo.Organizer.IDataAccess;
-using PriroRo.Organizer.IDataAccess.Events;
+using static PriroRo.Organizer.IDataAccess.Events;
 using EasyHttp.Http;
 using EasyHttp.Infrastructure;
 using Newtonsoft.Json;

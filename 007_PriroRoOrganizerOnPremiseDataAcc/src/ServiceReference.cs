@@ -19,7 +19,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
             get
             {
                 // Standalone mode always signs in with fixed credentials whatever was set.
-                if (Configuration.InstallationMode == priroRo.Organizer.OP.Common.InstallationMode.Standalone)
+                if (Configuration.InstallationMode == priroRo.Organizer.OP.Common.InstallationMode.SingleComputer)
                     return "DEFAULT";
                 return userName;
             }
@@ -29,7 +29,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
         {
             get
             {
-                if (Configuration.InstallationMode == priroRo.Organizer.OP.Common.InstallationMode.Standalone)
+                if (Configuration.InstallationMode == priroRo.Organizer.OP.Common.InstallationMode.SingleComputer)
                     return "DEFAULT";
                 return password;
             }
@@ -151,7 +151,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
         /// <summary>
         /// True in every mode except Standalone.
         /// </summary>
-        public static bool UserCredentialsRequiredToLogin => Configuration.InstallationMode == priroRo.Organizer.OP.Common.InstallationMode.Standalone == false;
+        public static bool UserCredentialsRequiredToLogin => Configuration.InstallationMode == priroRo.Organizer.OP.Common.InstallationMode.SingleComputer == false;
 
         public static string LicenseFileLocation => Configuration.ApplicationDataDirectoryPath;
 

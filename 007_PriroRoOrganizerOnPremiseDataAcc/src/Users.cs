@@ -17,7 +17,8 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
             }
             catch (HttpException e)
             {
-                if (e.StatusCode == HttpStatusCode.NotFound)
+                // The server answers 401 for a user it does not know, a failed sign-in.
+                if (e.StatusCode == HttpStatusCode.NotFound || e.StatusCode == HttpStatusCode.Unauthorized)
                     return null;
                 throw;
             }

@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using priroRo.Organizer.OP.Common;
 using priroRo.Organizer.OP.Server;
+using Xunit;
 
 namespace Server.Tests
 {
@@ -57,6 +58,11 @@ namespace Server.Tests
             host.Stop();
             service.Stop();
         }
+    }
+
+    [CollectionDefinition("Server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
     }
 
     /// <summary>

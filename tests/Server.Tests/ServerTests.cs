@@ -14,7 +14,8 @@ using Xunit;
 
 namespace Server.Tests
 {
-    public class ServerTests : IClassFixture<ServerFixture>
+    [Collection("Server")]
+    public class ServerTests
     {
         private readonly ServerFixture server;
         private readonly priroRoOrganizerConfiguration configuration = priroRoOrganizerConfiguration.Instance;

@@ -98,6 +98,7 @@ namespace priroRo.Organizer.OP.Server.API {
 
 			FileStream fileStream;
 			string tempFileName = Path.Combine(TemporaryDirectory, fileData.Filename + fileData.ClientId);
+			Directory.CreateDirectory(Path.GetDirectoryName(tempFileName));
 			lock(fileStreams) {
 				fileStreams.TryGetValue(tempFileName, out fileStream);
 				if(fileStream == null) {

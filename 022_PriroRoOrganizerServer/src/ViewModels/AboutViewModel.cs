@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using PriroRo.Organizer.IDataAccess.Events;
+using static PriroRo.Organizer.IDataAccess.Events;
 using PriroRo.Organizer.Server.Code;
 using PriroRo.Organizer.Server.Commands;
 using PriroRo.Organizer.Server.Registration;

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using PriroRo.Organizer.IDataAccess.Events;
+using static PriroRo.Organizer.IDataAccess.Events;
 using PriroRo.Organizer.ServiceLibrary;
 using PriroRo.Organizer.Server.Code;
 using PriroRo.Organizer.Server.Commands;

@@ -1,7 +1,7 @@
 using PriroRo.Organizer.Code;
 using PriroRo.Organizer.Commands;
 using PriroRo.Organizer.Entities;
-using PriroRo.Organizer.IDataAccess.Events;
+using static PriroRo.Organizer.IDataAccess.Events;
 using PriroRo.Organizer.Library.Resources;
 using PriroRo.Organizer.Models;
 using System;
