@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Runtime.CompilerServices;
 using PriroRo.Organizer.Entities;
 using PriroRo.Organizer.IDataAccess;
+using DocumentVersion = PriroRo.Organizer.IDataAccess.DocumentVersion;
 
 namespace PriroRo.Organizer.CloudDataAccess
 {

@@ -14,11 +14,16 @@ namespace PriroRo.Organizer.CloudDataAccess
 {
     /// <summary>
     /// Remote store for label groups. Every call blocks on the HTTP task with .Result, so a failed
-    /// request surfaces as an AggregateException.
+    /// request surfaces as an AggregateException. The reads are cached and the writes invalidate.
     /// </summary>
     public class LabelGroups : ILabelGroups
     {
+        /// <summary>
+        /// The whole list comes from one request, and any non-success status throws
+        /// HttpRequestException.
+        /// </summary>
         [LogFilter]
+        [Cacheable]
         public List<LabelGroup> GetAll()
         {
             var response = ServiceReference.Client.GetAsync("labelgroups").Result;
@@ -28,6 +33,7 @@ namespace PriroRo.Organizer.CloudDataAccess
         }
 
         [LogFilter]
+        [Cacheable]
         public LabelGroup Get(Guid id)
         {
             var response = ServiceReference.Client.GetAsync("labelgroups/" + id).Result as HttpResponseMessage;
@@ -41,6 +47,7 @@ namespace PriroRo.Organizer.CloudDataAccess
         }
 
         [LogFilter]
+        [TriggerInvalidation]
         public void Delete(LabelGroup labelGroup)
         {
             ServiceReference.Client.DeleteAsync("labelgroups/" + labelGroup.ID).Result.EnsureSuccessStatusCode();
@@ -50,8 +57,12 @@ namespace PriroRo.Organizer.CloudDataAccess
         }
 
         [LogFilter]
+        [TriggerInvalidation]
         public void Insert(LabelGroup labelGroup)
         {
+            // A fresh Guid is always assigned here, overwriting any ID the caller set, and the
+            // caller's object carries it afterward.
+            labelGroup.ID = Guid.NewGuid();
             ServiceReference.Client.PostAsJsonAsync("labelgroups", labelGroup).Result.EnsureSuccessStatusCode();
             // The event carries the caller's object, not the service's reply, so it holds no
             // values the service assigned.
@@ -59,8 +70,11 @@ namespace PriroRo.Organizer.CloudDataAccess
         }
 
         [LogFilter]
+        [TriggerInvalidation]
         public void Update(LabelGroup labelGroup)
         {
+            // The address and the body both use labelGroup.ID, so changing the ID between calls
+            // points the update at a different group.
             ServiceReference.Client.PutAsJsonAsync("labelgroups/" + labelGroup.ID, labelGroup).Result.EnsureSuccessStatusCode();
             EventAggregator.GetEvent<LabelGroupUpdatedEvent>().Publish(labelGroup);
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using PriroRo.Organizer.IDataAccess;
 using PriroRo.Organizer.Entities;
 using System.Net;
+using System.Net.Http;
 using Microsoft.Practices.Composite.Presentation.Events;
 
 namespace PriroRo.Organizer.CloudDataAccess

@@ -27,6 +27,11 @@ namespace PriroRo.Organizer.CloudDataAccess
             // shared client serves every caller.
             client = HttpClientFactory.Create(clientHandler);
             client.BaseAddress = new Uri("https://api.filing-service.example/api/v1/");
+            // The setting PRIRORO_CLOUD_ADDRESS (an environment variable) points the client at
+            // another service, such as a local replacement.
+            var address = Environment.GetEnvironmentVariable("PRIRORO_CLOUD_ADDRESS");
+            if (!string.IsNullOrEmpty(address))
+                client.BaseAddress = new Uri(address);
             // Long timeout so slow responses are not cut off early.
             client.Timeout = TimeSpan.FromMinutes(5);
         }

@@ -3,6 +3,7 @@ using PriroRo.Organizer.Entities;
 using PriroRo.Organizer.IDataAccess;
 using Microsoft.Practices.Composite.Events;
 using System.Net;
+using System.Net.Http;
 
 namespace PriroRo.Organizer.CloudDataAccess
 {

@@ -1,5 +1,6 @@
 using PriroRo.Organizer.Entities;
 using PriroRo.Organizer.IDataAccess;
+using DocumentVersion = PriroRo.Organizer.IDataAccess.DocumentVersion;
 using System;
 using System.Collections.Generic;
 using System.Linq;

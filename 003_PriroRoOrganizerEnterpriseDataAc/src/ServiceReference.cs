@@ -38,6 +38,7 @@ namespace PriroRo.Organizer.EnterpriseDataAccess
             }
         }
         private static Thread heartBeatThread; 
+        private static readonly ManualResetEvent stopHeartBeat = new ManualResetEvent(false);
 
         public static bool CreateClient()
         {
@@ -126,6 +127,7 @@ namespace PriroRo.Organizer.EnterpriseDataAccess
             // Only one heartbeat thread runs at a time; logging in again reuses a live one.
             if ((heartBeatThread == null) || (!heartBeatThread.IsAlive))
             {
+                stopHeartBeat.Reset();
                 heartBeatThread = new Thread(HeartBeat);
                 heartBeatThread.Start();
             }
@@ -157,7 +159,8 @@ namespace PriroRo.Organizer.EnterpriseDataAccess
                 {
                     // ignore the error
                 }
-                Thread.Sleep(10000);
+                if (stopHeartBeat.WaitOne(10000))
+                    return;
             }
         }
 
@@ -167,7 +170,8 @@ namespace PriroRo.Organizer.EnterpriseDataAccess
             // needing a login.
             if (heartBeatThread != null && heartBeatThread.IsAlive)
             {
-                heartBeatThread.Abort();
+                stopHeartBeat.Set();
+                heartBeatThread.Join();
             }
 
             var response = client.PostAsync("account/jsonlogoff", null).Result;
