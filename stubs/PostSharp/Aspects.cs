@@ -25,6 +25,11 @@ namespace PostSharp.Aspects
         public int Count { get { return values.Length; } }
 
         public object this[int index] { get { return values[index]; } }
+
+        public object GetArgument(int index)
+        {
+            return values[index];
+        }
     }
 
     public class MethodExecutionArgs
@@ -37,12 +42,31 @@ namespace PostSharp.Aspects
 
         public object Instance { get; private set; }
         public Arguments Arguments { get; private set; }
+        public Exception Exception { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Class, AllowMultiple = true)]
     public abstract class OnMethodBoundaryAspect : Attribute
     {
+        /// <summary>
+        /// Whether an async or iterator method is wrapped around all its work or only its first
+        /// call.
+        /// </summary>
+        public bool ApplyToStateMachine { get; set; }
+
         public virtual void CompileTimeInitialize(MethodBase method, AspectInfo aspectInfo)
+        {
+        }
+
+        public virtual void OnEntry(MethodExecutionArgs args)
+        {
+        }
+
+        public virtual void OnSuccess(MethodExecutionArgs args)
+        {
+        }
+
+        public virtual void OnException(MethodExecutionArgs args)
         {
         }
 
@@ -60,5 +84,32 @@ namespace PostSharp.Extensibility
     public enum MulticastTargets
     {
         Method
+    }
+
+    /// <summary>
+    /// Where an aspect may be applied.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class MulticastAttributeUsageAttribute : Attribute
+    {
+        public MulticastAttributeUsageAttribute(MulticastTargets validOn)
+        {
+            ValidOn = validOn;
+        }
+
+        public MulticastTargets ValidOn { get; private set; }
+        public bool AllowExternalAssemblies { get; set; }
+    }
+}
+
+namespace PostSharp.Patterns.Diagnostics
+{
+    /// <summary>
+    /// Logs entry to and exit from the methods it marks (with weaving only).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Class, AllowMultiple = true)]
+    public class LogAttribute : PostSharp.Aspects.OnMethodBoundaryAspect
+    {
+        public int AttributePriority { get; set; }
     }
 }

@@ -21,7 +21,7 @@ namespace priroRo.Organizer.OP.Manager.Models
 
         internal void Reset()
         {
-            BackupMode = BackupMode.NotSet;
+            BackupMode = BackupMode.NotConfigured;
             Username = string.Empty;
             Password = string.Empty;
         }

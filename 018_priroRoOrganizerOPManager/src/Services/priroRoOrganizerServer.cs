@@ -48,14 +48,14 @@ namespace priroRo.Organizer.OP.Manager.Services
                     if (sc.Status == ServiceControllerStatus.Stopped)
                     {
                         // Check for marker file, delete if exists, as stopped process doesn't do this
-                        if (System.IO.File.Exists(App.Configuration.MARKER_FILE))
+                        if (System.IO.File.Exists(App.Configuration.ServerRunningMarkerFilePath))
                         {
                             try
                             {
                                 // A stopped server leaves its marker behind; removing it here
                                 // keeps Start from returning before the new instance writes a
                                 // fresh one.
-                                System.IO.File.Delete(App.Configuration.MARKER_FILE);
+                                System.IO.File.Delete(App.Configuration.ServerRunningMarkerFilePath);
                             }
                             catch (Exception)
                             {
@@ -111,7 +111,7 @@ namespace priroRo.Organizer.OP.Manager.Services
             await Task.Factory.StartNew(() =>
             {
                 // Wait until marker file exists before considering it successfully started
-                while ((!System.IO.File.Exists(App.Configuration.MARKER_FILE)))
+                while ((!System.IO.File.Exists(App.Configuration.ServerRunningMarkerFilePath)))
                 {
                     System.Threading.Thread.Sleep(1000);
                 }

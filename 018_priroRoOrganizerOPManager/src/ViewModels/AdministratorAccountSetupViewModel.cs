@@ -83,7 +83,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             configuration.AdminUsername = Username;
             configuration.AdminPassword = password;
 
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardNextMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardNextMessage());
         }
 
         public bool CanNext
@@ -100,7 +100,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
         public void Cancel()
         {
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardCancelMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardCancelMessage());
         }
     }
 }

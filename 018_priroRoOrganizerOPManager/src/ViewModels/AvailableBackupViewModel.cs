@@ -5,6 +5,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
     using priroRo.Organizer.OP.Backup;
     using priroRo.Organizer.OP.Common;
+    using PostSharp.Patterns.Diagnostics;
 
     /// <summary>
     /// Read-only wrapper over one backup; it never raises change notifications, so the view only
@@ -23,7 +24,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         public String Name
         {
             // Each read of Name is traced on entry and exit.
-            [EntryExitLog]
+            [Log]
             get
             {
                 return _backup.Name;
@@ -32,7 +33,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
         public DateTime CreatedOn
         {
-            [EntryExitLog]
+            [Log]
             get
             {
                 return _backup.CreatedOn;

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System;
 using System.Collections.Generic;
 using Caliburn.Micro;
@@ -27,25 +29,25 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         }
 
         [Log(AttributePriority = 1)]
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             // Cleared on every activation because the model is fetched from the container each
             // time, so leftover mode or account details would otherwise carry into a new run.
             IoC.Get<BackupConfigurationModel>().Reset();
 
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
             var modeViewModel = IoC.Get<BackupModeViewModel>();
-            ActivateItem(modeViewModel);
+            ActivateItemAsync(modeViewModel);
         }
 
         [Log(AttributePriority = 1)]
-        public void Handle(BackupWizardCancelMessage message)
+        public async Task HandleAsync(BackupWizardCancelMessage message, CancellationToken cancellationToken)
         {
-            TryClose(false);
+            TryCloseAsync(false);
         }
 
         [Log(AttributePriority = 1)]
-        public void Handle(BackupWizardNextMessage message)
+        public async Task HandleAsync(BackupWizardNextMessage message, CancellationToken cancellationToken)
         {
             var configuration = IoC.Get<BackupConfigurationModel>();
             // Account details are asked for only when off-site mode has no user name yet; manual
@@ -53,7 +55,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             if (configuration.BackupMode == BackupMode.AutomaticOffSite && string.IsNullOrWhiteSpace(configuration.Username))
             {
                 var accountViewModel = IoC.Get<OffSiteBackupAccountInformationViewModel>();
-                ActivateItem(accountViewModel);
+                ActivateItemAsync(accountViewModel);
             }
             else
             {
@@ -61,12 +63,12 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 // and closing must be refused from here until the finish message arrives.
                 _isBusy = true;
                 var saveViewModel = IoC.Get<SaveBackupConfigurationViewModel>();
-                ActivateItem(saveViewModel);
+                ActivateItemAsync(saveViewModel);
             }
         }
 
         [Log(AttributePriority = 1)]
-        public void Handle(BackupWizardFinishMessage message)
+        public async Task HandleAsync(BackupWizardFinishMessage message, CancellationToken cancellationToken)
         {
             // Track configuration when saved
             WPFClient.Event("BackupConfigured", new Dictionary<string, string>
@@ -77,17 +79,17 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             // Cleared before closing, otherwise the CanClose check below would block this close
             // too.
             _isBusy = false;
-            TryClose(true);
+            TryCloseAsync(true);
         }
 
         [Log(AttributePriority = 1)]
-        public override void CanClose(Action<bool> callback)
+        public override async Task<bool> CanCloseAsync(CancellationToken cancellationToken)
         {
             // While busy the close request is refused outright instead of going to the base check.
             if (_isBusy)
-                callback(false);
+                return false;
             else
-                base.CanClose(callback);
+                return await base.CanCloseAsync(cancellationToken);
         }
     }
 }

@@ -25,20 +25,20 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             // The mode must be set before publishing, since the wizard reads it from the model
             // when handling the next message.
             IoC.Get<BackupConfigurationModel>().BackupMode = BackupMode.AutomaticOffSite;
-            _eventAggregator.PublishOnUIThread(new BackupWizardNextMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new BackupWizardNextMessage());
         }
 
         [Log(AttributePriority = 1)]
         public void Manual()
         {
             IoC.Get<BackupConfigurationModel>().BackupMode = BackupMode.Manual;
-            _eventAggregator.PublishOnUIThread(new BackupWizardNextMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new BackupWizardNextMessage());
         }
 
         [Log(AttributePriority = 1)]
         public void Cancel()
         {
-            _eventAggregator.PublishOnUIThread(new BackupWizardCancelMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new BackupWizardCancelMessage());
         }
     }
 }

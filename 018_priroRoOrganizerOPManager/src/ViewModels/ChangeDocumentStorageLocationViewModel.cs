@@ -1,3 +1,4 @@
+using System.Threading;
 using Caliburn.Micro;
 using NLog;
 using System;
@@ -44,23 +45,23 @@ namespace priroRo.Organizer.OP.Manager.ViewModels {
 
     #region Methods
 
-    protected override void OnActivate() {
+    protected override async Task OnActivateAsync(CancellationToken cancellationToken) {
       // The copy runs on a worker thread, so activation returns at once and the dialog stays
       // responsive.
       Task.Run(new Action(this.ChangeDocumentStorageLocation));
-      base.OnActivate();
+      await base.OnActivateAsync(cancellationToken);
     }
 
     /// <summary>
     /// While the copy runs, closing is refused, so the folder switch either finishes or fails as a
     /// whole.
     /// </summary>
-    public override void CanClose(Action<bool> callback) {
+    public override async Task<bool> CanCloseAsync(CancellationToken cancellationToken) {
       if (this._inProgress) {
         MessageBox.Show("This operation cannot be cancelled.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
-        callback(false);
+        return false;
       } else {
-        base.CanClose(callback);
+        return await base.CanCloseAsync(cancellationToken);
       }
     }
 
@@ -101,11 +102,11 @@ namespace priroRo.Organizer.OP.Manager.ViewModels {
         // The flag is cleared before TryClose, otherwise CanClose would block this dialog's own
         // close.
         this._inProgress = false;
-        this.TryClose(true);
+        this.TryCloseAsync(true);
       } catch (Exception ex) {
         MessageBox.Show(ex.Message, "Error Changing Document Storage Location", MessageBoxButton.OK, MessageBoxImage.Hand);
         this._inProgress = false;
-        this.TryClose(false);
+        this.TryCloseAsync(false);
       }
     }
   }

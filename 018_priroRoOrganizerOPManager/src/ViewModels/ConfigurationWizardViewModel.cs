@@ -1,6 +1,8 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using priroRo.Organizer.OP.Common;
-using priroRo.Organizer.OP.DAL;
+using priroRo.Organizer.OP.SQLiteDAL;
 using priroRo.Organizer.OP.Manager.Events;
 using priroRo.Organizer.OP.Manager.Models;
 using priroRo.Organizer.Reporting.Clients;
@@ -31,42 +33,42 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
         #region Display Activation Methods
 
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             //It needs to be the first thing called or you will get the wrong number of computer message.
             IoC.Get<ConfigurationModel>().Reset();
 
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
 
             var welcomeViewModel = IoC.Get<WelcomeViewModel>();
-            ActivateItem(welcomeViewModel);
+            ActivateItemAsync(welcomeViewModel);
         }
 
         #endregion
 
         #region Control Events
-        public void Handle(ConfigurationWizardNextMessage message)
+        public async Task HandleAsync(ConfigurationWizardNextMessage message, CancellationToken cancellationToken)
         {
             var configuration = IoC.Get<ConfigurationModel>();
 
             // Order matters: computers, then storage, then admin account, then finalize.
             // Reordering would skip or repeat pages because each branch tests only its own field.
-            if (configuration.Computers == NumberOfComputers.None)
+            if (configuration.Computers == NumberOfComputers.NotSet)
             {
                 var numberOfComputersViewModel = IoC.Get<NumberOfComputersViewModel>();
-                ActivateItem(numberOfComputersViewModel);
+                ActivateItemAsync(numberOfComputersViewModel);
             }
-            else if (configuration.StorageLocation == DataStorageLocation.None)
+            else if (configuration.StorageLocation == DataStorageLocation.NotSet)
             {
                 var storageLocationViewModel = IoC.Get<StorageLocationViewModel>();
-                ActivateItem(storageLocationViewModel);
+                ActivateItemAsync(storageLocationViewModel);
             }
             // AdminUsername is "" or whitespace, there are more than one computers, the storage location is local
             // and no user exists yet
             else if (string.IsNullOrWhiteSpace(configuration.AdminUsername) && configuration.Computers != NumberOfComputers.Single && configuration.StorageLocation == DataStorageLocation.Local && NumberOfUsers() == 0)
             {
                 var administratorAccountSetupViewModel = IoC.Get<AdministratorAccountSetupViewModel>();
-                ActivateItem(administratorAccountSetupViewModel);
+                ActivateItemAsync(administratorAccountSetupViewModel);
             }
             else 
             {
@@ -74,7 +76,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 // message clears it.
                 _isBusy = true;
                 var finalizeConfigurationViewModel = IoC.Get<FinalizeConfigurationViewModel>();
-                ActivateItem(finalizeConfigurationViewModel);
+                ActivateItemAsync(finalizeConfigurationViewModel);
             }
         }
 
@@ -84,7 +86,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         /// </summary>
         private int NumberOfUsers()
         {
-            if (File.Exists(App.Configuration.DATABASE_FILE))
+            if (File.Exists(App.Configuration.DatabaseFilePath))
             {
                 using (var db = new priroRoOrganizerContext())
                 {
@@ -103,10 +105,10 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             {
                 switch (App.Configuration.InstallationMode)
                 {
-                    case InstallationMode.Intranet:
-                    case InstallationMode.Demo:
+                    case InstallationMode.SingleComputer:
+                    case InstallationMode.MultiComputerClientServer:
                         return true;
-                    case InstallationMode.Web:
+                    case InstallationMode.MultiComputerClient:
                         return false;
                     default:
                         return false;
@@ -114,28 +116,28 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             }
         }
 
-        public void Handle(ConfigurationWizardCancelMessage message)
+        public async Task HandleAsync(ConfigurationWizardCancelMessage message, CancellationToken cancellationToken)
         {
-            TryClose(false);
+            TryCloseAsync(false);
         }
 
-        public void Handle(ConfigurationWizardFinishMessage message)
+        public async Task HandleAsync(ConfigurationWizardFinishMessage message, CancellationToken cancellationToken)
         {
             Reporting.Clients.WPFClient.Event("ApplicationConfigured", new Dictionary<string, string> { { "InstallationMode", App.Configuration.InstallationMode.ToString() } },
                                               new Dictionary<string, double> { { "InstallationMode", (int)App.Configuration.InstallationMode } });
             // Cleared before TryClose, otherwise CanClose would block the wizard's own close.
             _isBusy = false;
-            TryClose(true);
+            TryCloseAsync(true);
         }
         /// <summary>
         /// Vetoes closing while finalization runs, including the window's close button.
         /// </summary>
-        public override void CanClose(Action<bool> callback)
+        public override async Task<bool> CanCloseAsync(CancellationToken cancellationToken)
         {
             if (_isBusy)
-                callback(false);
+                return false;
             else
-                base.CanClose(callback);
+                return await base.CanCloseAsync(cancellationToken);
         }
 
         #endregion

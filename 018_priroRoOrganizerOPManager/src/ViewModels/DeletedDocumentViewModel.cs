@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Hangfire;
 using priroRo.Organizer.OP.Backup;
-using priroRo.Organizer.OP.DAL;
+using priroRo.Organizer.OP.SQLiteDAL;
 using priroRo.Organizer.OP.Manager.Events;
 using priroRo.Organizer.OP.Search;
 
@@ -77,7 +76,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         {
             // The file is launched through the shell, so it opens in whatever program is
             // associated with its extension.
-            System.Diagnostics.Process.Start(System.IO.Path.Combine(App.Configuration.REPOSITORY_DIRECTORY, _document.FileName));     
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.Combine(App.Configuration.DocumentDirectoryPath, _document.FileName)) { UseShellExecute = true });     
         }
 
         public void Delete()
@@ -89,14 +88,14 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 {
                     // The row is reloaded in this context so that Remove and SaveChanges act on a
                     // tracked entity; Single throws if no row or several rows match the ID.
-                    var doc = context.Documents.Single(d => d.ID == _document.ID);
+                    var doc = context.Documents.Single(d => d.DocumentId == _document.DocumentId);
 
                     // Delete any version files
-                    foreach (var version in context.DocumentVersions.Where(v => v.ID == doc.ID).ToList())
+                    foreach (var version in context.DocumentVersions.Where(v => v.DocumentId == doc.DocumentId).ToList())
                     {
                         // Files are deleted before the row is saved, so if SaveChanges fails the
                         // files are already gone while the record remains.
-                        var file = System.IO.Path.Combine(App.Configuration.REPOSITORY_DIRECTORY, version.FileName);
+                        var file = System.IO.Path.Combine(App.Configuration.DocumentDirectoryPath, version.FileName);
 
                         if (System.IO.File.Exists(file))
                             System.IO.File.Delete(file);
@@ -109,7 +108,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
                 // Sent after the context is disposed, so the refreshed bin no longer lists this
                 // document.
-                _eventAggregator.PublishOnUIThread(new RefreshRecycleBinMessage());
+                _eventAggregator.PublishOnUIThreadAsync(new RefreshRecycleBinMessage());
             }
         }
 
@@ -117,7 +116,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         {
             using (var context = new priroRoOrganizerContext())
             {
-                var doc = context.Documents.Single(d => d.ID == _document.ID);
+                var doc = context.Documents.Single(d => d.DocumentId == _document.DocumentId);
 
                 doc.IsDeleted = false;
                 doc.DateDeleted = null;
@@ -126,9 +125,9 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 context.SaveChanges();
 
                 // Add to search index
-                BackgroundJob.Enqueue(() => SearchIndexHelper.IndexDocument(doc.ID));
+                BackgroundJob.Enqueue(() => SearchIndexHelper.IndexDocument(doc.DocumentId));
 
-                _eventAggregator.PublishOnUIThread(new RefreshRecycleBinMessage());
+                _eventAggregator.PublishOnUIThreadAsync(new RefreshRecycleBinMessage());
             }
         }
 

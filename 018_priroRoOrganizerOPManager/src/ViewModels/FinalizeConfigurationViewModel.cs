@@ -1,10 +1,11 @@
 namespace priroRo.Organizer.OP.Manager.ViewModels
 {
+    using System.Threading;
     using System.Threading.Tasks;
     using Caliburn.Micro;
     using priroRo.Organizer.OP.Backup;
     using priroRo.Organizer.OP.Common;
-    using priroRo.Organizer.OP.DAL;
+    using priroRo.Organizer.OP.SQLiteDAL;
     using priroRo.Organizer.OP.Manager.Events;
     using priroRo.Organizer.OP.Manager.Models;
     using priroRo.Organizer.OP.Manager.Services;
@@ -250,16 +251,16 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
         public void Finish()
         {
-            _eventAggregator.PublishOnUIThread(new ApplicationConfiguredMessage());
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardFinishMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ApplicationConfiguredMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardFinishMessage());
         }
 
         public void Close()
         {
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardFinishMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardFinishMessage());
         }
 
-        protected override async void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             Configure();
 
@@ -445,7 +446,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         {
             if(_model.Computers == NumberOfComputers.Single)
             {
-                App.Configuration.InstallationMode = InstallationMode.SingleUser;               
+                App.Configuration.InstallationMode = InstallationMode.SingleComputer;               
             }
             else
             {
@@ -460,11 +461,11 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                         }
                     }
 
-                    App.Configuration.InstallationMode = InstallationMode.Multiuser_Server;
+                    App.Configuration.InstallationMode = InstallationMode.MultiComputerClientServer;
                 }
                 else
                 {
-                    App.Configuration.InstallationMode = InstallationMode.Multiuser_Client;
+                    App.Configuration.InstallationMode = InstallationMode.MultiComputerClient;
                 }
             }
 
@@ -473,7 +474,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
         private void Configure()
         {
-            base.OnActivate();
+            base.OnActivateAsync(CancellationToken.None);
         }
 
         private void InstallLocalDB_Install()

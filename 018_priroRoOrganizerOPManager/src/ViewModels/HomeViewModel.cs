@@ -1,19 +1,21 @@
+using System.Threading;
 using Caliburn.Micro;
 using priroRo.Organizer.OP.Backup;
 using priroRo.Organizer.OP.Common;
-using priroRo.Organizer.OP.DAL;
+using priroRo.Organizer.OP.SQLiteDAL;
 using priroRo.Organizer.OP.Manager.Views;
 using priroRo.Organizer.OP.Search;
 using PriroRo.Organizer.UserControls;
 using Hangfire;
-using Hangfire.SqlServer;
+using Hangfire.Storage.SQLite;
 using Hangfire.Storage;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 using NLog;
+using LogManager = NLog.LogManager;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
@@ -47,8 +49,8 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             // it must check ServerInstalledLocally first, as SearchIndexStatus does.
             if (ServerInstalledLocally)
             {
-                GlobalConfiguration.Configuration.UseSqlServerStorage(DatabaseConfiguration.ConnectionString);
-                _hangfireMonitor = new SqlServerStorage(DatabaseConfiguration.ConnectionString).GetMonitoringApi();
+                GlobalConfiguration.Configuration.UseSQLiteStorage(App.Configuration.HangfireDatabaseFilePath);
+                _hangfireMonitor = JobStorage.Current.GetMonitoringApi();
             }
         }
 
@@ -71,9 +73,9 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 {
                     case Common.InstallationMode.SingleComputer:
                         return "Single Computer";
-                    case Common.InstallationMode.MultiComputerClientOnly:
+                    case Common.InstallationMode.MultiComputerClient:
                         return "Multi Computer - Client Only";
-                    case Common.InstallationMode.MultiComputerServerClient:
+                    case Common.InstallationMode.MultiComputerClientServer:
                         return "Multi Computer - Server & Client";
                     default:
                         // Any value outside the three known modes, including an unconfigured one,
@@ -112,7 +114,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             {
                 // In client-only mode there is no local server to wait for, so the client can
                 // always be launched.
-                if (App.Configuration.InstallationMode != Common.InstallationMode.MultiComputerClientOnly)
+                if (App.Configuration.InstallationMode != Common.InstallationMode.MultiComputerClient)
                     return Services.priroRoOrganizerServer.IsRunning;
                 else
                     return true;
@@ -130,7 +132,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 {
                     case Common.InstallationMode.SingleComputer:
                         return "Default User";
-                    case Common.InstallationMode.MultiComputerServerClient:
+                    case Common.InstallationMode.MultiComputerClientServer:
                         // The user count is queried from the database on every read, and it is
                         // refreshed when a RefreshUsersMessage arrives.
                         using (var ctx = new priroRoOrganizerContext())
@@ -253,7 +255,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         /// </summary>
         public string StorageLocation
         {
-            get { return App.Configuration.DataFolder; }
+            get { return App.Configuration.ApplicationDataDirectoryPath; }
         }
 
         #region Server
@@ -405,9 +407,9 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 switch (App.Configuration.InstallationMode)
                 {
                     case Common.InstallationMode.SingleComputer:
-                    case Common.InstallationMode.MultiComputerServerClient:
+                    case Common.InstallationMode.MultiComputerClientServer:
                         return true;
-                    case Common.InstallationMode.MultiComputerClientOnly:
+                    case Common.InstallationMode.MultiComputerClient:
                         return false;
                     default:
                         return false;
@@ -492,10 +494,10 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                     {
                         // The physical files are removed before the document row. Files that are
                         // already missing are skipped rather than treated as errors.
-                        foreach (var version in ctx.DocumentVersions.Where(v => v.ID == doc.ID).ToList())
+                        foreach (var version in ctx.DocumentVersions.Where(v => v.DocumentId == doc.DocumentId).ToList())
                         {
                             //delete physical version
-                            string localPath = System.IO.Path.Combine(App.Configuration.REPOSITORY_DIRECTORY, version.FileName);
+                            string localPath = System.IO.Path.Combine(App.Configuration.DocumentDirectoryPath, version.FileName);
                             if (System.IO.File.Exists(localPath))
                             {
                                 System.IO.File.Delete(localPath);
@@ -533,7 +535,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         /// Other dialogs send this message after they change the recycle bin, so the status and
         /// counts are re-read.
         /// </summary>
-        public void Handle(RefreshRecycleBinMessage message)
+        public async Task HandleAsync(RefreshRecycleBinMessage message, CancellationToken cancellationToken)
         {
             NotifyOfPropertyChange(() => RecycleBinStatus);
         }
@@ -570,7 +572,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         /// Sent when the indexing queue may have changed, so the pending count is read again from
         /// Hangfire.
         /// </summary>
-        public void Handle(RefreshSearchIndexMessage message)
+        public async Task HandleAsync(RefreshSearchIndexMessage message, CancellationToken cancellationToken)
         {
             NotifyOfPropertyChange(() => SearchIndexStatus);
         }
@@ -587,7 +589,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             _windowManager.ShowDialog(IoC.Get<UsersViewModel>());
         }
 
-        public void Handle(RefreshUsersMessage message)
+        public async Task HandleAsync(RefreshUsersMessage message, CancellationToken cancellationToken)
         {
             NotifyOfPropertyChange(() => NumberOfUsers);
         }
@@ -845,9 +847,9 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                                                            foreach (var doc in ctx.Documents.ToList())
                                                            {
                                                                // The lambda is stored by Hangfire as a job with
-                                                               // doc.ID as its argument, so each job indexes the
+                                                               // doc.DocumentId as its argument, so each job indexes the
                                                                // document from its own iteration.
-                                                               Hangfire.BackgroundJob.Enqueue(() => SearchIndexHelper.IndexDocument(doc.ID));
+                                                               Hangfire.BackgroundJob.Enqueue(() => SearchIndexHelper.IndexDocument(doc.DocumentId));
                                                            }
                                                        }
 
@@ -908,7 +910,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                                                         // is queued for indexing.
                                                         foreach (var doc in ctx.Documents.ToList())
                                                         {
-                                                            Hangfire.BackgroundJob.Enqueue(() => SearchIndexHelper.IndexDocument(doc.ID));
+                                                            Hangfire.BackgroundJob.Enqueue(() => SearchIndexHelper.IndexDocument(doc.DocumentId));
                                                         }
                                                     }
                                                 }, new ProgressDialogSettings(true, false, true));

@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using priroRo.Organizer.OP.DAL;
+using priroRo.Organizer.OP.SQLiteDAL;
 using priroRo.Organizer.OP.Manager.Events;
 
 namespace priroRo.Organizer.OP.Manager.ViewModels
@@ -44,7 +44,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 NotifyOfPropertyChange(() => IsCheckedExt);
                 // Published on every set, even when the value is unchanged, so listeners can
                 // recount selected labels.
-                _eventAggregator.PublishOnUIThread(new LabelSelectionChangedMessage());
+                _eventAggregator.PublishOnUIThreadAsync(new LabelSelectionChangedMessage());
             }
         }
 

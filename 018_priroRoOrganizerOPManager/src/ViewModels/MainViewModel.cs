@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System;
 using System.Diagnostics;
 using System.Reflection;
@@ -5,12 +7,12 @@ using System.Windows;
 using System.Windows.Input;
 using Caliburn.Micro;
 using priroRo.Organizer.OP.Common;
-using priroRo.Organizer.OP.DAL;
+using priroRo.Organizer.OP.SQLiteDAL;
 using priroRo.Organizer.OP.Manager.Events;
 using priroRo.Organizer.OP.Manager.Models;
 using priroRo.Organizer.OP.Manager.Services;
 using priroRo.Organizer.OP.Manager.Views;
-using Magic.Library.Logging;
+using PostSharp.Patterns.Diagnostics;
 
 namespace priroRo.Organizer.OP.Manager.ViewModels
 {
@@ -52,14 +54,14 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         #region Methods
 
         [Log]
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             // Stand_alone always opens configure; any mode except Workgroup also opens it while
             // the server is not installed.
-            if ((App.Configuration.InstallationMode == InstallationMode.Stand_alone) || ((App.Configuration.InstallationMode != InstallationMode.Workgroup) && !priroRoOrganizerServer.IsInstalled))
+            if ((App.Configuration.InstallationMode == InstallationMode.NotConfigured) || ((App.Configuration.InstallationMode != InstallationMode.MultiComputerClient) && !priroRoOrganizerServer.IsInstalled))
             {
                 var configureViewModel = IoC.Get<ConfigureViewModel>();
-                ActivateItem(configureViewModel);
+                ActivateItemAsync(configureViewModel);
                 return;
             }
 
@@ -71,10 +73,10 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         {
             // Workgroup goes straight to home without checking the server or the database; other
             // modes need a running server and a successful connection test.
-            if ((App.Configuration.InstallationMode == InstallationMode.Workgroup) || (priroRoOrganizerServer.IsRunning && DatabaseConfiguration.TestConnection()))
+            if ((App.Configuration.InstallationMode == InstallationMode.MultiComputerClient) || (priroRoOrganizerServer.IsRunning && new priroRoOrganizerContext().Database.CanConnect()))
             {
                 var homeViewModel = IoC.Get<HomeViewModel>();
-                ActivateItem(homeViewModel);
+                ActivateItemAsync(homeViewModel);
 
                 return;
             }
@@ -82,7 +84,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             if (priroRoOrganizerServer.IsInstalled && !priroRoOrganizerServer.IsRunning)
             {
                 var startServerViewModel = IoC.Get<StartServerViewModel>();
-                ActivateItem(startServerViewModel);
+                ActivateItemAsync(startServerViewModel);
 
                 return;
             }
@@ -90,7 +92,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             // Reached when the server is running but the connection test fails, or when the server
             // is not installed.
             var databaseUnavailableViewModel = IoC.Get<DatabaseUnavailableViewModel>();
-            ActivateItem(databaseUnavailableViewModel);
+            ActivateItemAsync(databaseUnavailableViewModel);
         }
 
         [Log]
@@ -107,7 +109,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 // The wait cursor is reset in finally, so a failing Process.Start cannot leave it
                 // stuck.
                 Mouse.OverrideCursor = Cursors.AppStarting;
-                Process.Start(Url);
+                Process.Start(new ProcessStartInfo(Url) { UseShellExecute = true });
             }
             catch (Exception)
             {
@@ -121,7 +123,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         #endregion
 
         [Log]
-        public void Handle(ApplicationConfiguredMessage message)
+        public async Task HandleAsync(ApplicationConfiguredMessage message, CancellationToken cancellationToken)
         {
             OpenHomeView();
         }

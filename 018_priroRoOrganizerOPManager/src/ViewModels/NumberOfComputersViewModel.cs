@@ -22,7 +22,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             // path leaves it for a later step.
             configurationModel.StorageLocation = DataStorageLocation.Local;
 
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardNextMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardNextMessage());
         }
         /// <summary>
         /// Only the computer count is recorded here; the storage location is left as it was for a
@@ -32,11 +32,11 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         {
             var configurationModel = IoC.Get<ConfigurationModel>();
             configurationModel.Computers = NumberOfComputers.Multiple;
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardNextMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardNextMessage());
         }
         public void Cancel()
         {
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardCancelMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardCancelMessage());
         }
     }
 }

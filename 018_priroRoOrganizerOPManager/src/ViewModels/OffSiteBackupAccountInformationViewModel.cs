@@ -76,7 +76,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 model.Username = Username;
                 model.Password = password;
 
-                _eventAggregator.PublishOnUIThread(new BackupWizardNextMessage());
+                _eventAggregator.PublishOnUIThreadAsync(new BackupWizardNextMessage());
             }
         }
 
@@ -95,7 +95,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         /// </summary>
         public void Cancel()
         {
-            _eventAggregator.PublishOnUIThread(new BackupWizardCancelMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new BackupWizardCancelMessage());
         }
     }
 }

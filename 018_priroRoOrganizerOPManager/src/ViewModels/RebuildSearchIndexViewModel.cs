@@ -2,10 +2,11 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 {
     #region using Directives
 
+    using System.Threading;
     using System.Linq;
     using System.Threading.Tasks;
     using Caliburn.Micro;
-    using DAL;
+    using SQLiteDAL;
     using Events;
     using Hangfire;
     using Search;
@@ -28,13 +29,13 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             this.DisplayName = "Search Index Rebuild";
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             // DoWork runs on a pool thread so activation returns at once and the screen can draw
             // progress while jobs are queued.
             Task.Run(() => this.DoWork());
 
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
         }
 
         public int MaximumProgress
@@ -74,14 +75,14 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                     // Hangfire stores the call with the ID value as its argument, and a Hangfire
                     // worker does the indexing later. Progress therefore counts queued jobs, not
                     // indexed documents.
-                    BackgroundJob.Enqueue(() => SearchIndexHelper.IndexDocument(doc.ID));
+                    BackgroundJob.Enqueue(() => SearchIndexHelper.IndexDocument(doc.DocumentId));
                     this.CurrentProgress++;
                 }
 
                 // Sent once every job is queued, which may be before any indexing has finished.
-                this._eventAggregator.PublishOnUIThread(new RefreshSearchIndexMessage());
+                this._eventAggregator.PublishOnUIThreadAsync(new RefreshSearchIndexMessage());
                 // true is passed as the dialog result.
-                this.TryClose(true);
+                this.TryCloseAsync(true);
             }
         }
 

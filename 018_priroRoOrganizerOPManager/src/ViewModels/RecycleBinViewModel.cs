@@ -1,7 +1,9 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Caliburn.Micro;
-using priroRo.Organizer.OP.DAL;
+using priroRo.Organizer.OP.SQLiteDAL;
 using priroRo.Organizer.OP.Manager.Events;
 
 namespace priroRo.Organizer.OP.Manager.ViewModels
@@ -48,6 +50,8 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                     {
                         foreach (var item in context.Documents.Where(d => d.IsDeleted == true).OrderByDescending(d => d.DateDeleted))
                         {
+                            // The thumbnail is kept in a file beside the document, not in the database.
+                            item.AddDocumentThumbnail();
                             deletedDocuments.Add(new DeletedDocumentViewModel(item));
                         }
                     }
@@ -60,7 +64,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
         #endregion
 
-        public void Handle(RefreshRecycleBinMessage message)
+        public async Task HandleAsync(RefreshRecycleBinMessage message, CancellationToken cancellationToken)
         {
             // Clearing the cache makes the next read of DeletedDocuments query the database again.
             // The change notification prompts bindings to do that read.

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using priroRo.Organizer.OP.Manager.Events;
 using priroRo.Organizer.OP.Manager.Models;
@@ -17,11 +19,11 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         }
 
         [Log(AttributePriority = 1)]
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             // Saving runs on activation, so it happens as soon as the wizard shows this step, with
             // no user action needed.
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
 
             // Save the configuration
             App.Configuration.BackupMode = _model.BackupMode;
@@ -38,8 +40,8 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         public void Finish()
         {
             // Sent before the finish message, which makes the wizard close.
-            _eventAggregator.PublishOnUIThread(new ApplicationConfiguredMessage());
-            _eventAggregator.PublishOnUIThread(new BackupWizardFinishMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ApplicationConfiguredMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new BackupWizardFinishMessage());
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using priroRo.Organizer.OP.Backup;
 using Caliburn.Micro;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using NLog;
 using PostSharp.Patterns.Diagnostics;
@@ -67,7 +66,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 	    [Log]
 	    public void Cancel()
 		{
-			TryClose(false);
+			TryCloseAsync(false);
 		}
 
 	    [Log]
@@ -75,7 +74,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 		{
 			// The caller reads the chosen backup from SelectedAvailableBackup after the dialog
 			// returns true.
-			TryClose(true);
+			TryCloseAsync(true);
 		}
 
 		#endregion

@@ -58,7 +58,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 			await priroRoOrganizerServer.Start();
 			
 	        // Published only after the server has finished starting.
-	        _eventAggregator.PublishOnUIThread(new ApplicationConfiguredMessage());
+	        _eventAggregator.PublishOnUIThreadAsync(new ApplicationConfiguredMessage());
 			
 			StartingServer = false;
 		}

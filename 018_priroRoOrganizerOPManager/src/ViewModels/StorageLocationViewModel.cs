@@ -34,19 +34,19 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             // step sees this choice.
             var configurationModel = IoC.Get<ConfigurationModel>();
             configurationModel.StorageLocation = DataStorageLocation.Local;
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardNextMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardNextMessage());
         }
 
         public void RemoteComputer()
         {
             var configurationModel = IoC.Get<ConfigurationModel>();
             configurationModel.StorageLocation = DataStorageLocation.Remote;
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardNextMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardNextMessage());
         }
 
         public void Cancel()
         {
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardCancelMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardCancelMessage());
         }
 
         #endregion

@@ -1,11 +1,13 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
-using priroRo.Organizer.OP.DAL;
-using priroRo.Organizer.OP.Manager.Common.Utilities;
+using priroRo.Organizer.OP.SQLiteDAL;
+using PostSharp.Patterns.Diagnostics;
 using priroRo.Organizer.OP.Manager.Events;
 
 namespace priroRo.Organizer.OP.Manager.ViewModels
@@ -80,96 +82,96 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
         public bool LabelAdd
         {
-            get { return (_user.Permissions & Permission.LabelAdd) == Permission.LabelAdd; }
+            get { return (_user.Permissions & Permission.Label_Add) == Permission.Label_Add; }
             set
             {
                 if (value)
                 {
-                    _user.Permissions = _user.Permissions | Permission.LabelAdd;
+                    _user.Permissions = _user.Permissions | Permission.Label_Add;
                 }
                 else
                 {
-                    _user.Permissions = _user.Permissions & ~Permission.LabelAdd;
+                    _user.Permissions = _user.Permissions & ~Permission.Label_Add;
                 }
             }
         }
 
         public bool LabelEdit
         {
-            get { return (_user.Permissions & Permission.LabelEdit) == Permission.LabelEdit; }
+            get { return (_user.Permissions & Permission.Label_Edit) == Permission.Label_Edit; }
             set
             {
                 if (value)
                 {
-                    _user.Permissions = _user.Permissions | Permission.LabelEdit;
+                    _user.Permissions = _user.Permissions | Permission.Label_Edit;
                 }
                 else
                 {
-                    _user.Permissions = _user.Permissions & ~Permission.LabelEdit;
+                    _user.Permissions = _user.Permissions & ~Permission.Label_Edit;
                 }
             }
         }
 
         public bool LabelDelete
         {
-            get { return (_user.Permissions & Permission.LabelDelete) == Permission.LabelDelete; }
+            get { return (_user.Permissions & Permission.Label_Delete) == Permission.Label_Delete; }
             set
             {
                 if (value)
                 {
-                    _user.Permissions = _user.Permissions | Permission.LabelDelete;
+                    _user.Permissions = _user.Permissions | Permission.Label_Delete;
                 }
                 else
                 {
-                    _user.Permissions = _user.Permissions & ~Permission.LabelDelete;
+                    _user.Permissions = _user.Permissions & ~Permission.Label_Delete;
                 }
             }
         }
 
         public bool DocumentAdd
         {
-            get { return (_user.Permissions & Permission.DocumentAdd) == Permission.DocumentAdd; }
+            get { return (_user.Permissions & Permission.Document_Add) == Permission.Document_Add; }
             set
             {
                 if (value)
                 {
-                    _user.Permissions = _user.Permissions | Permission.DocumentAdd;
+                    _user.Permissions = _user.Permissions | Permission.Document_Add;
                 }
                 else
                 {
-                    _user.Permissions = _user.Permissions & ~Permission.DocumentAdd;
+                    _user.Permissions = _user.Permissions & ~Permission.Document_Add;
                 }
             }
         }
 
         public bool DocumentEdit
         {
-            get { return (_user.Permissions & Permission.DocumentEdit) == Permission.DocumentEdit; }
+            get { return (_user.Permissions & Permission.Document_Edit) == Permission.Document_Edit; }
             set
             {
                 if (value)
                 {
-                    _user.Permissions = _user.Permissions | Permission.DocumentEdit;
+                    _user.Permissions = _user.Permissions | Permission.Document_Edit;
                 }
                 else
                 {
-                    _user.Permissions = _user.Permissions & ~Permission.DocumentEdit;
+                    _user.Permissions = _user.Permissions & ~Permission.Document_Edit;
                 }
             }
         }
 
         public bool DocumentDelete
         {
-            get { return (_user.Permissions & Permission.DocumentDelete) == Permission.DocumentDelete; }
+            get { return (_user.Permissions & Permission.Document_Delete) == Permission.Document_Delete; }
             set
             {
                 if (value)
                 {
-                    _user.Permissions = _user.Permissions | Permission.DocumentDelete;
+                    _user.Permissions = _user.Permissions | Permission.Document_Delete;
                 }
                 else
                 {
-                    _user.Permissions = _user.Permissions & ~Permission.DocumentDelete;
+                    _user.Permissions = _user.Permissions & ~Permission.Document_Delete;
                 }
             }
         }
@@ -199,11 +201,11 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                     labels = new BindableCollection<LabelViewModel>();
                     using (priroRoOrganizerContext context = new priroRoOrganizerContext())
                     {
-                        foreach (Label label in context.Labels.Include("LabelGroup").Include("Users"))
+                        foreach (Label label in context.Labels.Include("LabelGroup").Include("UserLabels"))
                         {
                             LabelViewModel labelViewModel = new LabelViewModel(label);
 
-                            if (label.Users.Count(u => u.Username == _user.Username) > 0)
+                            if (label.UserLabels.Count(u => u.Username == _user.Username) > 0)
                             {
                                 labelViewModel.IsCheckedExt = true;
                             }
@@ -239,7 +241,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         {
             using (priroRoOrganizerContext context = new priroRoOrganizerContext())
             {
-                User user = context.Users.Include("Labels").SingleOrDefault(u => u.Username == this.UserName);
+                User user = context.Users.Include("UserLabels").SingleOrDefault(u => u.Username == this.UserName);
                 if (user != null)
                 {
                     UserViewModel userViewModel = new UserViewModel(user);
@@ -247,11 +249,11 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
                     if (result == true)
                     {
-                        user.Labels.Clear();
+                        user.UserLabels.Clear();
                         foreach (LabelViewModel label in userViewModel.SelectedLabels)
                         {
-                            Label dbLabel = context.Labels.Single(l => l.ID == label.Label.ID);
-                            user.Labels.Add(dbLabel);
+                            Label dbLabel = context.Labels.Single(l => l.LabelId == label.Label.LabelId);
+                            user.UserLabels.Add(new UserLabels { User = user, Label = dbLabel });
                         }
 
                         context.SaveChanges();
@@ -264,14 +266,14 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             }
         }
 
-        public void Handle(LabelSelectionChangedMessage message)
+        public async Task HandleAsync(LabelSelectionChangedMessage message, CancellationToken cancellationToken)
         {
             NotifyOfPropertyChange(() => SelectedLabels);
         }
 
         public void Save()
         {
-            TryClose(true);
+            TryCloseAsync(true);
         }
 
         public bool CanSave
@@ -301,7 +303,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                         context.Users.Remove(user);
                         context.SaveChanges();
 
-                        _eventAggregator.PublishOnUIThread(new RefreshUsersMessage());
+                        _eventAggregator.PublishOnUIThreadAsync(new RefreshUsersMessage());
                     }
                 }
             }

@@ -1,8 +1,10 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
-using priroRo.Organizer.OP.DAL;
+using priroRo.Organizer.OP.SQLiteDAL;
 using priroRo.Organizer.OP.Manager.Events;
 
 namespace priroRo.Organizer.OP.Manager.ViewModels
@@ -63,14 +65,14 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                                 // Labels are looked up again in this context so the user links to
                                 // tracked entities rather than ones loaded elsewhere; Single
                                 // throws if the ID no longer exists.
-                                var labelEntity = ctx.Labels.Where(l => l.ID == label.Label.ID).Single();
-                                viewModel.User.Labels.Add(labelEntity);
+                                var labelEntity = ctx.Labels.Where(l => l.LabelId == label.Label.LabelId).Single();
+                                viewModel.User.UserLabels.Add(new UserLabels { User = viewModel.User, Label = labelEntity });
                             }
                         }
                         // User and label links are saved together before the refresh is published,
                         // so the reloaded list includes the new user.
                         ctx.SaveChanges();
-                        _eventAggregator.PublishOnUIThread(new RefreshUsersMessage());
+                        _eventAggregator.PublishOnUIThreadAsync(new RefreshUsersMessage());
                     }
                     else
                         MessageBox.Show("Username already exists. Cannot create two users with the same username.", "Error creating user", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -78,7 +80,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             }
         }
 
-        public void Handle(RefreshUsersMessage message)
+        public async Task HandleAsync(RefreshUsersMessage message, CancellationToken cancellationToken)
         {
             // Clearing the cache makes the next read of Users query the database again.
             users = null;

@@ -19,11 +19,11 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         /// </summary>
         public void Next()
         {
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardNextMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardNextMessage());
         }
         public void Cancel()
         {
-            _eventAggregator.PublishOnUIThread(new ConfigurationWizardCancelMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new ConfigurationWizardCancelMessage());
         }
     }
 }
