@@ -24,7 +24,8 @@ namespace priroRo.Organizer.OP.Server
 
                     s.WithNancyEndpoint(x, c =>
                     {
-                        // The API listens only on localhost port 5610. Installing the service also
+                        // The API listens on port 5610 (the self host takes "localhost" as every interface, so
+                        // other computers reach it). Installing the service also
                         // reserves the URL and opens the firewall port.
                         c.AddHost("http", "localhost", 5610);
                         c.CreateUrlReservationsOnInstall();

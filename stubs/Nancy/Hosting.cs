@@ -1,5 +1,6 @@
 // Stand-in for Nancy.Hosting.Self (not served by any registry): serves a Nancy bootstrapper at the
-// given addresses, handing the HTTP work on to ASP.NET Core's Kestrel.
+// given addresses, handing the HTTP work on to ASP.NET Core's Kestrel. As in Nancy's self host, an
+// address with the host "localhost" listens on every interface, so other computers reach it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +31,7 @@ namespace Nancy.Hosting.Self
             bootstrapper.Initialise();
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { Args = Array.Empty<string>() });
             builder.Logging.ClearProviders();
-            builder.WebHost.UseUrls(baseUris.Select(u => u.GetLeftPart(UriPartial.Authority)).ToArray());
+            builder.WebHost.UseUrls(baseUris.Select(u => u.IsLoopback && u.Host == "localhost" ? u.Scheme + "://+:" + u.Port : u.GetLeftPart(UriPartial.Authority)).ToArray());
             builder.WebHost.ConfigureKestrel(options => options.AllowSynchronousIO = true);
             application = builder.Build();
             application.Run(Process);

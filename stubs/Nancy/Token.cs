@@ -1,6 +1,7 @@
 // Stand-in for Nancy.Authentication.Token (not served by any registry): a signed token carrying the
 // user name, the claims, the time it was issued and the client's User-Agent, read back from the
-// "Authorization: Token <token>" header while it has not expired.
+// "Authorization: Token <token>" header while it has not expired. The signing key is kept in the
+// program's keyChain folder, so tokens outlive a restart of the server.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,9 +33,9 @@ namespace Nancy.Authentication.Token
     public class Tokenizer : ITokenizer
     {
         /// <summary>
-        /// One signing key for the process, shared by every tokenizer.
+        /// One signing key, shared by every tokenizer, made on first use.
         /// </summary>
-        private static readonly byte[] key = RandomNumberGenerator.GetBytes(32);
+        private static readonly byte[] key = LoadKey(System.IO.Path.Combine(AppContext.BaseDirectory, "keyChain", "keys.bin"));
         private readonly TokenizerConfigurator configuration = new TokenizerConfigurator();
 
         public Tokenizer() : this(null)
@@ -44,6 +45,16 @@ namespace Nancy.Authentication.Token
         public Tokenizer(Action<TokenizerConfigurator> configuration)
         {
             configuration?.Invoke(this.configuration);
+        }
+
+        private static byte[] LoadKey(string file)
+        {
+            if (System.IO.File.Exists(file))
+                return System.IO.File.ReadAllBytes(file);
+            var newKey = RandomNumberGenerator.GetBytes(32);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            System.IO.File.WriteAllBytes(file, newKey);
+            return newKey;
         }
 
         public string Tokenize(IUserIdentity userIdentity, NancyContext context)
