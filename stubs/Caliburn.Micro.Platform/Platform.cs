@@ -152,6 +152,9 @@ namespace Caliburn.Micro
             {
                 if (child is FrameworkElement element && !string.IsNullOrEmpty(element.Name))
                     yield return element;
+                // A composed child view is bound to its own model.
+                if (View.GetModel(child) != null)
+                    continue;
                 foreach (var nested in NamedElements(child))
                     yield return nested;
             }
