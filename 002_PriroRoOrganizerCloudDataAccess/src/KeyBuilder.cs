@@ -13,12 +13,7 @@ namespace PriroRo.Organizer.CloudDataAccess
         /// <summary>
         /// The key holds every argument.
         /// </summary>
-        Default,
-
-        /// <summary>
-        /// The key holds only the group or method name.
-        /// </summary>
-        IgnoreParameters
+        Default
     }
 
     /// <summary>
@@ -37,9 +32,6 @@ namespace PriroRo.Organizer.CloudDataAccess
         public string BuildCacheKey(object instance, Arguments arguments)
         {
             var key = string.IsNullOrEmpty(GroupName) ? MethodName : GroupName;
-            if (Settings == CacheSettings.IgnoreParameters)
-                return key;
-
             var values = Enumerable.Range(0, arguments.Count).Select(i =>
             {
                 var argument = arguments[i];

@@ -181,8 +181,6 @@ namespace Nancy
 
         public object Value { get; private set; }
 
-        public bool HasValue { get { return Value != null; } }
-
         public object ConvertTo(Type type)
         {
             var target = Nullable.GetUnderlyingType(type) ?? type;
