@@ -158,6 +158,16 @@ namespace Search.Tests
         }
 
         [Fact]
+        public void SearchOnAStoreNeverIndexedFindsNothing()
+        {
+            foreach (var file in Directory.GetFiles(AdvanceSearch.IndexDirectory))
+                File.Delete(file);
+            var result = Search(c => c.SearchText = "zebra");
+            Assert.Empty(result.FilteredDocuments);
+            Assert.Equal(0, result.FilteredNumberOfDocuments);
+        }
+
+        [Fact]
         public void DeletedDocumentLeavesTheIndexAndClearEmptiesIt()
         {
             store.SetDeleted(store.Text, true);

@@ -408,6 +408,10 @@ namespace PriroRo.Organizer.Lucene
 
             lock (INDEX_LOCK)
             {
+                // A store that was never indexed has no segments yet: nothing matches.
+                if (!DirectoryReader.IndexExists(Directory))
+                    return result;
+
                 // A read-only reader is opened for each search, so it sees every commit made
                 // before this point.
                 var boboBrowser = new BoboBrowser(BoboIndexReader.GetInstance(DirectoryReader.Open(Directory), handlers));
