@@ -270,9 +270,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             {
                 ServerStatusText = "Starting Server";
 
-                result = await InstallLocalDB();
-                if(result)
-                    result = await InstallServer();
+                result = await InstallServer();
 
                 if(result)
                     result = await StartServer();

@@ -38,6 +38,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 		    set
 		    {
 			    _startingServer = value;
+			    NotifyOfPropertyChange(() => StartingServer);
 			    // CanStart is the negation of this flag, so every change must raise its
 			    // notification or the button keeps a stale state.
 			    NotifyOfPropertyChange(() => CanStart);

@@ -24,7 +24,13 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             _eventAggregator = IoC.Get<IEventAggregator>();
             _eventAggregator.Subscribe(this);
             _user = user;
+            IsExistingUser = true;
         }
+
+        /// <summary>
+        /// The user name is the key of the stored user: it is typed only for a new user.
+        /// </summary>
+        public bool IsExistingUser { get; private set; }
 
         public UserViewModel()
         {
