@@ -1,3 +1,4 @@
+using System.ServiceModel;
 using System;
 
 namespace PriroRo.Organizer.IDataAccess
@@ -19,14 +20,17 @@ namespace PriroRo.Organizer.IDataAccess
         Document_Add = 000008,
         Document_Edit = 000016,
         Document_Delete = 000032,
-        Document_Export = 000064        
+        Document_Export = 000064,
+        Administrator = Label_Add | Label_Edit | Label_Delete | Document_Add | Document_Edit | Document_Delete | Document_Export
     }
 
+    [ServiceContract(Namespace = "http://services.filing-suite.example/2011/01")]
     public interface IUsers
     {
         /// <summary>
         /// Nullable, so a failed sign-in can return null as distinct from Read.
         /// </summary>
+        [OperationContract(Name = "GetPermissions")]
         Permissions? GetPermissions(string userName, string password);
     }
 }

@@ -40,7 +40,7 @@ namespace PriroRo.Organizer.ServiceLibrary
                     Task.Factory.StartNew(() =>
                     {
                         priroRoService service = new priroRoService();
-                        int count = ((IDocuments)service).Count();
+                        int count = service.Count();
 
                         if (count != 0)
                         {
@@ -52,7 +52,7 @@ namespace PriroRo.Organizer.ServiceLibrary
                             {
                                 // Each range is fetched as a skip and take pair, start and length,
                                 // so a page holds at most 1000 documents.
-                                foreach (var doc in ((IDocuments)service).GetAll(range.Item1, range.Item2 - range.Item1))
+                                foreach (var doc in service.GetAll(range.Item1, range.Item2 - range.Item1))
                                 {
                                     // A document that fails to index is skipped so that one bad
                                     // record does not stop the rest of the rebuild.

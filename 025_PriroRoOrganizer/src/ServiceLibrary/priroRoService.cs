@@ -10,6 +10,7 @@ using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using System.Security.Cryptography;
 using LinqKit;
+using LinqKit.Core;
 
 namespace PriroRo.Organizer.ServiceLibrary
 {
@@ -38,7 +39,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 				Entities.Document document = context.Documents.AsDocumentAggregate().SingleOrDefault(d => d.ID == documentId);
 				if (document != null)
 				{					
-					Lucene.AdvanceSearch.AddUpdateFileToLuceneIndex(document);
+					Lucene.AdvanceSearch.AddUpdateFileToLuceneIndex(ConvertToIndexableDocument(document));
 
 					//This is a very cheesy way that lucene recommends to do the optimization roughly once a day. 
 					if (DateTime.Now.Ticks % 1000 == 0)
@@ -47,6 +48,34 @@ namespace PriroRo.Organizer.ServiceLibrary
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// The document with its labels and their groups, as the search index takes it.
+		/// </summary>
+		private static Lucene.Entities.Document ConvertToIndexableDocument(Entities.Document document)
+		{
+			var indexable = new Lucene.Entities.Document
+			{
+				ID = document.ID,
+				FileName = document.FileName,
+				Name = document.Name,
+				PriroRoID = document.PriroRoID,
+				Comments = document.Comments,
+				DateImported = document.DateImported,
+				DateLastUpdated = document.DateLastUpdated,
+				IsDeleted = document.IsDeleted
+			};
+			foreach (var label in document.Labels)
+			{
+				indexable.Labels.Add(new Lucene.Entities.Label
+				{
+					ID = label.ID,
+					Keyword = label.Keyword,
+					LabelGroup = new Lucene.Entities.LabelGroup { ID = label.LabelGroup.ID, Name = label.LabelGroup.Name }
+				});
+			}
+			return indexable;
 		}
 
 		public void RemoveSearchIndex(Guid documentId)
@@ -138,6 +167,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 			FileStream stream;
 			var localTempFile = Path.GetTempPath() + fileData.Filename + fileData.ClientId;
 			EnsurePathInside(Path.GetTempPath(), localTempFile);
+			Directory.CreateDirectory(Path.GetDirectoryName(localTempFile));
 			// fetch the existing file stream based on the operation context
 			lock (wcfFileStreams)
 			{
@@ -691,7 +721,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 				context.Connection.Open();
 				var sortedAndFilteredDocumentDtos = new SortAndFilterReturnValue();
 				
-				List<string> advancedSearchResults = new List<string>();
+				List<Guid> advancedSearchResults = new List<Guid>();
 				if (!string.IsNullOrWhiteSpace(searchText))
 				{
 					advancedSearchResults = Search(searchText);
@@ -831,7 +861,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 		}
 
 		private List<DocumentDto> GetFilteredDocumentIds(IQueryable<Entities.Document> documentsList, DateTime? fromDate, DateTime? throughDate, string dateFilter, bool showOnlyUntagged, 
-			HashSet<Guid> searchLabelIDs, HashSet<Guid> searchCategoryIDs, string searchText, List<string> advancedSearchResults, string documentFilter)
+			HashSet<Guid> searchLabelIDs, HashSet<Guid> searchCategoryIDs, string searchText, List<Guid> advancedSearchResults, string documentFilter)
 		{
 			IQueryable<Entities.Document> filteredDocumentsSet = documentsList;
 			filteredDocumentsSet = filteredDocumentsSet.Select(doc => doc);
@@ -839,7 +869,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 			if (fromDate != null)
 			{
 				var start = fromDate.Value.Date;
-				var finish = throughDate.Value.Date.AddDays(1);
+				var finish = throughDate.HasValue ? throughDate.Value.Date.AddDays(1) : System.Data.SqlTypes.SqlDateTime.MaxValue.Value;
 				if (dateFilter == "CREATED")
 				{										
 					filteredDocumentsSet = filteredDocumentsSet.Where(d => d.DateImported >= start && d.DateImported < finish);
@@ -880,7 +910,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 					if (advancedSearchResults.Count > 0)
 					{
 						var orPredicate = LinqKit.PredicateBuilder.False<Entities.Document>();                        
-						orPredicate = orPredicate.Or(d => advancedSearchResults.Contains(d.FileName));
+						orPredicate = orPredicate.Or(d => advancedSearchResults.Contains(d.ID));
 						predicate = predicate.Or(orPredicate);
 					}
 					filteredDocumentsSet = filteredDocumentsSet.AsExpandable().Where(predicate);
@@ -984,13 +1014,13 @@ namespace PriroRo.Organizer.ServiceLibrary
 			return 3;
 		}
 
-		private static List<string> Search(string searchCriteria)
+		private static List<Guid> Search(string searchCriteria)
 		{
-			var searchResults = new List<string>();
+			var searchResults = new List<Guid>();
 			try
 			{
-				//LUCENE SEARCH
-				searchResults = Lucene.AdvanceSearch.Search(searchCriteria);
+				//LUCENE SEARCH: every document whose text, name or labels match
+				searchResults = Lucene.AdvanceSearch.Search(new Lucene.SearchCriteria { SearchText = searchCriteria, SortOrder = "Ascending", PageNumber = 1, PageSize = int.MaxValue }).FilteredDocuments;
 			}
 			catch
 			{
@@ -1017,7 +1047,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 		/// This method fetches all the documents in the data store.
 		/// </summary>
 		/// <returns></returns>
-		List<Guid> IDocuments.GetAll(int skip, int take)
+		public List<Guid> GetAll(int skip, int take)
 		{
 			using (var context = new Entities.PriroRoDBEntities(ServiceSettings.EntityConnectionString))
 			{
