@@ -95,12 +95,19 @@ namespace DBCustomAction
             }
         }
 
+        /// <summary>
+        /// GO is a client-side batch separator the server does not accept, so the script is
+        /// split on lines beginning with it, in any case.
+        /// </summary>
+        public static string[] SplitBatches(string Sql)
+        {
+            Regex r = new Regex("^GO", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            return r.Split(Sql);
+        }
+
         private void ExecuteSql(string Sql)
         {
-            // GO is a client-side batch separator the server does not accept, so the script is
-            // split on lines beginning with it, in any case.
-            Regex r = new Regex("^GO", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-            string[] SqlLine = r.Split(Sql);
+            string[] SqlLine = SplitBatches(Sql);
 
             var cmd = masterConnection.CreateCommand();
             masterConnection.ConnectionString = MySettingsProperty.Settings.masterConnectionString;
