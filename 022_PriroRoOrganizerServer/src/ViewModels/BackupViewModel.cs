@@ -50,7 +50,7 @@ namespace PriroRo.Organizer.Server.ViewModels
                 // The stored password is encrypted with a key tied to this computer's
                 // identification number, so stored settings can only be read on the machine that
                 // saved them.
-                plainPassword = CipherUtility.Decrypt<AesManaged>(onlineBackupSettings.Password, "CIPHER_PASSWORD_PLACEHOLDER", ApplicationLicense.ComputerIdentificationNumber);
+                plainPassword = CipherUtility.Decrypt<AesManaged>(onlineBackupSettings.Password, "priroRoOrganizer", WindowsService.ApplicationLicense.ComputerIdentificationNumber);
             }
         }
 
@@ -173,7 +173,7 @@ namespace PriroRo.Organizer.Server.ViewModels
             string encryptedPassword = "";
             if (!string.IsNullOrWhiteSpace(plainPassword))
             {
-                encryptedPassword = CipherUtility.Encrypt<AesManaged>(plainPassword, "CIPHER_PASSWORD_PLACEHOLDER", ApplicationLicense.ComputerIdentificationNumber);
+                encryptedPassword = CipherUtility.Encrypt<AesManaged>(plainPassword, "priroRoOrganizer", WindowsService.ApplicationLicense.ComputerIdentificationNumber);
             }
 
             onlineBackupSettings.Password = encryptedPassword;

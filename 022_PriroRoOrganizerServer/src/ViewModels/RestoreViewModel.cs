@@ -181,7 +181,7 @@ namespace PriroRo.Organizer.Server.ViewModels
                 {
                     // The restore command is saved before the lock is taken, so the request is
                     // recorded even while another holder keeps the lock.
-                    BackupCommand command = new BackupCommand() { Command = Command.RestoreOnlineBackup };
+                    BackupCommand command = new BackupCommand() { Command = Command.RestoreStart };
                     command.Save();
 
                     // Polls every 100 ms with no timeout, so this worker blocks until

@@ -19,9 +19,8 @@ namespace priroRo.Organizer.Backup
     public class OnlineBackup
     {
         public static Logger logger = LogManager.GetLogger("OnlineBackup");
-        private const string BackupServiceUrl = "https://archive-service.example";
-        private const string AzureStorageConnectionString =
-            "BlobEndpoint=https://archivestore.example";
+        private static string BackupServiceUrl { get { return OnlineBackupSettings.Instance.BackupServiceUrl; } }
+        private static string AzureStorageConnectionString { get { return "BlobEndpoint=" + OnlineBackupSettings.Instance.BackupStorageUrl; } }
         private readonly HttpClient httpClient;
 
         private string cachedAccessToken;
@@ -108,7 +107,7 @@ namespace priroRo.Organizer.Backup
             return cachedAccessToken;
         }
 
-        private CloudBlobContainer OnlineBackupContainer
+        public CloudBlobContainer OnlineBackupContainer
         {
             get
             {
@@ -120,8 +119,7 @@ namespace priroRo.Organizer.Backup
                 CloudBlobContainer container =
                     new CloudBlobClient(account.BlobEndpoint, new StorageCredentials(accessToken))
                     {
-                        ParallelOperationThreadCount = 1,
-                        SingleBlobUploadThresholdInBytes = 1024 * 1024 * 4
+                        DefaultRequestOptions = new BlobRequestOptions { ParallelOperationThreadCount = 1, SingleBlobUploadThresholdInBytes = 1024 * 1024 * 4 }
                     }.GetContainerReference(containerName);
 
                 return container;
@@ -261,7 +259,7 @@ namespace priroRo.Organizer.Backup
 
                             logger.Info("Uploading file...");
 
-                            blob.UploadFile(filePath);
+                            blob.UploadFromFile(filePath);
 
                             logger.Info("File upload successful!");
 
@@ -274,7 +272,7 @@ namespace priroRo.Organizer.Backup
                                 thumbnailsAdaptor.GetDataByID(doc.ID);
                             CloudBlockBlob thumbnailBlob =
                                 OnlineBackupContainer.GetBlockBlobReference(blobUploadPath + ".thumb");
-                            thumbnailBlob.UploadByteArray(thumb[0].Thumbnail);
+                            thumbnailBlob.UploadFromByteArray(thumb[0].Thumbnail, 0, thumb[0].Thumbnail.Length);
                         }
                     }
                     else
@@ -316,7 +314,7 @@ namespace priroRo.Organizer.Backup
 
                             logger.Info("Uploading file...");
 
-                            blob.UploadFile(filePath);
+                            blob.UploadFromFile(filePath);
 
                             logger.Info("File upload successful!");
 
@@ -341,7 +339,7 @@ namespace priroRo.Organizer.Backup
                 string backupFileName = "priroRoOrganizerBackup_" + fileTime.ToString("MMddyyyy_HHmmss") + ".eob";
                 CloudBlockBlob backupBlob = OnlineBackupContainer.GetBlockBlobReference(backupFileName);
                 backupBlob.Metadata["BackupTime"] = fileTime.ToString(CultureInfo.InvariantCulture);
-                backupBlob.UploadFile(tempFileName);
+                backupBlob.UploadFromFile(tempFileName);
 
                 logger.Info("Backup file uploaded successfully.");
 
@@ -354,7 +352,7 @@ namespace priroRo.Organizer.Backup
             }
             catch (Exception e)
             {
-                logger.ErrorException("Backup Error: ", e);
+                logger.Error(e, "Backup Error: ");
 
                 var onlineBackupSettings = OnlineBackupSettings.Instance;
                 onlineBackupSettings.LastError = e.Message;

@@ -28,6 +28,13 @@ namespace priroRo.Organizer.Backup
 
         public string LastError { get; set; }
 
+        /// <summary>
+        /// Where the online archive service and its blob storage are; the vendor's addresses
+        /// unless set.
+        /// </summary>
+        public string BackupServiceUrl { get; set; } = "https://archive-service.example";
+        public string BackupStorageUrl { get; set; } = "https://archivestore.example";
+
         public static OnlineBackupSettings Instance
         {
             get

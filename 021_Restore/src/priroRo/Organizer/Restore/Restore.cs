@@ -88,6 +88,8 @@ namespace priroRo.Organizer.Restore
                 String connectionStringSetting = connectionElement.Value;
                 if (!String.IsNullOrWhiteSpace(connectionStringSetting))
                     connectionString = connectionStringSetting;
+                // The service that inserts and indexes the documents reads the same database.
+                ServiceSettings.DBConnectionString = connectionString;
             }
             catch (Exception e)
             {

@@ -96,6 +96,7 @@ namespace PriroRo.Organizer.Server.BackupService
                             break;
                         case Command.RestoreStart:
                             {
+                                restoreInProgress = true;
                                 if (backupTask != null && backupTask.IsAlive)
                                 {
                                     backupTask.Abort();

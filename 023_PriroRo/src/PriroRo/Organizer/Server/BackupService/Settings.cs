@@ -21,6 +21,7 @@ namespace PriroRo.Organizer.Server.BackupService
             {
                 // Exclusive share mode makes a second instance fail here while the first keeps the
                 // stream open; the stream is held for the process lifetime.
+                Directory.CreateDirectory(Path.GetDirectoryName(LOCK_FILE));
                 lockStream = new FileStream(LOCK_FILE, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
                 success = true;
             }

@@ -1,0 +1,10 @@
+namespace PriroRo.Organizer.Server
+{
+    public enum LicenseValidity
+    {
+        Valid,
+        Invalid,
+        Trial,
+        TrialAboutToExpire
+    }
+}
