@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Microsoft.Practices.Composite.Presentation.Commands;
 
 namespace PriroRo.Organizer.Server
 {
@@ -14,6 +13,14 @@ namespace PriroRo.Organizer.Server
         public MainView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hands the selected documents to the recycle bin, whose commands act on them.
+        /// </summary>
+        private void RecycleBinSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((ViewModels.RecycleBinViewModel)recycleBinListBox.DataContext).SelectionChangedCommand.Execute(recycleBinListBox.SelectedItems);
         }
     }
 }

@@ -49,15 +49,19 @@ namespace PriroRo.Organizer.Server
             }
         }
 
+        private AuditLogViewModel auditLogViewModel;
+        private BackupViewModel backupViewModel;
+        private RestoreViewModel restoreViewModel;
+        private RecycleBinViewModel recycleBinViewModel;
+
         /// <summary>
-        /// Each read returns a new view model, so bindings never share state with an earlier
-        /// instance.
+        /// Each child view model is made on first read and kept, so its timers run once.
         /// </summary>
         public AuditLogViewModel AuditLogViewModel
         {
             get
             {
-                return new AuditLogViewModel();
+                return auditLogViewModel ?? (auditLogViewModel = new AuditLogViewModel());
             }
         }
 
@@ -65,7 +69,7 @@ namespace PriroRo.Organizer.Server
         {
             get
             {
-                return new BackupViewModel();
+                return backupViewModel ?? (backupViewModel = new BackupViewModel());
             }
         }
 
@@ -73,7 +77,7 @@ namespace PriroRo.Organizer.Server
         {
             get
             {
-                return new RestoreViewModel();
+                return restoreViewModel ?? (restoreViewModel = new RestoreViewModel());
             }
         }
 
@@ -89,7 +93,7 @@ namespace PriroRo.Organizer.Server
         {
             get
             {
-                return new RecycleBinViewModel();
+                return recycleBinViewModel ?? (recycleBinViewModel = new RecycleBinViewModel());
             }
         }
 
@@ -258,7 +262,7 @@ namespace PriroRo.Organizer.Server
                 }
             }
 
-            this.serviceHost = new ServiceHost(typeof(priroRoService), new Uri("net.tcp://" + this.SelectedIPAddress + ":" + PortNumber + "/DocumentService"));
+            this.serviceHost = ApplicationHelper.CreateDocumentServiceHost(this.SelectedIPAddress, PortNumber);
             this.serviceHost.Faulted += new EventHandler(serviceHost_Faulted);
             this.serviceHost.Open();
 
@@ -524,7 +528,7 @@ namespace PriroRo.Organizer.Server
                 String operationText = "WDC Indexierung wird durchgeführt...";
                 Action progressDialogWorkAction = () =>
                 {
-                    IDocuments service = new priroRoService();
+                    priroRoService service = new priroRoService();
                     Int32 counter = 0;
                     Int32 documentCount = service.Count();
                     // Splits the range 0 to documentCount into chunks of 500 IDs. For example,
@@ -541,9 +545,9 @@ namespace PriroRo.Organizer.Server
                         {
                             try
                             {
-                                Document currentDocument = service.Get(documentID);
+                                Document currentDocument = ((IDocuments)service).Get(documentID);
                                 string fileText = AdvanceSearch.GetFileText(currentDocument.FileName);
-                                AdvanceSearch.AddUpdateFileToLuceneIndex(currentDocument, fileText);
+                                AdvanceSearch.AddUpdateFileToLuceneIndex(priroRoService.ConvertToIndexableDocument(currentDocument), fileText);
                                 Interlocked.Increment(ref counter);
                                 // Example: 250 of 1000 done reports 25 percent. With zero
                                 // documents there are no partitions, so this line never runs.

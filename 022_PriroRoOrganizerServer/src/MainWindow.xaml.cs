@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Runtime.CompilerServices;
 
 using PriroRo.Organizer.Server.Code;
-using PriroRo.Organizer.Server.ViewModel;
-using PriroRo.Organizer.Server.Code.UI;
 
 namespace PriroRo.Organizer.Server
 {

@@ -5,7 +5,7 @@ using System;
 using PriroRo.Organizer.Server.Code;
 using PriroRo.Organizer.Server.Commands;
 using System.Windows;
-using PriroRo.Organizer.Server.Registration;
+using PriroRo.Pdf.Converter.Registration;
 using System.ServiceModel;
 namespace PriroRo.Organizer.Server
 {

@@ -7,10 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Runtime.CompilerServices;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Composite.Regions;
-using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Composite.Presentation.Regions;
 using GalaSoft.MvvmLight.Command;
 using priroRo.Organizer.Backup;
 using PriroRo.Organizer.Server.BackupService;
@@ -63,6 +60,18 @@ namespace PriroRo.Organizer.Server.Code
                 // computer.
                 return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "priroRoOrganizer", "PriroRo.Organizer.Server");
             }
+        }
+
+        /// <summary>
+        /// The document service at net.tcp://{IP}:{Port}/DocumentService, with its one endpoint
+        /// (no configuration file names one).
+        /// </summary>
+        public static System.ServiceModel.ServiceHost CreateDocumentServiceHost(string ipAddress, string port)
+        {
+            var host = new System.ServiceModel.ServiceHost(typeof(PriroRo.Organizer.ServiceLibrary.priroRoService), new Uri("net.tcp://" + ipAddress + ":" + port + "/DocumentService"));
+            host.AddServiceEndpoint(typeof(PriroRo.Organizer.ServiceLibrary.IeDocService),
+                new System.ServiceModel.NetTcpBinding(System.ServiceModel.SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue }, "");
+            return host;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

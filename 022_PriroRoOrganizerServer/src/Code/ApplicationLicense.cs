@@ -39,6 +39,7 @@ namespace PriroRo.Organizer.Server.Code
                 else
                 {
                     // check for any license file placed from outside the application
+                    Directory.CreateDirectory(ApplicationHelper.DataPath);
                     string[] files = Directory.GetFiles(ApplicationHelper.DataPath + Path.DirectorySeparatorChar, "*.lic");
                     // Only the first match is imported. It is copied under the hardware-ID name,
                     // then renamed with a timestamp suffix so it is not picked up again.

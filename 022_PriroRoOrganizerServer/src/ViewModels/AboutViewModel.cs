@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using static PriroRo.Organizer.IDataAccess.Events;
 using PriroRo.Organizer.Server.Code;
 using PriroRo.Organizer.Server.Commands;
-using PriroRo.Organizer.Server.Registration;
+using PriroRo.Pdf.Converter.Registration;
 using PriroRo.Organizer.UserControls;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.VisualBasic.ApplicationServices;

@@ -8,7 +8,7 @@ namespace PriroRo.Organizer.Server.ViewModels
     /// <summary>
     /// Holds the backups offered for restore and the user's pick of one.
     /// </summary>
-    class AvailableBackupsViewModel : ViewModelBase
+    class AvailableBackupsViewModel : ViewModelBase, PriroRo.Organizer.Server.Code.IDialogWindow
     {
         private readonly List<AvailableBackup> availableBackups;
         private AvailableBackup selectedBackup;
@@ -46,7 +46,13 @@ namespace PriroRo.Organizer.Server.ViewModels
 
         private void OnRestore()
         {
+            DialogResultCommand.Execute(true);
         }
+
+        /// <summary>
+        /// Set by the dialog: closes it with the given result.
+        /// </summary>
+        public System.Windows.Input.ICommand DialogResultCommand { get; set; }
 
         /// <summary>
         /// Restore is enabled only while a backup is selected.

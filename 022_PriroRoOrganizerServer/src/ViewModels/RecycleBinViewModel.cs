@@ -113,14 +113,14 @@ namespace PriroRo.Organizer.Server.ViewModels
                     var _doc = dbo.Documents.Single(x => x.ID == doc.ID);                    
                     _doc.IsDeleted = false;
                     _doc.DateDeleted = null;
-
-                    // Add search index on restore
-                    var efDdocService = new Organizer.ServiceLibrary.priroRoService();
-                    // Runs inside the loop, before SaveChanges commits the restore flags.
-                    efDdocService.AddSearchIndex(doc.ID);
                 }                
                 dbo.SaveChanges();
             }
+
+            // Add search index on restore, once the restore flags are saved.
+            var efDdocService = new Organizer.ServiceLibrary.priroRoService();
+            foreach (var doc in _selectedDocuments)
+                efDdocService.AddSearchIndex(doc.ID);
 
             // Clearing the cache makes the next read of DeletedDocuments query the database again.
             deletedDocuments = null;
@@ -164,7 +164,7 @@ namespace PriroRo.Organizer.Server.ViewModels
 
         private void OnDelete()
         {
-            if (Microsoft.Windows.Controls.MessageBox.Show("คุณต้องการลบเอกสาร" + (_selectedDocuments.Count == 1 ? "นี้" : "ทั้ง " + _selectedDocuments.Count + " รายการ") + "ใช่หรือไม่?", _selectedDocuments.Count == 1 ? "ลบเอกสารนี้ถาวร" : "ลบเอกสารทั้งหมด ใน " + _selectedDocuments.Count + " รายการ", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
+            if (MessageBox.Show("คุณต้องการลบเอกสาร" + (_selectedDocuments.Count == 1 ? "นี้" : "ทั้ง " + _selectedDocuments.Count + " รายการ") + "ใช่หรือไม่?", _selectedDocuments.Count == 1 ? "ลบเอกสารนี้ถาวร" : "ลบเอกสารทั้งหมด ใน " + _selectedDocuments.Count + " รายการ", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
             {
                 foreach (var doc in _selectedDocuments)
                 {
@@ -229,7 +229,7 @@ namespace PriroRo.Organizer.Server.ViewModels
         /// </summary>
         private void OnEmpty()
         {            
-            if (Microsoft.Windows.Controls.MessageBox.Show("คุณต้องการลบเอกสาร" + (DeletedDocuments.Count == 1 ? "นี้" : "ทั้ง " + DeletedDocuments.Count + " รายการ") + "ใช่หรือไม่?", DeletedDocuments.Count == 1 ? "ลบเอกสารนี้ถาวร" : "ลบเอกสารทั้งหมด ใน " + DeletedDocuments.Count + " รายการ", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
+            if (MessageBox.Show("คุณต้องการลบเอกสาร" + (DeletedDocuments.Count == 1 ? "นี้" : "ทั้ง " + DeletedDocuments.Count + " รายการ") + "ใช่หรือไม่?", DeletedDocuments.Count == 1 ? "ลบเอกสารนี้ถาวร" : "ลบเอกสารทั้งหมด ใน " + DeletedDocuments.Count + " รายการ", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
             {
                 foreach (var doc in DeletedDocuments)
                 {

@@ -110,7 +110,7 @@ namespace PriroRo.Organizer.Server.ViewModels
                             {
                                 // Labels come from other contexts, so they are attached before
                                 // linking so that no duplicate tags are inserted.
-                                serverDBContainer.Attach(label.Label);
+                                serverDBContainer.Tags.Attach(label.Label);
 
                                 user.Tags.Add(label.Label);
                             }

@@ -4,7 +4,6 @@ namespace PriroRo.Organizer.Server.Views
     using System.Windows.Controls;
     using System.Windows.Ink;
     using System.Windows.Media.Animation;
-    using PriroRo.Organizer.Server.Helpers;
 
 
     public partial class CheckedLabelView : UserControl

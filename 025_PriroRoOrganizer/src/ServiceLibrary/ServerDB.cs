@@ -33,6 +33,11 @@ namespace PriroRo.Organizer.ServiceLibrary
             get { return _users ?? (_users = CreateObjectSet<User>("Users")); }
         }
 
+        public void AddToUsers(User user)
+        {
+            AddObject("Users", user);
+        }
+
         private ObjectSet<Tag> _tags;
         public ObjectSet<Tag> Tags
         {
@@ -106,6 +111,7 @@ namespace PriroRo.Organizer.ServiceLibrary
         }
 
         public Guid ID { get; set; }
+        public string Keyword { get; set; }
         public ICollection<User> Users { get; set; }
     }
 

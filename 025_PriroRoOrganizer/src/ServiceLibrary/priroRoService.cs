@@ -53,7 +53,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 		/// <summary>
 		/// The document with its labels and their groups, as the search index takes it.
 		/// </summary>
-		private static Lucene.Entities.Document ConvertToIndexableDocument(Entities.Document document)
+		public static Lucene.Entities.Document ConvertToIndexableDocument(Entities.Document document)
 		{
 			var indexable = new Lucene.Entities.Document
 			{
