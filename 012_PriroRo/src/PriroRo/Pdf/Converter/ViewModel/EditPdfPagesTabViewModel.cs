@@ -4,7 +4,7 @@ using GalaSoft.MvvmLight.Command;
 using GdPicture9;
 using Microsoft.Win32;
 using O2S.Components.PDF4NET;
-using O2S.Components.PDF4NET.PDFFile;
+using static O2S.Components.PDF4NET.PDFFile;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

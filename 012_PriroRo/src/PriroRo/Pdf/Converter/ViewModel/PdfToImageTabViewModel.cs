@@ -81,7 +81,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
             openFileDialog.Filter += ConverterVM.PDF_FILE_FILTER;
             openFileDialog.Filter = openFileDialog.Filter;
             openFileDialog.Multiselect = true;
-            openFileDialog.Title = Resources.PdfToImage_Tab_Add_Pdf_Open_File_Dialog_Title;
+            openFileDialog.Title = Properties.Resources.PdfToImage_Tab_Add_Pdf_Open_File_Dialog_Title;
             openFileDialog.CheckFileExists = true;
 
             try
@@ -102,7 +102,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
                 // the user. Any other exception is rethrown unchanged.
                 if (ex.Message.Contains(ConverterVM.FILE_DIALOG_ERROR_STRING))
                 {
-                    MessageBox.Show(Resources.OpenFileDialog_Error_Message, Resources.OpenFileDialog_Error_Message_Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(Properties.Resources.OpenFileDialog_Error_Message, Properties.Resources.OpenFileDialog_Error_Message_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
                 else
                 {
@@ -295,7 +295,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
         private void OnSelectCustomOutputFolder()
         {
             System.Windows.Forms.FolderBrowserDialog folderBrowser = new System.Windows.Forms.FolderBrowserDialog();
-            folderBrowser.Description = Resources.Select_Custom_Output_Path_Dialog_Title;
+            folderBrowser.Description = Properties.Resources.Select_Custom_Output_Path_Dialog_Title;
 
             if (folderBrowser.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -344,7 +344,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
             // comes only after the whole batch, and RunWorkerCompleted fires only after that.
             wait.Wait();
 
-            MessageBox.Show(Resources.PDF_Convert_Complete_Message_Box_Title, Resources.PDF_Convert_Complete_Message_Box, MessageBoxButton.OK, MessageBoxImage.Information);
+            MessageBox.Show(Properties.Resources.PDF_Convert_Complete_Message_Box_Title, Properties.Resources.PDF_Convert_Complete_Message_Box, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         private void _conversionBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)

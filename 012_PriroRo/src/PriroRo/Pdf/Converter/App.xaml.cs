@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PriroRo.Pdf.Converter
+{
+    public partial class App : Application
+    {
+    }
+}
