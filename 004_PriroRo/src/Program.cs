@@ -18,6 +18,8 @@ using PriroRo.Organizer.IDataAccess;
 using Microsoft.Practices.Composite.Presentation.Events;
 
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Client.Tests")]
+
 namespace PriroRo
 {
     class Program
@@ -32,6 +34,48 @@ namespace PriroRo
 
             //Run the main program
             singleApplication.Run(args);
+        }
+
+        /// <summary>
+        /// The data folder of the settings (the application data folder when none is set yet); a
+        /// missing one is created on the first run only. False when it is missing on a later run.
+        /// </summary>
+        internal static bool PrepareDataFolder(out string dataPath)
+        {
+            //data path
+            //check for data path setting, if not exist or empty, set data path to local appdata folder
+            dataPath = null;
+
+            // An empty or missing DataPath falls back to the roaming application data folder and
+            // is saved so later runs use the same folder.
+            if (Settings.Default.DataPath.IsNullOrEmpty())
+            {
+                dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "priroRo LLC", "priroRo Organizer Client");
+
+                Settings.Default.DataPath = dataPath;
+                Settings.Default.Save();
+            }
+            else
+            {
+                dataPath = Settings.Default.DataPath;
+            }
+
+            //validity check - if path doesn't exist - try to create it; if first run - create it, else show warning
+            if (!Directory.Exists(dataPath))
+            {
+                // A missing folder is only created on first run; on later runs a missing folder is
+                // treated as an error so the user is not silently switched to an empty store.
+                if (Settings.Default.FirstRun)
+                {
+                    Directory.CreateDirectory(dataPath); //Create missing data directory
+                }
+                else
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
     }
 
@@ -88,38 +132,11 @@ namespace PriroRo
             Settings.Default.Upgrade();
             Settings.Default.Save();
 
-            //data path
-            //check for data path setting, if not exist or empty, set data path to local appdata folder
-            string dataPath = null;
-
-            // An empty or missing DataPath falls back to the roaming application data folder and
-            // is saved so later runs use the same folder.
-            if (Settings.Default.DataPath.IsNullOrEmpty())
+            string dataPath;
+            if (!Program.PrepareDataFolder(out dataPath))
             {
-                dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "priroRo LLC", "priroRo Organizer Client");
-
-                Settings.Default.DataPath = dataPath;
-                Settings.Default.Save();
-            }
-            else
-            {
-                dataPath = Settings.Default.DataPath;
-            }
-
-            //validity check - if path doesn't exist - try to create it; if first run - create it, else show warning
-            if (!Directory.Exists(dataPath))
-            {
-                // A missing folder is only created on first run; on later runs a missing folder is
-                // treated as an error so the user is not silently switched to an empty store.
-                if (Settings.Default.FirstRun)
-                {
-                    Directory.CreateDirectory(dataPath); //Create missing data directory
-                }
-                else
-                {
-                    MessageBox.Show(string.Format(PriroRoOrganizerResources.DataDirectoryMissingErrorMessage, dataPath), PriroRoOrganizerResources.DataDirectoryMissingErrorTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
-                    return false;
-                }
+                MessageBox.Show(string.Format(PriroRoOrganizerResources.DataDirectoryMissingErrorMessage, dataPath), PriroRoOrganizerResources.DataDirectoryMissingErrorTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
             }
 
             // Initialize always returns true at present, so start-up is never cancelled here.

@@ -30,7 +30,7 @@ namespace GdPicture9
         private static readonly Dictionary<int, Bitmap> images = new Dictionary<int, Bitmap>();
         private static int lastId;
 
-        internal static int Add(Bitmap image)
+        public static int Add(Bitmap image)
         {
             lock (images)
             {
@@ -148,5 +148,23 @@ namespace GdPicture9
             document.Dispose();
             return GdPictureStatus.OK;
         }
+    }
+}
+
+namespace GdPicture10
+{
+    /// <summary>
+    /// The paper sizes a WIA scanner is asked for (GdPicture 10, the client's version).
+    /// </summary>
+    public enum WiaPageSize
+    {
+        WiaPageA4,
+        WiaPageUSletter,
+        WiaPageA5,
+        WiaPageA6,
+        WiaPageUSlegal,
+        WiaPageUSstatementR,
+        WiaPageUScardStock,
+        WiaPageAutoSize
     }
 }

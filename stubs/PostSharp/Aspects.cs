@@ -111,5 +111,10 @@ namespace PostSharp.Patterns.Diagnostics
     public class LogAttribute : PostSharp.Aspects.OnMethodBoundaryAspect
     {
         public int AttributePriority { get; set; }
+
+        /// <summary>
+        /// Takes the member out of a [Log] given to its class.
+        /// </summary>
+        public bool AttributeExclude { get; set; }
     }
 }

@@ -235,8 +235,8 @@ namespace PriroRo.Organizer.Code
         {
             try
             {
-                if ((DataAccess.Users.GetPermissions(DataAccess.UserName, DataAccess.Password) & Permissions.Documents_Add) ==
-                    Permissions.Documents_Add)
+                if ((DataAccess.Users.GetPermissions(DataAccess.UserName, DataAccess.Password) & Permissions.Document_Add) ==
+                    Permissions.Document_Add)
                 {
                     return true;
                 }
