@@ -108,7 +108,9 @@ namespace Client.Tests
                 {
                     Name = "Scans", FolderPath = watched, BackupFolderPath = backup, Labels = new List<Guid> { label.ID }
                 });
-                var printed = Path.Combine(Folder("printer"), "printed.bmp");
+                // Names of this run's own, as the server may hold documents of earlier runs.
+                var run = Guid.NewGuid().ToString("N").Substring(0, 8);
+                var printed = Path.Combine(Folder("printer"), run + "printed.bmp");
                 File.WriteAllBytes(printed, Bitmap());
 
                 var main = new MainViewModel();
@@ -116,7 +118,7 @@ namespace Client.Tests
                 Assert.False(File.Exists(printed));
 
                 // Files older than a minute are taken on the monitor's next round (every 10 s).
-                foreach (var name in new[] { "first.bmp", "second.bmp" })
+                foreach (var name in new[] { run + "first.bmp", run + "second.bmp" })
                 {
                     File.WriteAllBytes(Path.Combine(watched, name), Bitmap());
                     File.SetLastWriteTime(Path.Combine(watched, name), DateTime.Now.AddMinutes(-2));
@@ -124,9 +126,10 @@ namespace Client.Tests
                 Assert.True(WaitUntil(() => Directory.GetFiles(backup).Length == 2, 60));
                 Assert.Empty(Directory.GetFiles(watched));
 
-                var documents = DataAccess.Documents.SortAndFilter("", "NameAZ", new HashSet<Guid>(), new HashSet<Guid>(), false, "", 1, 10, "", null, null).FilteredDocuments;
-                Assert.Equal(new[] { "first", "printed", "second" }, documents.Select(d => d.Name).OrderBy(n => n));
-                Assert.Equal(new[] { "first", "second" }, documents.Where(d => DataAccess.Documents.Get(d.ID).Labels.Any(l => l.ID == label.ID)).Select(d => d.Name).OrderBy(n => n));
+                var documents = DataAccess.Documents.SortAndFilter("", "NameAZ", new HashSet<Guid>(), new HashSet<Guid>(), false, "", 1, 1000, "", null, null)
+                    .FilteredDocuments.Where(d => d.Name.StartsWith(run)).ToList();
+                Assert.Equal(new[] { "first", "printed", "second" }, documents.Select(d => d.Name.Substring(8)).OrderBy(n => n));
+                Assert.Equal(new[] { "first", "second" }, documents.Where(d => DataAccess.Documents.Get(d.ID).Labels.Any(l => l.ID == label.ID)).Select(d => d.Name.Substring(8)).OrderBy(n => n));
             }
             finally
             {
