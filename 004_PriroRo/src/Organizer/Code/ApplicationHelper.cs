@@ -75,9 +75,13 @@ namespace PriroRo.Organizer.Code
             return Utilities.FileIsPictureFormat(fileName);
         }
 
+        /// <summary>
+        /// The date the file was last written, which for a scan or a printed page is when it was
+        /// made.
+        /// </summary>
         public static DateTime GetDateToUseDuringImport(string fileName)
         {
-            return DateTime.Now;
+            return File.GetLastWriteTime(fileName);
         }
 
         public static string GetDocumentName(string fileName)
