@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using GalaSoft.MvvmLight;
 using GdPicture9;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -12,26 +11,10 @@ namespace PriroRo.Pdf.Converter.ViewModel
     /// A picture in the picture-to-PDF list, converted into a PDF of the same name with the picture
     /// as its page.
     /// </summary>
-    public class ImageFileToConvertViewModel : ViewModelBase
+    public class ImageFileToConvertViewModel : FileToConvertViewModel
     {
-        private FILE_STATES status = FILE_STATES.READY_TO_CONVERT;
-
-        public ImageFileToConvertViewModel(string filePath)
+        public ImageFileToConvertViewModel(string filePath) : base(filePath)
         {
-            FilePath = filePath;
-        }
-
-        public string FilePath { get; private set; }
-
-        public string FileName
-        {
-            get { return Path.GetFileName(FilePath); }
-        }
-
-        public FILE_STATES Status
-        {
-            get { return status; }
-            private set { status = value; RaisePropertyChanged("Status"); }
         }
 
         /// <summary>

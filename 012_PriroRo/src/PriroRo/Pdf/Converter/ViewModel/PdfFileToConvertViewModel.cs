@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using GalaSoft.MvvmLight;
 using GdPicture9;
 using PriroRo.Pdf.Converter.Code;
 
@@ -9,26 +8,10 @@ namespace PriroRo.Pdf.Converter.ViewModel
     /// <summary>
     /// A PDF in the PDF-to-picture list, converted into one picture per page.
     /// </summary>
-    public class PdfFileToConvertViewModel : ViewModelBase
+    public class PdfFileToConvertViewModel : FileToConvertViewModel
     {
-        private FILE_STATES status = FILE_STATES.READY_TO_CONVERT;
-
-        public PdfFileToConvertViewModel(string filePath)
+        public PdfFileToConvertViewModel(string filePath) : base(filePath)
         {
-            FilePath = filePath;
-        }
-
-        public string FilePath { get; private set; }
-
-        public string FileName
-        {
-            get { return Path.GetFileName(FilePath); }
-        }
-
-        public FILE_STATES Status
-        {
-            get { return status; }
-            private set { status = value; RaisePropertyChanged("Status"); }
         }
 
         /// <summary>
