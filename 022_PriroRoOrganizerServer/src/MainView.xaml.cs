@@ -20,6 +20,7 @@ namespace PriroRo.Organizer.Server
         /// </summary>
         private void RecycleBinSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            var recycleBinListBox = (ListBox)sender;
             ((ViewModels.RecycleBinViewModel)recycleBinListBox.DataContext).SelectionChangedCommand.Execute(recycleBinListBox.SelectedItems);
         }
     }

@@ -14,6 +14,7 @@ namespace EnterpriseService.Tests
     /// What of the admin program (022) runs without WPF: the service host it opens, the settings
     /// its main view model saves, and its licence check.
     /// </summary>
+    [Collection("backup settings")]
     public class AdminProgramTests
     {
         [Fact]
@@ -46,9 +47,9 @@ namespace EnterpriseService.Tests
             var viewModel = new MainViewModel();
             viewModel.PortNumber = "8123";
             viewModel.SelectedIPAddress = "127.0.0.1";
-            Settings.Default.Reload();
-            Assert.Equal("8123", Settings.Default.Port);
-            Assert.Equal("127.0.0.1", Settings.Default.IPAddress);
+            var reread = new Settings();
+            Assert.Equal("8123", reread.Port);
+            Assert.Equal("127.0.0.1", reread.IPAddress);
 
             Assert.Equal(LicenseValidity.Invalid, ApplicationLicense.IsValidLicenseAvailable());
             // Address, port and folder are set and the host is stopped: only the licence refuses.

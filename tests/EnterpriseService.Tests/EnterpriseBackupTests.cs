@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -12,13 +13,15 @@ using PriroRo.Organizer.Server.BackupService;
 using priroRo.Organizer.Backup;
 using priroRo.Organizer.Restore;
 using Xunit;
+using ServerSettings = PriroRo.Organizer.Server.Properties.Settings;
 
 namespace EnterpriseService.Tests
 {
     /// <summary>
     /// The enterprise backup: the backup service's command loop (run behind its licence check),
     /// its settings, and an online backup listed and downloaded through the archive replacement and
-    /// azurite. The settings and command files live where the programs keep them.
+    /// azurite, which reads the admin program's server settings. The settings and command files live
+    /// where the programs keep them.
     /// </summary>
     [Collection("backup settings")]
     public class EnterpriseBackupTests
@@ -165,6 +168,19 @@ namespace EnterpriseService.Tests
                     var name = read.Documents.Single().FileName;
                     Assert.Equal("scanned page", File.ReadAllText(Path.Combine(folder, "restore", "Documents", name)));
                     Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(Path.Combine(folder, "restore", "Documents", name + ".thumb")));
+
+                    // The server settings as the admin program keeps them (022): the online backup
+                    // finds the document folder and the database there and stops at the database.
+                    var progress = new System.Collections.Generic.List<string>();
+                    new PriroRo.Organizer.Server.MainViewModel().PortNumber = "8124";
+                    ServerSettings.Default.LocalPath = folder;
+                    ServerSettings.Default.ConnectionString = "Data Source=127.0.0.1,1;Initial Catalog=priroRoDB;User ID=sa;Password=none;Connect Timeout=2";
+                    ServerSettings.Default.Save();
+                    Assert.Throws<SqlException>(() => new OnlineBackup("me@example.com", "secret").Start((percent, text) => progress.Add(text)));
+                    Assert.Contains("Backing up priroRo Organizer Business Edition ...", progress);
+                    var reread = new ServerSettings();
+                    Assert.Equal(folder, reread.LocalPath);
+                    Assert.Equal("8124", reread.Port);
                 }
                 finally
                 {

@@ -4,8 +4,8 @@ using System.Windows.Input;
 namespace PriroRo.Organizer.Server.Commands
 {
     /// <summary>
-    /// A command that runs an action when its condition (if any) allows; the view model raises
-    /// CanExecuteChanged when the condition may have changed.
+    /// A command that runs an action when its condition (if any) allows; WPF asks the condition
+    /// again whenever it suggests a re-query, and when the view model raises CanExecuteChanged.
     /// </summary>
     public class DelegateCommand : ICommand
     {
@@ -22,7 +22,21 @@ namespace PriroRo.Organizer.Server.Commands
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler canExecuteChanged;
+
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                canExecuteChanged += value;
+                CommandManager.RequerySuggested += value;
+            }
+            remove
+            {
+                canExecuteChanged -= value;
+                CommandManager.RequerySuggested -= value;
+            }
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -36,7 +50,7 @@ namespace PriroRo.Organizer.Server.Commands
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

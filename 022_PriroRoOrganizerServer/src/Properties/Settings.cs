@@ -3,8 +3,10 @@ using System.Configuration;
 namespace PriroRo.Organizer.Server.Properties
 {
     /// <summary>
-    /// The server console's settings, kept per user.
+    /// The server console's settings, kept for every user in the server settings file that the
+    /// backup, restore and migration tools read.
     /// </summary>
+    [SettingsProvider(typeof(ServerSettingsProvider))]
     public sealed class Settings : ApplicationSettingsBase
     {
         private static readonly Settings defaultInstance = (Settings)Synchronized(new Settings());
