@@ -51,10 +51,23 @@ namespace PdfConverter.Tests
             return path;
         }
 
+        /// <summary>
+        /// The picture of a BMP written again in another format.
+        /// </summary>
+        private string Picture(string name, int width, int height, System.Drawing.Imaging.ImageFormat format)
+        {
+            var path = Path.Combine(folder, name);
+            using (var bitmap = new System.Drawing.Bitmap(Picture(name + ".bmp", width, height)))
+                bitmap.Save(path, format);
+            return path;
+        }
+
         [Fact]
         public void EachPictureBecomesAPdfPageOfItsSize()
         {
-            foreach (var picture in new[] { Picture("one.bmp", 72, 144), Picture("two.bmp", 144, 72) })
+            var gif = Picture("three.gif", 72, 144, System.Drawing.Imaging.ImageFormat.Gif);
+            var tiff = Picture("four.tif", 144, 72, System.Drawing.Imaging.ImageFormat.Tiff);
+            foreach (var picture in new[] { Picture("one.bmp", 72, 144), Picture("two.bmp", 144, 72), gif, tiff })
             {
                 var file = new ImageFileToConvertViewModel(picture);
                 file.startConversion(folder, false, "eng");
@@ -67,6 +80,14 @@ namespace PdfConverter.Tests
                 Assert.Equal(1, two.PageCount);
                 Assert.True(one.Pages[0].Height.Point > one.Pages[0].Width.Point);
                 Assert.True(two.Pages[0].Width.Point > two.Pages[0].Height.Point);
+            }
+            using (var three = PdfReader.Open(Path.Combine(folder, "three.pdf"), PdfDocumentOpenMode.Import))
+            using (var four = PdfReader.Open(Path.Combine(folder, "four.pdf"), PdfDocumentOpenMode.Import))
+            {
+                Assert.Equal(1, three.PageCount);
+                Assert.Equal(1, four.PageCount);
+                Assert.Equal(2.0, three.Pages[0].Height.Point / three.Pages[0].Width.Point, 2);
+                Assert.Equal(2.0, four.Pages[0].Width.Point / four.Pages[0].Height.Point, 2);
             }
         }
 

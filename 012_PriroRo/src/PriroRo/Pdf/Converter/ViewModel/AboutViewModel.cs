@@ -9,7 +9,7 @@ using System.Windows;
 using PriroRo.Pdf.Converter.Code;
 using PriroRo.Pdf.Converter.Registration;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace PriroRo.Pdf.Converter.ViewModel
 {

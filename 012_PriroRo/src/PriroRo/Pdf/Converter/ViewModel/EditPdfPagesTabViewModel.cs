@@ -1,6 +1,6 @@
 using PriroRo.Pdf.Converter.Code;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GdPicture9;
 using Microsoft.Win32;
 using O2S.Components.PDF4NET;

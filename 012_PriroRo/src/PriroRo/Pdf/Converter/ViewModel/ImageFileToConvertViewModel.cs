@@ -26,8 +26,13 @@ namespace PriroRo.Pdf.Converter.ViewModel
             Status = FILE_STATES.CONVERSION_IN_PROGRESS;
             try
             {
+                // PDFsharp reads only JPEG, PNG and BMP; System.Drawing reads every picture the list
+                // takes (GIF and TIFF too) and hands it on as PNG.
+                var picture = new MemoryStream();
+                using (var bitmap = new System.Drawing.Bitmap(FilePath))
+                    bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
                 using (var document = new PdfDocument())
-                using (var image = XImage.FromFile(FilePath))
+                using (var image = XImage.FromStream(picture))
                 {
                     var page = document.AddPage();
                     page.Width = XUnit.FromPoint(image.PointWidth);

@@ -7,7 +7,7 @@ using System.Windows;
 using PriroRo.Pdf.Converter.Code;
 using PriroRo.Pdf.Converter.Properties;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using Microsoft.Win32;
 using System.ComponentModel;
 using System.Collections.ObjectModel;

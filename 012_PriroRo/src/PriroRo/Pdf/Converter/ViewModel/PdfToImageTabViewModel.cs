@@ -10,7 +10,7 @@ using System.Collections;
 using System;
 using System.Threading.Tasks;
 using PriroRo.Pdf.Converter.Properties;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Win32;
 
@@ -344,7 +344,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
             // comes only after the whole batch, and RunWorkerCompleted fires only after that.
             wait.Wait();
 
-            MessageBox.Show(Properties.Resources.PDF_Convert_Complete_Message_Box_Title, Properties.Resources.PDF_Convert_Complete_Message_Box, MessageBoxButton.OK, MessageBoxImage.Information);
+            MessageBox.Show(Properties.Resources.PDF_Convert_Complete_Message_Box, Properties.Resources.PDF_Convert_Complete_Message_Box_Title, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         private void _conversionBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
