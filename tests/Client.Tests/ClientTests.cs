@@ -19,7 +19,8 @@ namespace Client.Tests
     /// <summary>
     /// The desktop client's start rule for its data folder, and its sign-in and imports against
     /// the on-premise server, run as its own process from the built 019 (port 5610 and the data
-    /// folder under /usr/share, as the README's start), with one user.
+    /// folder under /usr/share, as the README's start), with one user; a monitor with OCR rebuilds
+    /// a scan as a PDF of its pages.
     /// </summary>
     public class ClientTests
     {
@@ -108,6 +109,12 @@ namespace Client.Tests
                 {
                     Name = "Scans", FolderPath = watched, BackupFolderPath = backup, Labels = new List<Guid> { label.ID }
                 });
+                var ocrWatched = Folder("ocr");
+                var ocrBackup = Folder("ocr-backup");
+                FolderMonitorRepository.Instance.FolderMonitors.Add(new FolderMonitorEntity
+                {
+                    Name = "OCR", FolderPath = ocrWatched, BackupFolderPath = ocrBackup, PerformOcr = true
+                });
                 // Names of this run's own, as the server may hold documents of earlier runs.
                 var run = Guid.NewGuid().ToString("N").Substring(0, 8);
                 var printed = Path.Combine(Folder("printer"), run + "printed.bmp");
@@ -123,12 +130,19 @@ namespace Client.Tests
                     File.WriteAllBytes(Path.Combine(watched, name), Bitmap());
                     File.SetLastWriteTime(Path.Combine(watched, name), DateTime.Now.AddMinutes(-2));
                 }
-                Assert.True(WaitUntil(() => Directory.GetFiles(backup).Length == 2, 60));
+                File.WriteAllBytes(Path.Combine(ocrWatched, run + "scan.tif"), TwoPageTiff());
+                File.SetLastWriteTime(Path.Combine(ocrWatched, run + "scan.tif"), DateTime.Now.AddMinutes(-2));
+                Assert.True(WaitUntil(() => Directory.GetFiles(backup).Length == 2 && Directory.GetFiles(ocrBackup).Length == 1, 60));
                 Assert.Empty(Directory.GetFiles(watched));
+                Assert.Empty(Directory.GetFiles(ApplicationHelper.FolderMonitorErrorPath));
 
                 var documents = DataAccess.Documents.SortAndFilter("", "NameAZ", new HashSet<Guid>(), new HashSet<Guid>(), false, "", 1, 1000, "", null, null)
                     .FilteredDocuments.Where(d => d.Name.StartsWith(run)).ToList();
-                Assert.Equal(new[] { "first", "printed", "second" }, documents.Select(d => d.Name.Substring(8)).OrderBy(n => n));
+                Assert.Equal(new[] { "first", "printed", "scan", "second" }, documents.Select(d => d.Name.Substring(8)).OrderBy(n => n));
+                // The monitor with OCR rebuilt the scan as one PDF of its two pages.
+                var scan = documents.Single(d => d.Name == run + "scan");
+                using (var pdf = PdfSharp.Pdf.IO.PdfReader.Open(Path.Combine(ApplicationHelper.DocumentStorePath, scan.FileName), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+                    Assert.Equal(2, pdf.PageCount);
                 Assert.Equal(new[] { "first", "second" }, documents.Where(d => DataAccess.Documents.Get(d.ID).Labels.Any(l => l.ID == label.ID)).Select(d => d.Name.Substring(8)).OrderBy(n => n));
             }
             finally
@@ -137,6 +151,36 @@ namespace Client.Tests
                 if (created)
                     Directory.Delete(ServerData, true);
             }
+        }
+
+        /// <summary>
+        /// A TIFF of two 2 by 2 grey pages (8 bits a pixel, uncompressed), written here since
+        /// Mono's System.Drawing cannot write a multi-page TIFF.
+        /// </summary>
+        private static byte[] TwoPageTiff()
+        {
+            var tiff = new MemoryStream();
+            var writer = new BinaryWriter(tiff);
+            writer.Write(new byte[] { (byte)'I', (byte)'I', 42, 0 });
+            writer.Write(8);
+            for (int page = 0; page < 2; page++)
+            {
+                int pixels = (int)tiff.Position + 2 + 9 * 12 + 4;
+                writer.Write((short)9);
+                // Width, height, bits a sample, no compression, black is zero, strip offset, samples
+                // a pixel, rows a strip, strip bytes: each a SHORT (3) or LONG (4) entry of one value.
+                foreach (var entry in new[] { new[] { 256, 3, 2 }, new[] { 257, 3, 2 }, new[] { 258, 3, 8 }, new[] { 259, 3, 1 },
+                    new[] { 262, 3, 1 }, new[] { 273, 4, pixels }, new[] { 277, 3, 1 }, new[] { 278, 3, 2 }, new[] { 279, 4, 4 } })
+                {
+                    writer.Write((short)entry[0]);
+                    writer.Write((short)entry[1]);
+                    writer.Write(1);
+                    writer.Write(entry[2]);
+                }
+                writer.Write(page == 0 ? pixels + 4 : 0);
+                writer.Write(new byte[] { 0x80, 0x80, 0x80, 0x80 });
+            }
+            return tiff.ToArray();
         }
 
         /// <summary>

@@ -101,18 +101,27 @@ namespace PriroRo.Organizer.Code
         }
 
         /// <summary>
-        /// The pages of a picture or PDF as picture files (a PDF's pages rendered at 300 dpi), for
-        /// a new PDF that is recognised page by page. Deskewing needs the imaging SDK, which is not
-        /// here, so pages are kept as they are.
+        /// The pages of a picture or PDF as PNG files (each page of a multi-page TIFF; a PDF's pages
+        /// rendered at 300 dpi), for a new PDF that is recognised page by page. Deskewing needs the
+        /// imaging SDK, which is not here, so pages are kept as they are.
         /// </summary>
         public static List<string> ExtractPages(string fileName, bool autoDeskew)
         {
             var pages = new List<string>();
             if (FileIsPictureFormat(fileName))
             {
-                var copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(fileName));
-                File.Copy(fileName, copy);
-                pages.Add(copy);
+                using (var picture = Image.FromFile(fileName))
+                {
+                    int count = Array.IndexOf(picture.FrameDimensionsList, FrameDimension.Page.Guid) < 0 ? 1 : picture.GetFrameCount(FrameDimension.Page);
+                    for (int page = 0; page < count; page++)
+                    {
+                        if (page > 0)
+                            picture.SelectActiveFrame(FrameDimension.Page, page);
+                        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+                        picture.Save(path, ImageFormat.Png);
+                        pages.Add(path);
+                    }
+                }
                 return pages;
             }
             var pdf = new GdPicturePDF();

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 
 namespace PriroRo.Organizer.Views
@@ -7,6 +8,9 @@ namespace PriroRo.Organizer.Views
         public SplashView()
         {
             InitializeComponent();
+            // The start shows the main window right after this one; the splash closes once the
+            // main window is drawn, so that closing the main window ends the program.
+            Loaded += (sender, e) => Application.Current.Windows.OfType<MainView>().First().ContentRendered += (main, rendered) => Close();
         }
     }
 }
