@@ -18,7 +18,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
         {
             get
             {
-                // Standalone mode always signs in with fixed credentials whatever was set.
+                // Single-computer mode always signs in with fixed credentials whatever was set.
                 if (Configuration.InstallationMode == priroRo.Organizer.OP.Common.InstallationMode.SingleComputer)
                     return "DEFAULT";
                 return userName;
@@ -149,7 +149,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
         static string AccessToken = string.Empty;
 
         /// <summary>
-        /// True in every mode except Standalone.
+        /// True in every mode except SingleComputer.
         /// </summary>
         public static bool UserCredentialsRequiredToLogin => Configuration.InstallationMode == priroRo.Organizer.OP.Common.InstallationMode.SingleComputer == false;
 

@@ -26,8 +26,8 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
     }
 
     /// <summary>
-    /// Permissions are cached under one fixed key, so the arguments passed on later calls are
-    /// ignored.
+    /// Permissions are cached per user name and password, so a later sign-in of another user, or
+    /// with another password, asks the server again.
     /// </summary>
     public class UsersWithCache : Users
     {
@@ -35,7 +35,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
 
         public override Permissions? GetPermissions(string userName, string password)
         {
-            return cache.GetOrAdd("IUser-GetPermissions", () => base.GetPermissions(userName, password));
+            return cache.GetOrAdd($"IUser-GetPermissions-{userName}-{password}", () => base.GetPermissions(userName, password));
         }
     }
 }

@@ -92,10 +92,11 @@ namespace priroRo.Organizer.OP.Server
             logger.Info("AfterStart Called.");
 
             logger.Info("Applying Latest Database Migrations");
-            // Only SqlException is retried: 6 retries 5 seconds apart, so up to 7 attempts and
-            // about 30 seconds of waiting. Any other exception goes straight to the caller.
+            // Only SqliteException (a busy or locked database) is retried: 6 retries 5 seconds
+            // apart, so up to 7 attempts and about 30 seconds of waiting. Any other exception goes
+            // straight to the caller.
             Policy
-              .Handle<System.Data.SqlClient.SqlException>()
+              .Handle<Microsoft.Data.Sqlite.SqliteException>()
               .WaitAndRetry(
                  retryCount: 6,
                  sleepDurationProvider: retryAttempt => 5.Seconds()

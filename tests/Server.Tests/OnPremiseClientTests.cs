@@ -32,7 +32,8 @@ namespace Server.Tests
         public void SignInGivesTheUsersPermissionsAndAWrongPasswordNoToken()
         {
             Assert.True(ServiceReference.VerifyConnectionToServer());
-            Assert.Equal((Permissions)255, new Users().GetPermissions("DEFAULT", "DEFAULT"));
+            var cached = new UsersWithCache();
+            Assert.Equal((Permissions)255, cached.GetPermissions("DEFAULT", "DEFAULT"));
 
             configuration.InstallationMode = InstallationMode.MultiComputerClientServer;
             using (var db = new priroRo.Organizer.OP.SQLiteDAL.priroRoOrganizerContext())
@@ -45,7 +46,7 @@ namespace Server.Tests
             Assert.False(ServiceReference.Login());
             ServiceReference.Password = "reader-pw";
             Assert.True(ServiceReference.Login());
-            Assert.Equal(Permissions.Document_Export, new Users().GetPermissions("reader", "reader-pw"));
+            Assert.Equal(Permissions.Document_Export, cached.GetPermissions("reader", "reader-pw"));
 
             using (var db = new priroRo.Organizer.OP.SQLiteDAL.priroRoOrganizerContext())
             {

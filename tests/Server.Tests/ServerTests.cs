@@ -178,6 +178,10 @@ namespace Server.Tests
             Assert.Equal(HttpStatusCode.OK, client.Post($"/api/v1/documentversions/makecurrent/{id}/1").StatusCode);
             Assert.Equal("the first text of the file", File.ReadAllText(Path.Combine(configuration.DocumentDirectoryPath, fileName)));
             Assert.Equal(3, ApiClient.Json(client.Get("/api/v1/documentversions/" + id)).Count());
+
+            Assert.Equal(HttpStatusCode.OK, client.Post($"/api/v1/documentversions/makecurrent/{id}/3").StatusCode);
+            Assert.Equal("the first text of the file", File.ReadAllText(Path.Combine(configuration.DocumentDirectoryPath, fileName)));
+            Assert.Equal(4, ApiClient.Json(client.Get("/api/v1/documentversions/" + id)).Count());
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace priroRo.Organizer.OP.DAL.Migrations
                         FileName = c.String(nullable: false, maxLength: 50),
                         DateImported = c.DateTime(nullable: false),
                         Data = c.Binary(nullable: false, storeType: "image"),
-                        Name = c.String(storeType: "ntext"),
+                        Name = c.String(maxLength: 100),
                         PriroRoID = c.String(maxLength: 100),
                         DateLastUpdated = c.DateTime(nullable: false),
                         Locked = c.String(nullable: false, maxLength: 12, fixedLength: true),
@@ -174,7 +174,7 @@ namespace priroRo.Organizer.OP.DAL.Migrations
                 Keyword = "Receipt",
                 LabelGroupID = documentTypeLabelGroup.ID,
                 AutoApply = true,
-                AutoApplyWords = "recepit"
+                AutoApplyWords = "receipt"
             };
             AddLabel(label);
 

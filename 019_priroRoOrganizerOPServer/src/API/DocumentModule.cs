@@ -298,8 +298,8 @@ namespace priroRo.Organizer.OP.Server.API
 
                 Dictionary<string, LabelDto>.ValueCollection labels = weightedLabels.Values;
 
-                int maxCount = labels.Select(g => g.Count).Max();
-                int minCount = labels.Select(g => g.Count).Min();
+                int maxCount = labels.Select(g => g.Count).DefaultIfEmpty().Max();
+                int minCount = labels.Select(g => g.Count).DefaultIfEmpty().Min();
 
                 // Counts are scaled linearly between the smallest and largest count. For example,
                 // with min 2 and max 10, a count of 6 is 50% and gets weight 3. When all counts

@@ -48,7 +48,8 @@ namespace priroRo.Organizer.OP.Server.API
             // The current file is moved away first because File.Copy without overwrite fails when
             // the destination already exists.
             File.Move(latestFilePath, latestVersionArchivedFilePath);
-            string restoredFilePath = Path.Combine(this.RepositoryDirectory, selected.FileName);
+            // The latest version itself is copied back from the name it was just moved to.
+            string restoredFilePath = Path.Combine(this.RepositoryDirectory, version == latest.Version ? latestVersionArchivedFileName : selected.FileName);
             File.Copy(restoredFilePath, latestFilePath);
 
             latest.FileName = latestVersionArchivedFileName;

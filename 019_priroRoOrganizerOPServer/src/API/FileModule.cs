@@ -91,7 +91,7 @@ namespace priroRo.Organizer.OP.Server.API {
             FileData fileData = this.BindAndValidate<FileData>();
             if (!ModelValidationResult.IsValid) { return HttpStatusCode.BadRequest; }
 
-            if(!CheckPath(fileData.Filename)) return HttpStatusCode.BadRequest;
+            if(!CheckPath(fileData.Filename) || !CheckPath(fileData.Filename + fileData.ClientId)) return HttpStatusCode.BadRequest;
 
 			string directory = Path.GetDirectoryName(Path.Combine(RepositoryDirectory, fileData.Filename));
 			if(!Directory.Exists(directory)) Directory.CreateDirectory(directory);
@@ -129,7 +129,10 @@ namespace priroRo.Organizer.OP.Server.API {
 				fileStream.Close();
 			}
 
-			if(GetChecksum(tempFileName) != fileUploadDone.Checksum) return HttpStatusCode.ExpectationFailed;
+			if(GetChecksum(tempFileName) != fileUploadDone.Checksum) {
+				File.Delete(tempFileName);
+				return HttpStatusCode.ExpectationFailed;
+			}
 
 			string destFileName = Path.Combine(RepositoryDirectory, fileUploadDone.Filename);
 			if (Settings.VersioningEnabled) {

@@ -224,6 +224,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 
 			if (fileChecksum != fileUploadDone.Checksum)
 			{
+				File.Delete(localTempFile);
 				throw new FaultException("Invalid File Checksum.");
 			}
 			var localPath = Path.Combine(_RepositoryDirectory, fileUploadDone.Filename);
@@ -1131,7 +1132,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 			using (var context = new ServerDBContainer(ServiceSettings.EntityConnectionStringEx))
 			{
 				var user = context.Users.SingleOrDefault(u => u.Username == userName);
-				if (user != null && user.Password.Equals(password, StringComparison.CurrentCulture))
+				if (user != null && user.Password.Equals(password, StringComparison.Ordinal))
 				{
 					if (user.IsAdministrator == true)
 					{
