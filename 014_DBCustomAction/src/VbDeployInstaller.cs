@@ -65,7 +65,7 @@ namespace DBCustomAction
                 // The resource name must be the assembly name plus "." plus the file name, or the
                 // stream is null and the reader throws.
                 var myStream = myAssembly.GetManifestResourceStream(myname + "." + Name);
-                var mystreamReader = new StreamReader(myStream);
+                using var mystreamReader = new StreamReader(myStream);
 
                 filecontents = mystreamReader.ReadToEnd();
             }

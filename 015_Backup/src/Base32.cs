@@ -47,6 +47,8 @@ public sealed class Base32
         // all UPPERCASE chars
         str = str.ToUpper();
 
+        if (str.Length < 2)
+            return bytes;
         if (str.Length < 3)
         {
             bytes[0] = (byte)(ValidChars.IndexOf(str[0]) | ValidChars.IndexOf(str[1]) << 5);

@@ -74,6 +74,9 @@ public sealed class Base32
         str = str.ToUpper();
 
         // Short circuit single character hashes. They end up prepending zeros, resulting in garbage.
+        // An empty or one-character string holds no whole byte.
+        if (str.Length < 2)
+            return bytes;
         if (str.Length < 3)
         {
             bytes[0] = (byte) (ValidChars.IndexOf(str[0]) | (ValidChars.IndexOf(str[1]) << 5));

@@ -262,9 +262,25 @@ namespace PriroRo.Organizer.Server
                 }
             }
 
-            this.serviceHost = ApplicationHelper.CreateDocumentServiceHost(this.SelectedIPAddress, PortNumber);
+            try
+            {
+                this.serviceHost = ApplicationHelper.CreateDocumentServiceHost(this.SelectedIPAddress, PortNumber);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Der Server konnte nicht gestartet werden, da die IP-Adresse oder Portnummer ungültig ist.\n" + ex.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             this.serviceHost.Faulted += new EventHandler(serviceHost_Faulted);
-            this.serviceHost.Open();
+            try
+            {
+                this.serviceHost.Open();
+            }
+            catch (Exception)
+            {
+                // A host that fails to open is faulted first, and serviceHost_Faulted has told the
+                // user and aborted it.
+            }
 
             // Refreshes the stopped state in the view; the command availability depends on it.
             OnPropertyChanged("IsServerStopped");
@@ -308,7 +324,7 @@ namespace PriroRo.Organizer.Server
         {
             try
             {
-                ServiceController sc = new ServiceController("PRIROROServer");
+                using ServiceController sc = new ServiceController("PRIROROServer");
                 if (sc.Status.Equals(ServiceControllerStatus.Running))
                 {
                     MessageBox.Show("Der Windowsdienst \"PRIROROServer\" ist auf diesem PC gestartet!\nDer Server kann hier nicht gestartet werden!\nBitte beenden Sie den Dienst, bevor Sie mit dem Server arbeiten möchten.\nSiehe Programmhandbuch auf die Seite 7ff.",
@@ -531,6 +547,8 @@ namespace PriroRo.Organizer.Server
                     priroRoService service = new priroRoService();
                     Int32 counter = 0;
                     Int32 documentCount = service.Count();
+                    if (documentCount == 0)
+                        return;
                     // Splits the range 0 to documentCount into chunks of 500 IDs. For example,
                     // 1200 documents give the ranges 0-500, 500-1000 and 1000-1200, each fetched
                     // with an offset and count.

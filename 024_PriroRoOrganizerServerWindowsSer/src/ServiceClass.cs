@@ -50,8 +50,9 @@ namespace PriroRo.Organizer.Server.WindowsService
             // failure, so only that failure is logged.
             if (!ValidateSettingsFile() || !CheckDatabase() || !CheckDocumentStore())
             {
-                StopService();
-                return;
+                // A service that is still starting cannot be stopped through the service control
+                // manager; failing the start ends it, and the reason is in the log.
+                throw new InvalidOperationException("The service could not start; see the log.");
             }
 
             // ServiceSettings must be populated before any ServerDBContainer or priroRoService
@@ -67,8 +68,7 @@ namespace PriroRo.Organizer.Server.WindowsService
                 if (Context.Users.Count() == 0)
                 {
                     _log.Error(StringResources.StringLookup.GetString(354));
-                    StopService();
-                    return;
+                    throw new InvalidOperationException("The service could not start; see the log.");
                 }
             }
 
@@ -114,7 +114,7 @@ namespace PriroRo.Organizer.Server.WindowsService
                                 BackupService.Settings.CloseStream();
                                 _log.Info(StringResources.StringLookup.GetString(2754));
                                 
-                                Process newProcess = new Process();
+                                using Process newProcess = new Process();
                                 
                                 try
                                 {
@@ -207,7 +207,7 @@ namespace PriroRo.Organizer.Server.WindowsService
         /// </summary>
         private void StopService()
         {
-            System.ServiceProcess.ServiceController ctl = new ServiceController(StringResources.StringLookup.GetString(20));
+            using System.ServiceProcess.ServiceController ctl = new ServiceController(StringResources.StringLookup.GetString(20));
 
             try
             {

@@ -92,6 +92,7 @@ namespace EnterpriseService.Tests
             var content = new byte[] { 1, 2, 3 };
             Assert.Throws<FaultException>(() => Upload("notes.txt", content, Checksum(new byte[] { 1, 2 })));
             Assert.False(service.FileExists("notes.txt"));
+            Assert.Empty(Base32.FromBase32String(Base32.ToBase32String(new byte[0])));
         }
 
         [Fact]

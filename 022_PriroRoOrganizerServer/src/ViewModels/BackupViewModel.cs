@@ -80,7 +80,7 @@ namespace PriroRo.Organizer.Server.ViewModels
 
                             _log.Info("Starting BackupService.exe process...");
 
-                            Process proc = new Process();
+                            using Process proc = new Process();
                             try
                             {
                                 proc.StartInfo.UseShellExecute = false;
@@ -122,8 +122,9 @@ namespace PriroRo.Organizer.Server.ViewModels
             OnPropertyChanged("OnlineBackupLastError");
             System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    performOnlineBackupCommand.RaiseCanExecuteChanged();
-                    stopOnlineBackupCommand.RaiseCanExecuteChanged();
+                    // A command the view has not read yet has nobody to tell.
+                    performOnlineBackupCommand?.RaiseCanExecuteChanged();
+                    stopOnlineBackupCommand?.RaiseCanExecuteChanged();
                 }));
         }
         #endregion

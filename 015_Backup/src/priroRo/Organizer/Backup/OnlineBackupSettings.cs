@@ -39,17 +39,15 @@ namespace priroRo.Organizer.Backup
         {
             get
             {
-                if (File.Exists(SettingsFilePath) && File.GetLastWriteTime(SettingsFilePath) != settingsFileLastModified)
-                    settings = null;
-
-                if (settings == null)
+                // Stale settings are replaced under the lock, never cleared, so no reader gets null.
+                if (settings == null || File.Exists(SettingsFilePath) && File.GetLastWriteTime(SettingsFilePath) != settingsFileLastModified)
                 {
                     lock (thisLock)
                     {
                         if (File.Exists(SettingsFilePath) && File.ReadAllLines(SettingsFilePath).Count() > 0)
                         {
                             var serializer = new XmlSerializer(typeof(OnlineBackupSettings));
-                            var objectReader = new FileStream(SettingsFilePath, FileMode.Open);
+                            using var objectReader = new FileStream(SettingsFilePath, FileMode.Open);
 
                             settings = (OnlineBackupSettings)serializer.Deserialize(objectReader);
                             objectReader.Close();
@@ -58,6 +56,7 @@ namespace priroRo.Organizer.Backup
                         else
                         {
                             settings = new OnlineBackupSettings();
+                            settingsFileLastModified = File.GetLastWriteTime(SettingsFilePath);
                         }
                     }
                 }

@@ -268,7 +268,7 @@ namespace priroRo.Organizer.Restore
                 // embedded in the project.
                 Stream stream = assembly.GetManifestResourceStream("priroRo.Organizer.Restore." + Name);
 
-                StreamReader reader = new StreamReader(stream);
+                using StreamReader reader = new StreamReader(stream);
                 return reader.ReadToEnd();
 
             }

@@ -26,7 +26,7 @@ namespace PriroRo.Organizer.Server.BackupService
                 try
                 {
                     XmlSerializer s = new XmlSerializer(typeof(BackupCommand));
-                    FileStream f = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
+                    using FileStream f = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
                     BackupCommand command = (BackupCommand)s.Deserialize(f);
                     f.Close();
                     // If the delete fails the command is still returned, but the same file is read

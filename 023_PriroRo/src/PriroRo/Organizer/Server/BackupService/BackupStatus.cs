@@ -30,10 +30,8 @@ namespace PriroRo.Organizer.Server.BackupService
                 try
                 {
                     XmlSerializer s = new XmlSerializer(typeof(BackupStatus));
-                    FileStream f = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
+                    using FileStream f = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
                     BackupStatus status = (BackupStatus)s.Deserialize(f);
-                    // The stream is closed only on success; if deserialising throws, the handle
-                    // stays open until collected.
                     f.Close();
 
                     return status;

@@ -162,11 +162,12 @@ namespace PriroRo.Organizer.Server.BackupService
                     if (!string.IsNullOrWhiteSpace(Password)
                         && !string.IsNullOrWhiteSpace(Email)
                         && onlineBackupSettings.BackupFrequency != 0
-                        && DateTime.Now > onlineBackupSettings.LastSuccessfulRun.AddHours(onlineBackupSettings.BackupFrequency))
+                        && DateTime.Now > onlineBackupSettings.LastSuccessfulRun.AddHours(onlineBackupSettings.BackupFrequency)
+                        && (backupTask == null || !backupTask.IsAlive))
                     {
                         Thread oThd = StartBackup();
                         // Joining keeps the scheduler from starting overlapping backups; a manual
-                        // start can still run alongside it.
+                        // start still running is waited for by the next minute's check.
                         oThd.Join(); // wait for backup operation to complete
                     }
                 }
