@@ -57,6 +57,7 @@ namespace PriroRo.Organizer.EnterpriseDataAccess
 
 
             // Replaces any earlier client and its cookies, so a new login is needed afterwards.
+            client?.Dispose();
             client = new HttpClient(handler);
 
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -128,7 +129,8 @@ namespace PriroRo.Organizer.EnterpriseDataAccess
             if ((heartBeatThread == null) || (!heartBeatThread.IsAlive))
             {
                 stopHeartBeat.Reset();
-                heartBeatThread = new Thread(HeartBeat);
+                // A background thread, so it never keeps the process alive once the program ends.
+                heartBeatThread = new Thread(HeartBeat) { IsBackground = true };
                 heartBeatThread.Start();
             }
 

@@ -130,6 +130,9 @@ namespace DataAccess.Tests
             Enterprise.ServiceReference.UserName = "enterprise";
             Enterprise.ServiceReference.Password = "enterprise-pw";
             Assert.True(Enterprise.ServiceReference.Login(out _));
+            // The heartbeat must not keep the program alive after its window closes.
+            var heartBeat = (Thread)typeof(Enterprise.ServiceReference).GetField("heartBeatThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.True(heartBeat.IsBackground);
             Assert.True(Enterprise.ServiceReference.CheckVersion());
             Enterprise.ServiceReference.LogOff();
             Assert.Equal(HttpStatusCode.Unauthorized, Enterprise.ServiceReference.Client.GetAsync("account/heartbeat").Result.StatusCode);

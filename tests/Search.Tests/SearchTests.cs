@@ -180,5 +180,16 @@ namespace Search.Tests
             Assert.True(AdvanceSearch.ClearLuceneIndex());
             Assert.Equal(0, Search(c => { }).FilteredNumberOfDocuments);
         }
+
+        [Fact]
+        public void AWriterOfAnotherProgramKeepsItsLockOnTheIndex()
+        {
+            using (var other = new Lucene.Net.Index.IndexWriter(Lucene.Net.Store.FSDirectory.Open(AdvanceSearch.IndexDirectory), new Lucene.Net.Index.IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48))))
+            {
+                Assert.Throws<Lucene.Net.Store.LockObtainFailedException>(() => AdvanceSearch.DeleteDocumentFromLuceneIndex(store.Pdf.ID));
+                other.Commit();
+            }
+            Assert.Equal(3, Search(c => { }).FilteredNumberOfDocuments);
+        }
     }
 }

@@ -72,12 +72,14 @@ namespace PriroRo.Organizer.Lucene
                     var obj = new ICSharpCode.SharpZipLib.SharpZipBaseException();
                     directoryTemp = FSDirectory.Open(new DirectoryInfo(IndexDirectory));
                 }
-                if (IndexWriter.IsLocked(directoryTemp))
-                    IndexWriter.Unlock(directoryTemp);
-
-                var lockFilePath = Path.Combine(IndexDirectory, "write.lock");
-                if (File.Exists(lockFilePath))
-                    File.Delete(lockFilePath);
+                // Only a lock file that no writer holds, left behind by one that ended, is removed;
+                // a writer of another program keeps its lock.
+                if (!IndexWriter.IsLocked(directoryTemp))
+                {
+                    var lockFilePath = Path.Combine(IndexDirectory, "write.lock");
+                    if (File.Exists(lockFilePath))
+                        File.Delete(lockFilePath);
+                }
 
                 return directoryTemp;
             }
@@ -265,7 +267,7 @@ namespace PriroRo.Organizer.Lucene
                 {
                     //execute the text extraction on a separate 32-bit process
 
-                    var process = new System.Diagnostics.Process();
+                    using var process = new System.Diagnostics.Process();
                     // Falls back to the folder of this assembly when no path is configured.
                     var textExtractPath = string.IsNullOrWhiteSpace(TextExtractPath)
                         ? Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)

@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Documents;
 using System.Windows.Xps.Packaging;
 using System.Threading;
+using System.Runtime.ExceptionServices;
 using System.Windows.Media.Imaging;
 using System.IO.Packaging;
 using GdPicture10;
@@ -88,9 +89,9 @@ namespace PriroRo.Organizer.Code
 				Dictionary<string, List<XpsResource>> results = new Dictionary<string, List<XpsResource>>();
 				List<XpsResource> image1 = new List<XpsResource>();
 
-				// The part is declared as a JPEG image while the bytes copied into it are the PNG
-				// written by SaveAsStream above.
-				XpsImage imagePart = fixedPageWriter.AddImage(XpsImageType.JpegImageType);
+				// The part is declared as a PNG image, as the bytes copied into it are the PNG written
+				// by SaveAsStream above.
+				XpsImage imagePart = fixedPageWriter.AddImage(XpsImageType.PngImageType);
 				// write image to part
 				WriteToStream(imagePart.GetStream(), ref imageStream);
 				// The image part is committed before the page is written, so it is complete when
@@ -200,11 +201,14 @@ namespace PriroRo.Organizer.Code
 			byte[] returnValue = null;
 			// WPF document, imaging and encoder objects need a single-threaded apartment, so the
 			// work runs on a dedicated STA thread and the caller blocks on Join until it ends; an
-			// exception thrown inside the lambda is not carried back to this caller.
-			Thread thr = new Thread(() => { returnValue = ExtractThumbnail(size, filePath); });
+			// exception thrown inside the lambda is thrown again to this caller.
+			ExceptionDispatchInfo error = null;
+			Thread thr = new Thread(() => { try { returnValue = ExtractThumbnail(size, filePath); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); } });
 			thr.SetApartmentState(ApartmentState.STA);
 			thr.Start();
 			thr.Join();
+			if (error != null)
+				error.Throw();
 			return returnValue;
 		}
 
@@ -237,8 +241,8 @@ namespace PriroRo.Organizer.Code
 
 				// use GdPicture
 				GdPictureImaging gdPicImg = ApplicationHelper.GdPictureImagingInst;
-				// memStrm is not rewound after Save, so its position is at the end when GdPicture
-				// reads it.
+				// memStrm is rewound after Save, so GdPicture reads it from the first byte.
+				memStrm.Position = 0;
 				int imgID = gdPicImg.CreateGdPictureImageFromStream(memStrm);
 
 				// The thumbnail fits within a square of size by size pixels, for example 128 by
@@ -270,50 +274,61 @@ namespace PriroRo.Organizer.Code
 		public static void CreatePdfFromXps(string xpsFilePath, string pdfFilePath)
         {
 			// WPF rendering of XPS pages needs an STA thread, so the whole conversion runs on its
-			// own thread and Join makes the call synchronous for the caller.
+			// own thread and Join makes the call synchronous for the caller, who gets its exception.
+			ExceptionDispatchInfo error = null;
 			Thread thr = new Thread(() =>
 			{
-				GdPictureImaging gdImaging = ApplicationHelper.GdPictureImagingInst;
-
-				GdPicturePDF pdfManager = new GdPicturePDF();
-				pdfManager.NewPDF();
-				// No measurement unit is set on purpose, and AddImageFromGdPictureImage then sets
-				// each PDF page's size from its image.
-				pdfManager.SetMeasurementUnit(PdfMeasurementUnit.PdfMeasurementUnitUndefined);
-
-				XpsDocument xps = new XpsDocument(xpsFilePath, System.IO.FileAccess.Read);
-				FixedDocumentSequence docSeq = xps.GetFixedDocumentSequence();
-				// Pages go into the PDF in the order of the XPS sequence, one image page for each
-				// XPS page.
-				for (int i = 0; i < docSeq.DocumentPaginator.PageCount; i++)
+				try
 				{
-					DocumentPage docPage = docSeq.DocumentPaginator.GetPage(i);
+					GdPictureImaging gdImaging = ApplicationHelper.GdPictureImagingInst;
 
-					BitmapSource bms = VisualHelper.CreateBitmapFromVisual(docPage.Size.Width, docPage.Size.Height, docPage.Visual, true);
-					BmpBitmapEncoder bitmapEncoder = new BmpBitmapEncoder();
-					bitmapEncoder.Frames.Add(BitmapFrame.Create(bms));
-					MemoryStream memStrm = new MemoryStream();
-					bitmapEncoder.Save(memStrm);
-					if (bitmapEncoder.Dispatcher.Thread.IsAlive)
+					GdPicturePDF pdfManager = new GdPicturePDF();
+					pdfManager.NewPDF();
+					// No measurement unit is set on purpose, and AddImageFromGdPictureImage then sets
+					// each PDF page's size from its image.
+					pdfManager.SetMeasurementUnit(PdfMeasurementUnit.PdfMeasurementUnitUndefined);
+
+					XpsDocument xps = new XpsDocument(xpsFilePath, System.IO.FileAccess.Read);
+					FixedDocumentSequence docSeq = xps.GetFixedDocumentSequence();
+					// Pages go into the PDF in the order of the XPS sequence, one image page for each
+					// XPS page.
+					for (int i = 0; i < docSeq.DocumentPaginator.PageCount; i++)
 					{
-						bitmapEncoder.Dispatcher.InvokeShutdown();
-					}
-					bitmapEncoder = null;
-					var imgId = gdImaging.CreateGdPictureImageFromStream(memStrm);
+						DocumentPage docPage = docSeq.DocumentPaginator.GetPage(i);
 
-					pdfManager.AddImageFromGdPictureImage(imgId, false, true);
-                    // Each page image is released once it has been added to the PDF, so memory
-                    // does not build up over long documents.
-                    gdImaging.ReleaseGdPictureImage(imgId);
-                }
+						BitmapSource bms = VisualHelper.CreateBitmapFromVisual(docPage.Size.Width, docPage.Size.Height, docPage.Visual, true);
+						BmpBitmapEncoder bitmapEncoder = new BmpBitmapEncoder();
+						bitmapEncoder.Frames.Add(BitmapFrame.Create(bms));
+						MemoryStream memStrm = new MemoryStream();
+						bitmapEncoder.Save(memStrm);
+						if (bitmapEncoder.Dispatcher.Thread.IsAlive)
+						{
+							bitmapEncoder.Dispatcher.InvokeShutdown();
+						}
+						bitmapEncoder = null;
+						memStrm.Position = 0;
+						var imgId = gdImaging.CreateGdPictureImageFromStream(memStrm);
 
-				pdfManager.SaveToFile(pdfFilePath);
-				xps.Close();
-				xps = null;
+						pdfManager.AddImageFromGdPictureImage(imgId, false, true);
+                        // Each page image is released once it has been added to the PDF, so memory
+                        // does not build up over long documents.
+                        gdImaging.ReleaseGdPictureImage(imgId);
+                    }
+
+					pdfManager.SaveToFile(pdfFilePath);
+					xps.Close();
+					xps = null;
+				}
+				catch (Exception e)
+				{
+					error = ExceptionDispatchInfo.Capture(e);
+				}
 			});
 			thr.SetApartmentState(ApartmentState.STA);
 			thr.Start();
 			thr.Join();
+			if (error != null)
+				error.Throw();
 		}
 	}
 }

@@ -164,7 +164,7 @@ namespace PriroRo.Organizer.ViewModels
             set
             {
                 tag.SortOrder = value;
-                OnPropertyChanged("InterfaceTexts");
+                OnPropertyChanged("SortOrder");
             }
         }
 

@@ -66,8 +66,8 @@ namespace PriroRo.Organizer.ViewModels {
                     break;
 
                 case WiaPageSize.WiaPageA6:
-                    Width = 4.92;
-                    Height = 6.93;
+                    Width = 4.13;
+                    Height = 5.83;
                     break;
             }
         }

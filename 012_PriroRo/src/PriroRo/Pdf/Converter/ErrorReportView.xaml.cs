@@ -24,6 +24,7 @@ namespace PriroRo.Pdf.Converter
             // made.
             string fileContents = System.IO.File.ReadAllText(this.reportFileName);
             client.ReportError(fileContents);
+            client.Close();
             // Setting DialogResult closes the dialog, so it stays open if reading or sending
             // throws.
             this.DialogResult = true;
@@ -31,7 +32,7 @@ namespace PriroRo.Pdf.Converter
 
         private void ShowErrorReport_Click(object sender, RoutedEventArgs e)
         {
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = new ProcessStartInfo(this.reportFileName);
             process.Start();
         }

@@ -283,8 +283,8 @@ namespace PriroRo.Pdf.Converter.ViewModel
 				string[] files = e.Data.GetData(DataFormats.FileDrop, true) as string[];
 				foreach (string file in files)
 				{
-					// Only files ending in .pdf, in any letter case, are loaded; each dropped PDF
-					// starts a fresh load that clears the previous pages.
+					// Only files ending in .pdf, in any letter case, are loaded; the first dropped PDF
+					// starts a fresh load that clears the previous pages, and the others are not loaded.
 					if (Path.GetExtension(file).ToLower().Equals(".pdf"))
 					{
 						LoadPdfFile(file);
@@ -297,6 +297,9 @@ namespace PriroRo.Pdf.Converter.ViewModel
 		#region Load Pdf File Method
 		private void LoadPdfFile(string filename)
 		{
+			// One load or save at a time, so the pages of two files never mix.
+			if (_conversionBW.IsBusy)
+				return;
 			_pdfPages.Clear();
 			// A new worker is created for every load, so the Can* checks only see the most recent
 			// operation; loading again clears the pages shown before.
@@ -314,6 +317,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
 				{
 					// An encrypted document stops the load; the exception reaches
 					// RunWorkerCompleted as args.Error.
+					pdfViewer.CloseDocument();
 					throw new Exception("El PDF esta protegido. Desbloquelo primero con el modulo correspondiente");
 				}
 				else

@@ -19,7 +19,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
     /// <summary>
     /// View model for the picture-to-PDF tab. It holds the file list, keeps the output and OCR
     /// choices in the application settings, and runs the conversion on a background worker. While
-    /// the worker is busy, clearing, removing and starting are disabled.
+    /// the worker is busy, adding, dropping, clearing, removing and starting are disabled.
     /// </summary>
     public class ImageToPdfTabViewModel : ViewModelBase
     {
@@ -194,6 +194,10 @@ namespace PriroRo.Pdf.Converter.ViewModel
              };
             _conversionBW.RunWorkerCompleted += (sender, args) =>
             {
+                if (args.Error != null)
+                {
+                    MessageBox.Show(Resources.Strings.an_error_occured + args.Error.GetBaseException().Message, Resources.Strings.error, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
                 // Once the run ends, IsBusy is false again and the start command is re-queried so
                 // it can be used once more.
                 StartImageConversionCommand.RaiseCanExecuteChanged();
@@ -206,8 +210,8 @@ namespace PriroRo.Pdf.Converter.ViewModel
 
         private void StartConversion()
         {
-            // This runs off the UI thread over the live collection. Clear and remove are blocked
-            // while the worker is busy so the list stays unchanged during the loop.
+            // This runs off the UI thread over the live collection. Adding, dropping, clearing and
+            // removing are blocked while the worker is busy so the list stays unchanged during the loop.
             foreach (var imageFile in _filesToConvert)
             {
                 string outputDir;
@@ -385,12 +389,12 @@ namespace PriroRo.Pdf.Converter.ViewModel
             _conversionBW = new BackgroundWorker();
             _filesToConvert = new ObservableCollection<ImageFileToConvertViewModel>();
             _filesToConvert.CollectionChanged += _filesToConvert_CollectionChanged;
-            AddImageFilesCommand = new RelayCommand(OnAddImageFiles);
+            AddImageFilesCommand = new RelayCommand(OnAddImageFiles, () => !_conversionBW.IsBusy);
             ClearAllImageFilesCommand = new RelayCommand(OnClearAllImageFiles, CanClearAllImageFiles);
             RemoveImageFileFromListCommand = new RelayCommand<IList>(OnRemoveImageFileFromList, CanRemoveImageFileFromList);
             OutputLocationChangedCommand = new RelayCommand<string>(selection => { OutputLocation = selection; });
             StartImageConversionCommand = new RelayCommand(OnStartImageConversion, CanStartImageConversion);
-            HandleDropCommand = new RelayCommand<DragEventArgs>(OnDrop);
+            HandleDropCommand = new RelayCommand<DragEventArgs>(OnDrop, e => !_conversionBW.IsBusy);
             OpenCustomOutputFolderCommand = new RelayCommand(OnOpenCustomOutputFolder, CanOpenCustomOutputFolder);
             SelectCustomOutputFolderCommand = new RelayCommand(OnSelectCustomOutputFolder, CanSelectCustomOutputFolder);
         }

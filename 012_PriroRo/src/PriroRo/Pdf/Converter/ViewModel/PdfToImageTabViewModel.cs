@@ -33,14 +33,14 @@ namespace PriroRo.Pdf.Converter.ViewModel
         {
             _filesToConvert = new ObservableCollection<PdfFileToConvertViewModel>();
             _filesToConvert.CollectionChanged += _filesToConvert_CollectionChanged;
-            AddPdfFilesCommand = new RelayCommand(OnAddPdfFiles);
+            AddPdfFilesCommand = new RelayCommand(OnAddPdfFiles, () => !_conversionBW.IsBusy);
             ClearAllPdfFilesCommand = new RelayCommand(OnClearAllPdfFiles, CanClearAllPdfFiles);
             RemovePdfFileFromListCommand = new RelayCommand<System.Collections.IList>(OnRemovePdfFileFromList, CanRemovePdfFileFromList);
             // The selection string is stored as given. Only the custom and source-location
             // constants change behavior elsewhere in this class.
             OutputLocationChangedCommand = new RelayCommand<string>(selection => OutputLocation = selection);
             StartPdfConversionCommand = new RelayCommand(OnStartPdfConversion, CanStartPdfConversion);
-            HandleDropCommand = new RelayCommand<System.Windows.DragEventArgs>(OnDrop);
+            HandleDropCommand = new RelayCommand<System.Windows.DragEventArgs>(OnDrop, e => !_conversionBW.IsBusy);
             OpenCustomOutputFolderCommand = new RelayCommand(OnOpenCustomOutputFolder, CanOpenCustomOutputFolder);
             SelectCustomOutputFolderCommand = new RelayCommand(OnSelectCustomOutputFolder, CanSelectCustomOutputFolder);
             // This worker is never started. It exists so the IsBusy checks in the CanExecute
@@ -349,6 +349,10 @@ namespace PriroRo.Pdf.Converter.ViewModel
 
         private void _conversionBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
+            if (args.Error != null)
+            {
+                MessageBox.Show(Resources.Strings.an_error_occured + args.Error.GetBaseException().Message, Resources.Strings.error, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             // By the time RunWorkerCompleted is raised, IsBusy is false again, so this requery
             // re-enables the start command.
             StartPdfConversionCommand.RaiseCanExecuteChanged();
