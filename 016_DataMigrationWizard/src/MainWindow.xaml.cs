@@ -77,7 +77,8 @@ namespace DataMigrationWizard
                     }
                 }
                 // CreateSubKey opens the newest version key, or creates it if it is absent. If the
-                // key has no DataPath value, the cast gives null.
+                // key has no DataPath value, the cast gives null and this step fails before any
+                // data is deleted.
                 var rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(settingsRegKeyName + @"\" + maxVersion);
                 string path;
                 try
@@ -89,6 +90,8 @@ namespace DataMigrationWizard
                     if (rk != null)
                         rk.Dispose();
                 }
+                if (maxVersion == null || string.IsNullOrEmpty(path))
+                    throw new Exception("Unable to find priroRo Organizer Home Edition Data Path");
                 
                 // These are built from DataPath, e.g. "C:\Data" gives "C:\Data\Document Store" and
                 // "C:\Data\priroRoOrganizerDatabase.eodb".

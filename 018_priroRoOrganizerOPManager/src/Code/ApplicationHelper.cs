@@ -29,9 +29,9 @@ namespace priroRo.Organizer.OP.Manager.Code {
         // dInfo was built before the directory was created, but the ACL is read from the disk.
         DirectorySecurity dSecurity = dInfo.GetAccessControl();
 
-        // Grants the Everyone SID full control. InheritOnly makes the rule apply to child files
-        // and folders, not to this folder itself.
-        dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
+        // Grants the Everyone SID full control, on this folder and, inherited, on its child files
+        // and folders.
+        dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow));
         dInfo.SetAccessControl(dSecurity);
 
         // Recurses into existing subfolders, so each one gets the rule explicitly.

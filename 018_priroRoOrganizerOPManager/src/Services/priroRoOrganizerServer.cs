@@ -17,10 +17,9 @@ namespace priroRo.Organizer.OP.Manager.Services
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// Relative path, so it resolves against the process working directory, not the manager's
-        /// install folder.
+        /// Resolved against the manager's install folder, whatever the working directory.
         /// </summary>
-        private static String serverExecutable = @"..\Server\priroRo.Organizer.OP.Server.exe";
+        private static String serverExecutable = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\Server\priroRo.Organizer.OP.Server.exe");
 
         /// <summary>
         /// Checks if the server service is installed, independent of the path or executable name.
@@ -43,7 +42,7 @@ namespace priroRo.Organizer.OP.Manager.Services
                 {
                     // Any status other than Stopped, including StartPending or StopPending, is
                     // reported as running.
-                    ServiceController sc = new ServiceController("priroRo.Organizer.OnPremise.Server");
+                    using ServiceController sc = new ServiceController("priroRo.Organizer.OnPremise.Server");
 
                     if (sc.Status == ServiceControllerStatus.Stopped)
                     {
@@ -86,7 +85,7 @@ namespace priroRo.Organizer.OP.Manager.Services
 
                 // UseShellExecute is required for a hidden window here; the call blocks the pool
                 // thread until the installer exits, and its exit code is never checked.
-                Process process = Process.Start(new ProcessStartInfo(serverExecutable, "install --sudo") { UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden });
+                using Process process = Process.Start(new ProcessStartInfo(serverExecutable, "install --sudo") { UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden });
 
                 process.WaitForExit();
             });
@@ -98,7 +97,7 @@ namespace priroRo.Organizer.OP.Manager.Services
             {
                 logger.Info("Starting Server using TopShelf");
 
-                Process process = Process.Start(new ProcessStartInfo(serverExecutable, "start") { UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden });
+                using Process process = Process.Start(new ProcessStartInfo(serverExecutable, "start") { UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden });
                 process.WaitForExit();
             });
 
@@ -106,13 +105,15 @@ namespace priroRo.Organizer.OP.Manager.Services
             // signalled only by the marker file.
             logger.Info("Waiting for marker file to appear");
 
-            // Polls once per second with no timeout, so this task never completes if the server
-            // never writes the marker.
+            // Polls once per second; a service that failed to start or stopped before writing the
+            // marker never will, so the start fails then.
             await Task.Factory.StartNew(() =>
             {
                 // Wait until marker file exists before considering it successfully started
                 while ((!System.IO.File.Exists(App.Configuration.ServerRunningMarkerFilePath)))
                 {
+                    if (!IsRunning)
+                        throw new InvalidOperationException("The server stopped before it finished starting.");
                     System.Threading.Thread.Sleep(1000);
                 }
             });
@@ -128,7 +129,7 @@ namespace priroRo.Organizer.OP.Manager.Services
             {
                 logger.Info("Stopping Server using TopShelf");
 
-                Process process = Process.Start(new ProcessStartInfo(serverExecutable, "stop") { UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden });
+                using Process process = Process.Start(new ProcessStartInfo(serverExecutable, "stop") { UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden });
                 process.WaitForExit();
             });
         }

@@ -47,7 +47,8 @@ namespace priroRo.Organizer.OP.Manager.ViewModels {
 
     protected override async Task OnActivateAsync(CancellationToken cancellationToken) {
       // The copy runs on a worker thread, so activation returns at once and the dialog stays
-      // responsive.
+      // responsive; it counts as in progress from here, so the dialog cannot close before it starts.
+      this._inProgress = true;
       Task.Run(new Action(this.ChangeDocumentStorageLocation));
       await base.OnActivateAsync(cancellationToken);
     }

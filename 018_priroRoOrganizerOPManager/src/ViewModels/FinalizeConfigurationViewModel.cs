@@ -288,26 +288,36 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
                 SavingConfiguration = true;
 
-                await Task.Run(() => SaveConfiguration());
-
-                // restart any windows services just to be safe, since we don't always know
-                // if we modify configuration running as console when user is logged in.
-                if (_model.StorageLocation == DataStorageLocation.Local)
+                try
                 {
-                    logger.Info("Stopping Server");
+                    await Task.Run(() => SaveConfiguration());
 
-                    await priroRoOrganizerServer.Stop();
+                    // restart any windows services just to be safe, since we don't always know
+                    // if we modify configuration running as console when user is logged in.
+                    if (_model.StorageLocation == DataStorageLocation.Local)
+                    {
+                        logger.Info("Stopping Server");
 
-                    logger.Info("Starting Server");
+                        await priroRoOrganizerServer.Stop();
 
-                    await priroRoOrganizerServer.Start();
+                        logger.Info("Starting Server");
+
+                        await priroRoOrganizerServer.Start();
+                    }
+
+                    SavingConfiguration = false;
+
+                    ConfigurationSaved = true;
+
+                    logger.Info("Configuration saved successfully.");
                 }
+                catch(Exception e)
+                {
+                    logger.Error(e, "Failed to save configuration");
 
-                SavingConfiguration = false;
-
-                ConfigurationSaved = true;
-
-                logger.Info("Configuration saved successfully.");
+                    SavingConfiguration = false;
+                    ConfigurationError = true;
+                }
             }
         }
 
@@ -489,6 +499,9 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
             var process = System.Diagnostics.Process.Start(psi);
             process.WaitForExit();
+            // 3010: installed, restart needed.
+            if (process.ExitCode != 0 && process.ExitCode != 3010)
+                throw new Exception(fileName + " failed with exit code " + process.ExitCode);
 
             logger.Info("Installing ODBC Driver");
 
@@ -504,6 +517,8 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
             process = System.Diagnostics.Process.Start(psi);
             process.WaitForExit();
+            if (process.ExitCode != 0 && process.ExitCode != 3010)
+                throw new Exception(fileName + " failed with exit code " + process.ExitCode);
 
             logger.Info("Installing SQL Command Line Utils");
 
@@ -519,6 +534,8 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
             process = System.Diagnostics.Process.Start(psi);
             process.WaitForExit();
+            if (process.ExitCode != 0 && process.ExitCode != 3010)
+                throw new Exception(fileName + " failed with exit code " + process.ExitCode);
         }
     }
 }

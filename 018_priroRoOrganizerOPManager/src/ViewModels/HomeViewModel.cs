@@ -102,7 +102,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         {
             // The path is relative to the working directory, so the launcher is expected in a
             // sibling Client folder.
-            Process.Start(@"..\Client\PriroRo.Organizer.Launcher.exe");
+            Process.Start(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\Client\PriroRo.Organizer.Launcher.exe"));
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
             {
                 var myGateway = NetworkInterface.GetAllNetworkInterfaces()
                                                 .SelectMany(nics => nics.GetIPProperties().GatewayAddresses, (nics, props) => new { nics, props })
-                                                .Where(b => b.nics.OperationalStatus == OperationalStatus.Up)
+                                                .Where(b => b.nics.OperationalStatus == OperationalStatus.Up && b.props.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                                                 .Select(b => b.props.Address.ToString());
                 if (myGateway.FirstOrDefault() != null)
                 {

@@ -54,14 +54,18 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         {
 	        StartingServer = true;
 			
-			// If the server start throws, the flag is never reset and the start button stays
-			// disabled.
-			await priroRoOrganizerServer.Start();
-			
-	        // Published only after the server has finished starting.
-	        _eventAggregator.PublishOnUIThreadAsync(new ApplicationConfiguredMessage());
-			
-			StartingServer = false;
+			// The flag is reset even if the server start throws, so the user can try again.
+			try
+			{
+				await priroRoOrganizerServer.Start();
+				
+		        // Published only after the server has finished starting.
+		        _eventAggregator.PublishOnUIThreadAsync(new ApplicationConfiguredMessage());
+			}
+			finally
+			{
+				StartingServer = false;
+			}
 		}
 
 	    #endregion

@@ -73,6 +73,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 _user.IsAdministrator = value;
                 NotifyOfPropertyChange(() => IsAdministrator);
                 NotifyOfPropertyChange(() => IsNotAdministrator);
+                NotifyOfPropertyChange(() => DocumentPermissionsRestricted);
             }
         }
 
@@ -275,6 +276,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         public async Task HandleAsync(LabelSelectionChangedMessage message, CancellationToken cancellationToken)
         {
             NotifyOfPropertyChange(() => SelectedLabels);
+            NotifyOfPropertyChange(() => DocumentPermissionsRestricted);
         }
 
         public void Save()
