@@ -145,7 +145,7 @@ namespace GdPicture9
 
         public GdPictureStatus CloseDocument()
         {
-            document.Dispose();
+            document?.Dispose();
             return GdPictureStatus.OK;
         }
     }

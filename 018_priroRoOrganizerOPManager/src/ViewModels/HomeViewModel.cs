@@ -100,8 +100,8 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
         /// </summary>
         public void StartPriroRoOrganizer()
         {
-            // The path is relative to the working directory, so the launcher is expected in a
-            // sibling Client folder.
+            // The path is resolved against the manager's install folder, whatever the working
+            // directory, so the launcher is expected in a sibling Client folder.
             Process.Start(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\Client\PriroRo.Organizer.Launcher.exe"));
         }
 

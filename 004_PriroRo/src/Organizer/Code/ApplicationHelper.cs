@@ -126,16 +126,22 @@ namespace PriroRo.Organizer.Code
             }
             var pdf = new GdPicturePDF();
             pdf.LoadFromFile(fileName, false);
-            for (int page = 1; page <= pdf.GetPageCount(); page++)
+            try
             {
-                pdf.SelectPage(page);
-                int image = pdf.RenderPageToGdPictureImage(300, false);
-                var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-                GdPictureImagingInst.SaveToFile(image, path, DocumentFormat.DocumentFormatPNG);
-                GdPictureImagingInst.ReleaseGdPictureImage(image);
-                pages.Add(path);
+                for (int page = 1; page <= pdf.GetPageCount(); page++)
+                {
+                    pdf.SelectPage(page);
+                    int image = pdf.RenderPageToGdPictureImage(300, false);
+                    var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+                    GdPictureImagingInst.SaveToFile(image, path, DocumentFormat.DocumentFormatPNG);
+                    GdPictureImagingInst.ReleaseGdPictureImage(image);
+                    pages.Add(path);
+                }
             }
-            pdf.CloseDocument();
+            finally
+            {
+                pdf.CloseDocument();
+            }
             return pages;
         }
 
@@ -187,9 +193,15 @@ namespace PriroRo.Organizer.Code
                 {
                     var pdf = new GdPicturePDF();
                     pdf.LoadFromFile(fileName, false);
-                    pdf.SelectPage(1);
-                    image = pdf.RenderPageToGdPictureImage(72, false);
-                    pdf.CloseDocument();
+                    try
+                    {
+                        pdf.SelectPage(1);
+                        image = pdf.RenderPageToGdPictureImage(72, false);
+                    }
+                    finally
+                    {
+                        pdf.CloseDocument();
+                    }
                 }
                 else
                 {

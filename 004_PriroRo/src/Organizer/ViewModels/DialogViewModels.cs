@@ -88,7 +88,18 @@ namespace PriroRo.Organizer.ViewModels
             ShowReportCommand = new DelegateCommand(() => Process.Start(ReportPath));
             SendReportCommand = new DelegateCommand(() =>
             {
-                new PriroRo.Pdf.Converter.Registration.RegistrationServiceClient().ReportError(File.ReadAllText(ReportPath));
+                var client = new PriroRo.Pdf.Converter.Registration.RegistrationServiceClient();
+                try
+                {
+                    client.ReportError(File.ReadAllText(ReportPath));
+                    client.Close();
+                }
+                catch
+                {
+                    // A failed read or send aborts the channel instead of leaving it open.
+                    client.Abort();
+                    throw;
+                }
                 DialogResultCommand.Execute(true);
             });
         }

@@ -20,11 +20,20 @@ namespace PriroRo.Pdf.Converter
         private void SendErrorReport_Click(object sender, RoutedEventArgs e)
         {
             RegistrationServiceClient client = new RegistrationServiceClient();
-            // Reads the whole report as text; a missing file throws before any service call is
-            // made.
-            string fileContents = System.IO.File.ReadAllText(this.reportFileName);
-            client.ReportError(fileContents);
-            client.Close();
+            try
+            {
+                // Reads the whole report as text; a missing file throws before any service call is
+                // made.
+                string fileContents = System.IO.File.ReadAllText(this.reportFileName);
+                client.ReportError(fileContents);
+                client.Close();
+            }
+            catch
+            {
+                // A failed read or send aborts the channel instead of leaving it open.
+                client.Abort();
+                throw;
+            }
             // Setting DialogResult closes the dialog, so it stays open if reading or sending
             // throws.
             this.DialogResult = true;

@@ -313,44 +313,51 @@ namespace PriroRo.Pdf.Converter.ViewModel
 				GdPicturePDF pdfViewer = new GdPicturePDF();
 				pdfViewer.LoadFromFile(filename, false);
 
-				if (pdfViewer.IsEncrypted())
+				try
 				{
-					// An encrypted document stops the load; the exception reaches
-					// RunWorkerCompleted as args.Error.
-					pdfViewer.CloseDocument();
-					throw new Exception("El PDF esta protegido. Desbloquelo primero con el modulo correspondiente");
-				}
-				else
-				{
-					// Get the number of pages.
-					int PageCount = pdfViewer.GetPageCount();
-					for (int i = 0; i < PageCount; i++)
+					if (pdfViewer.IsEncrypted())
 					{
-						// Select a page.
-						pdfViewer.SelectPage(i + 1);
-
-						// Pages are rendered at 72 DPI and reduced to fit 200 by 200, so
-						// thumbnails stay small regardless of page size.
-						int imgBkg = pdfViewer.RenderPageToGdPictureImage(72, false);
-						int imgPdf = gp.CreateThumbnail(imgBkg, 200, 200);
-						// We obtain the total bytes occupied by an array of bytes (ie: imgBytes)
-						byte[] imgBytes = new byte[0];
-						// the capacity is obtained in a variable (ie: lengthImg)
-						int lengthImg = 0;
-						// The array of bytes (ie: imgBytes) is filled with
-						// the length (ie: lengthImg) needed. Our desired format.
-						gp.SaveAsByteArray(imgPdf, ref imgBytes, ref lengthImg, DocumentFormat.DocumentFormatPNG, 80);
-						// The memory is released.
-						gp.ReleaseGdPictureImage(imgPdf);
-						// Both the rendered page and its thumbnail are released each iteration so
-						// native image handles do not build up over large documents.
-						gp.ReleaseGdPictureImage(imgBkg);
-
-						// The page number is captured while i is still the loop value, because
-						// Invoke blocks until the add runs; OriginalPageNumber is zero-based, so
-						// the first page is stored as 0.
-						System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => _pdfPages.Add(new PdfPage { Thumbnail = imgBytes, OriginalPageNumber = i })));
+						// An encrypted document stops the load; the exception reaches
+						// RunWorkerCompleted as args.Error.
+						throw new Exception("El PDF esta protegido. Desbloquelo primero con el modulo correspondiente");
 					}
+					else
+					{
+						// Get the number of pages.
+						int PageCount = pdfViewer.GetPageCount();
+						for (int i = 0; i < PageCount; i++)
+						{
+							// Select a page.
+							pdfViewer.SelectPage(i + 1);
+
+							// Pages are rendered at 72 DPI and reduced to fit 200 by 200, so
+							// thumbnails stay small regardless of page size.
+							int imgBkg = pdfViewer.RenderPageToGdPictureImage(72, false);
+							int imgPdf = gp.CreateThumbnail(imgBkg, 200, 200);
+							// We obtain the total bytes occupied by an array of bytes (ie: imgBytes)
+							byte[] imgBytes = new byte[0];
+							// the capacity is obtained in a variable (ie: lengthImg)
+							int lengthImg = 0;
+							// The array of bytes (ie: imgBytes) is filled with
+							// the length (ie: lengthImg) needed. Our desired format.
+							gp.SaveAsByteArray(imgPdf, ref imgBytes, ref lengthImg, DocumentFormat.DocumentFormatPNG, 80);
+							// The memory is released.
+							gp.ReleaseGdPictureImage(imgPdf);
+							// Both the rendered page and its thumbnail are released each iteration so
+							// native image handles do not build up over large documents.
+							gp.ReleaseGdPictureImage(imgBkg);
+
+							// The page number is captured while i is still the loop value, because
+							// Invoke blocks until the add runs; OriginalPageNumber is zero-based, so
+							// the first page is stored as 0.
+							System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => _pdfPages.Add(new PdfPage { Thumbnail = imgBytes, OriginalPageNumber = i })));
+						}
+					}
+				}
+				finally
+				{
+					// The document is closed whether the load ends, stops at an encrypted file or fails
+					// while rendering a page.
 					pdfViewer.CloseDocument();
 				}
 

@@ -37,12 +37,15 @@ namespace PriroRo.Pdf.Converter.ViewModel
                     ApplicationHelper.GdPictureImagingInst.SaveToFile(image, Path.Combine(outputFolder, Path.GetFileNameWithoutExtension(FilePath) + "_" + page + "." + extension), imageFormat);
                     ApplicationHelper.GdPictureImagingInst.ReleaseGdPictureImage(image);
                 }
-                pdf.CloseDocument();
                 Status = FILE_STATES.CONVERSION_COMPLETE;
             }
             catch (Exception)
             {
                 Status = FILE_STATES.CONVERSION_ERROR;
+            }
+            finally
+            {
+                pdf.CloseDocument();
             }
         }
     }
