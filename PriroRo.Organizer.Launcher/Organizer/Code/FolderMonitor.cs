@@ -254,8 +254,8 @@ namespace PriroRo.Organizer.Code
         /// </summary>
         public static bool ImportFile(string filename, string indexFileName, FolderMonitorEntity f)
         {
-            var filename2 = ApplicationHelper.GenerateDocumentStorageName();
-            var destinationFileName = System.IO.Path.Combine(new[] { ApplicationHelper.DocumentStorePath + filename2 });
+            var storageFileName = ApplicationHelper.GenerateDocumentStorageName();
+            var destinationFileName = ApplicationHelper.DocumentStorePath + storageFileName;
 
             if (f.PerformOcr)
             {
@@ -268,7 +268,7 @@ namespace PriroRo.Organizer.Code
 
                     // The stored name gets ".pdf" whatever the source format was, since the
                     // content is now a PDF.
-                    filename2 += ".pdf";
+                    storageFileName += ".pdf";
                     destinationFileName += ".pdf";
 
                     logger.Info("Creating PDF Document so OCR can be done.");
@@ -278,7 +278,7 @@ namespace PriroRo.Organizer.Code
                 }
                 else
                 {
-                    filename2 += Path.GetExtension(filename);
+                    storageFileName += Path.GetExtension(filename);
                     destinationFileName += Path.GetExtension(filename);
                     logger.Info("Copying file to Shared Repository.");
                     File.Copy(filename, destinationFileName);
@@ -290,7 +290,7 @@ namespace PriroRo.Organizer.Code
             }
             else
             {
-                filename2 += Path.GetExtension(filename);
+                storageFileName += Path.GetExtension(filename);
                 destinationFileName += Path.GetExtension(filename);
                 logger.Info("Copying file to Shared Repository.");
                 File.Copy(filename, destinationFileName);
@@ -298,12 +298,12 @@ namespace PriroRo.Organizer.Code
                 File.SetAttributes(destinationFileName, FileAttributes.Normal);    //Make the file non-read-only
             }
 
-            logger.Info("Uploading file to server: " + filename2);
-            logger.Info("Uploading file with short loacal name of " + filename2);
+            logger.Info("Uploading file to server: " + storageFileName);
+            logger.Info("Uploading file with short loacal name of " + storageFileName);
 
             try
             {
-                ApplicationHelper.UploadFileToServer(destinationFileName, filename2);
+                ApplicationHelper.UploadFileToServer(destinationFileName, storageFileName);
             }
             catch (FileUploadFailedException e)
             {
@@ -311,9 +311,8 @@ namespace PriroRo.Organizer.Code
                 return false;
             }
             //Create the thumbnail
-            var docThumbnail = new byte[0];
             logger.Info("Getting thumbnail.");
-            docThumbnail = ApplicationHelper.GetFileThumbnail(destinationFileName);
+            var docThumbnail = ApplicationHelper.GetFileThumbnail(destinationFileName);
             // A null thumbnail aborts before any database row is written, so no Document record
             // exists without a thumbnail.
             if (docThumbnail == null)
@@ -326,7 +325,7 @@ namespace PriroRo.Organizer.Code
             var doc = new Document();
             doc.ID = Guid.NewGuid();
             doc.PriroRoID = ApplicationHelper.GetPriroroIdFromGuid(doc.ID);
-            doc.FileName = filename2;
+            doc.FileName = storageFileName;
             doc.DateImported = ApplicationHelper.GetDateToUseDuringImport(filename);
             doc.Name = ApplicationHelper.GetDocumentName(Path.GetFileName(filename));
             doc.Thumbnail = docThumbnail;

@@ -21,58 +21,51 @@ namespace PriroRo.Organizer.Code
         /// Creates a new XPS Document out of all images of the give image
         /// </summary>
         /// <param name="xpsFileName"></param>
-        /// <param name="m_pages"></param>
+        /// <param name="pages"></param>
         /// <param name="gdPicImg"></param>
-		public static void CreateXPSDocument(string xpsFileName, int[] m_pages, GdPicture10.GdPictureImaging gdPicImg)
+		public static void CreateXPSDocument(string xpsFileName, int[] pages, GdPicture10.GdPictureImaging gdPicImg)
 		{
-			try
+			// xps document must be an .xps file extension
+			using (Package package = Package.Open(xpsFileName, System.IO.FileMode.Create))
 			{
-				// xps document must be an .xps file extension
-				using (Package package = Package.Open(xpsFileName, System.IO.FileMode.Create))
+				// create xps document
+				XpsDocument xpsDocument = new XpsDocument(package);
+				// create fixed document sequence
+				IXpsFixedDocumentSequenceWriter fixedDocumentSequenceWriter = xpsDocument.AddFixedDocumentSequence();
+				// create fixed document around sequence
+				IXpsFixedDocumentWriter fixedDocumentWriter = fixedDocumentSequenceWriter.AddFixedDocument();
+
+				// now write images to fixed pages
+				foreach (int item in pages)
 				{
-					// create xps document
-					XpsDocument xpsDocument = new XpsDocument(package);
-					// create fixed document sequence
-					IXpsFixedDocumentSequenceWriter fixedDocumentSequenceWriter = xpsDocument.AddFixedDocumentSequence();
-					// create fixed document around sequence
-					IXpsFixedDocumentWriter fixedDocumentWriter = fixedDocumentSequenceWriter.AddFixedDocument();
+					// get image stream from GdPicture component
+					Stream imageStream = new System.IO.MemoryStream();
+					// save image to stream
+					gdPicImg.SaveAsStream(item, imageStream, GdPicture10.DocumentFormat.DocumentFormatPNG, 80);
+					// set stream position to first byte
+					imageStream.Seek(0, System.IO.SeekOrigin.Begin);
 
-					// now write images to fixed pages
-					foreach (int item in m_pages)
-					{
-						// get image stream from GdPicture component
-						Stream imageStream = new System.IO.MemoryStream();
-						// save image to stream
-						gdPicImg.SaveAsStream(item, imageStream, GdPicture10.DocumentFormat.DocumentFormatPNG, 80);
-						// set stream position to first byte
-						imageStream.Seek(0, System.IO.SeekOrigin.Begin);
+					IXpsFixedPageWriter fixedPageWriter = fixedDocumentWriter.AddFixedPage();
 
-						IXpsFixedPageWriter fixedPageWriter = fixedDocumentWriter.AddFixedPage();
+					// The page resources must be added before the page markup is written,
+					// because the markup refers to the image part by the Uri it receives here.
+					var resources = AddPageResources(fixedPageWriter, ref imageStream);
+					// set stream position to first byte
+					imageStream.Seek(0, System.IO.SeekOrigin.Begin);
+					// The same stream is read a second time here, to measure the image, so its
+					// position has to be back at the first byte first.
+					WritePageContent(fixedPageWriter.XmlWriter, resources, ref imageStream);
 
-						// The page resources must be added before the page markup is written,
-						// because the markup refers to the image part by the Uri it receives here.
-						var resources = AddPageResources(fixedPageWriter, ref imageStream);
-						// set stream position to first byte
-						imageStream.Seek(0, System.IO.SeekOrigin.Begin);
-						// The same stream is read a second time here, to measure the image, so its
-						// position has to be back at the first byte first.
-						WritePageContent(fixedPageWriter.XmlWriter, resources, ref imageStream);
-
-						// write all changes and close x.p.s. fixed page writer
-						fixedPageWriter.Commit();
-					}
-
-					// Commits go from the inside out: the pages first, then the document, then the
-					// sequence, so each container is finished after everything inside it.
-					fixedDocumentWriter.Commit();
-					fixedDocumentSequenceWriter.Commit();
-
-					xpsDocument.Close();
+					// write all changes and close x.p.s. fixed page writer
+					fixedPageWriter.Commit();
 				}
-			}
-			catch (Exception)
-			{
-				throw;
+
+				// Commits go from the inside out: the pages first, then the document, then the
+				// sequence, so each container is finished after everything inside it.
+				fixedDocumentWriter.Commit();
+				fixedDocumentSequenceWriter.Commit();
+
+				xpsDocument.Close();
 			}
 		}
 
@@ -84,28 +77,21 @@ namespace PriroRo.Organizer.Code
 		/// <returns></returns>
 		private static Dictionary<string, List<XpsResource>> AddPageResources(IXpsFixedPageWriter fixedPageWriter, ref Stream imageStream)
 		{
-			try
-			{
-				Dictionary<string, List<XpsResource>> results = new Dictionary<string, List<XpsResource>>();
-				List<XpsResource> image1 = new List<XpsResource>();
+			Dictionary<string, List<XpsResource>> results = new Dictionary<string, List<XpsResource>>();
+			List<XpsResource> imageResources = new List<XpsResource>();
 
-				// The part is declared as a PNG image, as the bytes copied into it are the PNG written
-				// by SaveAsStream above.
-				XpsImage imagePart = fixedPageWriter.AddImage(XpsImageType.PngImageType);
-				// write image to part
-				WriteToStream(imagePart.GetStream(), ref imageStream);
-				// The image part is committed before the page is written, so it is complete when
-				// the page markup refers to it.
-				imagePart.Commit();
-				image1.Add(imagePart);
+			// The part is declared as a PNG image, as the bytes copied into it are the PNG written
+			// by SaveAsStream above.
+			XpsImage imagePart = fixedPageWriter.AddImage(XpsImageType.PngImageType);
+			// write image to part
+			WriteToStream(imagePart.GetStream(), ref imageStream);
+			// The image part is committed before the page is written, so it is complete when
+			// the page markup refers to it.
+			imagePart.Commit();
+			imageResources.Add(imagePart);
 
-				results.Add(TextResources.StringTable.Get(38698), image1);
-				return results;
-			}
-			catch (Exception)
-			{
-				throw;
-			}
+			results.Add(TextResources.StringTable.Get(38698), imageResources);
+			return results;
 		}
 
 		/// <summary>
@@ -116,49 +102,42 @@ namespace PriroRo.Organizer.Code
 		/// <param name="imageStream"></param>
 		private static void WritePageContent(System.Xml.XmlWriter xmlWriter, Dictionary<string, List<XpsResource>> resources, ref Stream imageStream)
 		{
-			try
-			{
-				// This looks up the list stored by AddPageResources under the same string table
-				// key; if the keys differ, the indexer throws KeyNotFoundException.
-				List<XpsResource> image1 = resources[TextResources.StringTable.Get(38698)];
-				BitmapImage img = new BitmapImage();
-				img.BeginInit();
-				img.StreamSource = imageStream;
-				// OnLoad decodes the whole stream during EndInit, so Width and Height are ready
-				// below and the image keeps no hold on the stream.
-				img.CacheOption = BitmapCacheOption.OnLoad;
-				img.EndInit();
+			// This looks up the list stored by AddPageResources under the same string table
+			// key; if the keys differ, the indexer throws KeyNotFoundException.
+			List<XpsResource> imageResources = resources[TextResources.StringTable.Get(38698)];
+			BitmapImage img = new BitmapImage();
+			img.BeginInit();
+			img.StreamSource = imageStream;
+			// OnLoad decodes the whole stream during EndInit, so Width and Height are ready
+			// below and the image keeps no hold on the stream.
+			img.CacheOption = BitmapCacheOption.OnLoad;
+			img.EndInit();
 
-				xmlWriter.WriteStartElement(TextResources.StringTable.Get(38718));
-				// Width and Height are written with the invariant culture so a decimal point stays
-				// a dot in the XML whatever the user's locale.
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38740), img.Width.ToString(System.Globalization.CultureInfo.InvariantCulture));
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38754), img.Height.ToString(System.Globalization.CultureInfo.InvariantCulture));
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38770), TextResources.StringTable.Get(38784));
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38868), TextResources.StringTable.Get(38888));
-				xmlWriter.WriteStartElement(TextResources.StringTable.Get(25608));
-				// The value is built from the image size; for a 600 by 800 image the numbers 600
-				// and 800 are put between the fixed string table pieces.
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38902), TextResources.StringTable.Get(38914) + img.Width.ToString(System.Globalization.CultureInfo.InvariantCulture) + TextResources.StringTable.Get(38934) + img.Height.ToString(System.Globalization.CultureInfo.InvariantCulture) + TextResources.StringTable.Get(38944));
-				xmlWriter.WriteStartElement(TextResources.StringTable.Get(38960));
-				xmlWriter.WriteStartElement(TextResources.StringTable.Get(38982));
-				// Only the first resource in the list is used; AddPageResources always stores
-				// exactly one image.
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(2372), image1[0].Uri.ToString());
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39006), TextResources.StringTable.Get(25336));
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39026), TextResources.StringTable.Get(39046) + img.Width.ToString(System.Globalization.CultureInfo.InvariantCulture) + TextResources.StringTable.Get(7498) + img.Height.ToString(System.Globalization.CultureInfo.InvariantCulture));
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39058), TextResources.StringTable.Get(39088));
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39108), TextResources.StringTable.Get(39046) + img.Width.ToString(System.Globalization.CultureInfo.InvariantCulture) + TextResources.StringTable.Get(7498) + img.Height.ToString(System.Globalization.CultureInfo.InvariantCulture));
-				xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39126), TextResources.StringTable.Get(39088));
-				xmlWriter.WriteEndElement();
-				xmlWriter.WriteEndElement();
-				xmlWriter.WriteEndElement();
-				xmlWriter.WriteEndElement();
-			}
-			catch (Exception)
-			{
-				throw;
-			}
+			xmlWriter.WriteStartElement(TextResources.StringTable.Get(38718));
+			// Width and Height are written with the invariant culture so a decimal point stays
+			// a dot in the XML whatever the user's locale.
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38740), img.Width.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38754), img.Height.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38770), TextResources.StringTable.Get(38784));
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38868), TextResources.StringTable.Get(38888));
+			xmlWriter.WriteStartElement(TextResources.StringTable.Get(25608));
+			// The value is built from the image size; for a 600 by 800 image the numbers 600
+			// and 800 are put between the fixed string table pieces.
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(38902), TextResources.StringTable.Get(38914) + img.Width.ToString(System.Globalization.CultureInfo.InvariantCulture) + TextResources.StringTable.Get(38934) + img.Height.ToString(System.Globalization.CultureInfo.InvariantCulture) + TextResources.StringTable.Get(38944));
+			xmlWriter.WriteStartElement(TextResources.StringTable.Get(38960));
+			xmlWriter.WriteStartElement(TextResources.StringTable.Get(38982));
+			// Only the first resource in the list is used; AddPageResources always stores
+			// exactly one image.
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(2372), imageResources[0].Uri.ToString());
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39006), TextResources.StringTable.Get(25336));
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39026), TextResources.StringTable.Get(39046) + img.Width.ToString(System.Globalization.CultureInfo.InvariantCulture) + TextResources.StringTable.Get(7498) + img.Height.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39058), TextResources.StringTable.Get(39088));
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39108), TextResources.StringTable.Get(39046) + img.Width.ToString(System.Globalization.CultureInfo.InvariantCulture) + TextResources.StringTable.Get(7498) + img.Height.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			xmlWriter.WriteAttributeString(TextResources.StringTable.Get(39126), TextResources.StringTable.Get(39088));
+			xmlWriter.WriteEndElement();
+			xmlWriter.WriteEndElement();
+			xmlWriter.WriteEndElement();
+			xmlWriter.WriteEndElement();
 		}
 
 		/// <summary>
@@ -168,25 +147,18 @@ namespace PriroRo.Organizer.Code
 		/// <param name="imageStream"></param>
 		private static void WriteToStream(Stream stream, ref Stream imageStream)
 		{
-			try
-			{
-				//now stream data to resource stream
-				byte[] buffer = new byte[4096];
-				int byteCount = 0;
+			//now stream data to resource stream
+			byte[] buffer = new byte[4096];
+			int byteCount = 0;
 
-				//reset stream position
-				imageStream.Seek(0, System.IO.SeekOrigin.Begin);
+			//reset stream position
+			imageStream.Seek(0, System.IO.SeekOrigin.Begin);
 
-				// This copies in 4096-byte blocks until Read returns 0, so an image of any size is
-				// copied whole; an empty stream writes nothing.
-				while ((byteCount = imageStream.Read(buffer, 0, 4096)) > 0)
-				{
-					stream.Write(buffer, 0, byteCount);
-				}
-			}
-			catch (Exception)
+			// This copies in 4096-byte blocks until Read returns 0, so an image of any size is
+			// copied whole; an empty stream writes nothing.
+			while ((byteCount = imageStream.Read(buffer, 0, 4096)) > 0)
 			{
-				throw;
+				stream.Write(buffer, 0, byteCount);
 			}
 		}
 
@@ -220,50 +192,42 @@ namespace PriroRo.Organizer.Code
 		/// <returns></returns>
 		private static byte[] ExtractThumbnail(int size, string filePath)
         {
-			try
+			XpsDocument xps = new XpsDocument(filePath, System.IO.FileAccess.Read);
+			// Only page 0 is rendered; a document with no pages makes GetPage fail here.
+			DocumentPage docPage = xps.GetFixedDocumentSequence().DocumentPaginator.GetPage(0);
+			BitmapSource bms = VisualHelper.CreateBitmapFromVisual(docPage.Size.Width, docPage.Size.Height, docPage.Visual, true);
+			xps.Close();
+			PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
+			pngBitmapEncoder.Frames.Add(BitmapFrame.Create(bms));
+			MemoryStream memStrm = new MemoryStream();
+			pngBitmapEncoder.Save(memStrm);
+			// Each WPF encoder is bound to the dispatcher of the thread that made it; shutting
+			// that dispatcher down here lets the worker thread end cleanly.
+			if (pngBitmapEncoder.Dispatcher.Thread.IsAlive)
 			{
-				XpsDocument xps = new XpsDocument(filePath, System.IO.FileAccess.Read);
-				// Only page 0 is rendered; a document with no pages makes GetPage fail here.
-				DocumentPage docPage = xps.GetFixedDocumentSequence().DocumentPaginator.GetPage(0);
-				BitmapSource bms = VisualHelper.CreateBitmapFromVisual(docPage.Size.Width, docPage.Size.Height, docPage.Visual, true);
-				xps.Close();
-				PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
-				pngBitmapEncoder.Frames.Add(BitmapFrame.Create(bms));
-				MemoryStream memStrm = new MemoryStream();
-				pngBitmapEncoder.Save(memStrm);
-				// Each WPF encoder is bound to the dispatcher of the thread that made it; shutting
-				// that dispatcher down here lets the worker thread end cleanly.
-				if (pngBitmapEncoder.Dispatcher.Thread.IsAlive)
-				{
-					pngBitmapEncoder.Dispatcher.InvokeShutdown();
-				}
-				pngBitmapEncoder = null;
-
-				// use GdPicture
-				GdPictureImaging gdPicImg = ApplicationHelper.GdPictureImagingInst;
-				// memStrm is rewound after Save, so GdPicture reads it from the first byte.
-				memStrm.Position = 0;
-				int imgID = gdPicImg.CreateGdPictureImageFromStream(memStrm);
-
-				// The thumbnail fits within a square of size by size pixels, for example 128 by
-				// 128.
-				int tmpID = gdPicImg.CreateThumbnail(imgID, size, size);
-				// save image as binary
-				byte[] imageData = new byte[0];
-                int length = 0;
-
-                gdPicImg.SaveAsByteArray(tmpID, ref imageData, ref length, DocumentFormat.DocumentFormatPNG, 60);
-
-                // Both GdPicture images are released after the bytes are saved; a failure earlier
-                // in this block leaves them allocated.
-                gdPicImg.ReleaseGdPictureImage(imgID);
-                gdPicImg.ReleaseGdPictureImage(tmpID);
-                return imageData;
-            }
-			catch (Exception)
-			{
-				throw;
+				pngBitmapEncoder.Dispatcher.InvokeShutdown();
 			}
+
+			// use GdPicture
+			GdPictureImaging gdPicImg = ApplicationHelper.GdPictureImagingInst;
+			// memStrm is rewound after Save, so GdPicture reads it from the first byte.
+			memStrm.Position = 0;
+			int imgID = gdPicImg.CreateGdPictureImageFromStream(memStrm);
+
+			// The thumbnail fits within a square of size by size pixels, for example 128 by
+			// 128.
+			int tmpID = gdPicImg.CreateThumbnail(imgID, size, size);
+			// save image as binary
+			byte[] imageData = new byte[0];
+            int length = 0;
+
+            gdPicImg.SaveAsByteArray(tmpID, ref imageData, ref length, DocumentFormat.DocumentFormatPNG, 60);
+
+            // Both GdPicture images are released after the bytes are saved; a failure earlier
+            // leaves them allocated.
+            gdPicImg.ReleaseGdPictureImage(imgID);
+            gdPicImg.ReleaseGdPictureImage(tmpID);
+            return imageData;
 		}
 
 		/// <summary>
@@ -305,7 +269,6 @@ namespace PriroRo.Organizer.Code
 						{
 							bitmapEncoder.Dispatcher.InvokeShutdown();
 						}
-						bitmapEncoder = null;
 						memStrm.Position = 0;
 						var imgId = gdImaging.CreateGdPictureImageFromStream(memStrm);
 
@@ -317,7 +280,6 @@ namespace PriroRo.Organizer.Code
 
 					pdfManager.SaveToFile(pdfFilePath);
 					xps.Close();
-					xps = null;
 				}
 				catch (Exception e)
 				{

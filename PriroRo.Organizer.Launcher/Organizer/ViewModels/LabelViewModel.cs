@@ -16,7 +16,7 @@ namespace PriroRo.Organizer.ViewModels
         private LabelGroupViewModel group;
         private PriroRo.Organizer.Entities.Label tag;
         private DelegateCommand searchCommand;
-        private bool ty;
+        private bool searchCheckBoxChecked;
         private bool searchCheckBoxVisible;
         private bool isChecked;
 
@@ -239,12 +239,12 @@ namespace PriroRo.Organizer.ViewModels
                     {
                         // This is a case-insensitive substring match in the current culture, so
                         // "Tax" also matches a stored keyword "Taxes 2".
-                        Label l = Models.DataAccess.Labels.GetAll().FirstOrDefault(o => o.Keyword.IndexOf(word, StringComparison.CurrentCultureIgnoreCase) != -1);
-                        if (l != null)
+                        Label existingLabel = Models.DataAccess.Labels.GetAll().FirstOrDefault(o => o.Keyword.IndexOf(word, StringComparison.CurrentCultureIgnoreCase) != -1);
+                        if (existingLabel != null)
                         {
                             // Only the first matching word asks the user. Any answer other than No
                             // stops checking and goes on to insert the tag.
-                            if (((IUIServiceProvider)(PriroRo.Organizer.Code.UIServiceProvider.Instance)).ShowMessageBox(string.Format(PriroRoOrganizerResources.LabelViewModel_LabelExistsText, l.Keyword), PriroRoOrganizerResources.LabelViewModel_LabelExistsCaption, MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.No)
+                            if (UIServiceProvider.Instance.ShowMessageBox(string.Format(PriroRoOrganizerResources.LabelViewModel_LabelExistsText, existingLabel.Keyword), PriroRoOrganizerResources.LabelViewModel_LabelExistsCaption, MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.No)
                             {
                                 break;
                             }
@@ -295,13 +295,13 @@ namespace PriroRo.Organizer.ViewModels
         {
             get
             {
-                return ty;
+                return searchCheckBoxChecked;
             }
             // The setter raises no change notice, so code that sets this value in response to an
             // event raises SearchCheckBoxChecked itself.
             set
             {
-                ty = value;
+                searchCheckBoxChecked = value;
             }
         }
 

@@ -6,7 +6,7 @@ namespace PriroRo.Organizer.ViewModels
     /// The bool payload is required by the generic base; publishers and subscribers must agree on
     /// it.
     /// </summary>
-    public class RefeshLabelsEvent : CompositePresentationEvent<bool>
+    public class RefreshLabelsEvent : CompositePresentationEvent<bool>
     {
     }
 }
