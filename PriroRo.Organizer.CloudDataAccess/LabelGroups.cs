@@ -36,7 +36,7 @@ namespace PriroRo.Organizer.CloudDataAccess
         [Cacheable]
         public LabelGroup Get(Guid id)
         {
-            var response = ServiceReference.Client.GetAsync("labelgroups/" + id).Result as HttpResponseMessage;
+            var response = ServiceReference.Client.GetAsync("labelgroups/" + id).Result;
             // A missing group is not an error here: 404 yields null, other failures throw.
             if (response.StatusCode == HttpStatusCode.NotFound)
                 return null;

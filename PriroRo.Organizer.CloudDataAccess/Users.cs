@@ -24,7 +24,7 @@ namespace PriroRo.Organizer.CloudDataAccess
                 return null;
 
             if (response.Result.IsSuccessStatusCode)
-                return response.Result.Content.ReadAsAsync<Permissions>().Result as Permissions?;
+                return response.Result.Content.ReadAsAsync<Permissions>().Result;
             
             throw new ApplicationException("Error: " + response.Result.StatusCode + " : " + response.Result.ReasonPhrase);
         }
