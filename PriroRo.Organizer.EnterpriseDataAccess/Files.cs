@@ -20,7 +20,7 @@ namespace PriroRo.Organizer.EnterpriseDataAccess
 
             response.EnsureSuccessStatusCode();
 
-            return response.Content.ReadAsByteArrayAsync().Result.ToArray();
+            return response.Content.ReadAsByteArrayAsync().Result;
         }
 
 

@@ -92,9 +92,9 @@ namespace PriroRo.Organizer.EnterpriseDataAccess
             response.EnsureSuccessStatusCode();
 
             string serverVersion =  response.Content.ReadAsAsync<string>().Result;
-            string clientVerion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            string clientVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
                                    
-            return clientVerion == serverVersion;
+            return clientVersion == serverVersion;
         }
 
         public static HttpClient Client { get {return client;}}
