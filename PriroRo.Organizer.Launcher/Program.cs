@@ -105,10 +105,6 @@ namespace PriroRo
         /// </summary>
         private void SingleInstanceManager_UnhandledException(object sender, Microsoft.VisualBasic.ApplicationServices.UnhandledExceptionEventArgs e)
         {
-            //Get the application and os information
-            var version = Assembly.GetExecutingAssembly().GetName().Version;
-            var osInfo = new Microsoft.VisualBasic.Devices.ComputerInfo();
-
             //Log the exception
             var folder = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
             // The report always goes to the desktop under a fixed name, so each crash replaces the

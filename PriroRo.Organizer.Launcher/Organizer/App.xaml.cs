@@ -123,7 +123,7 @@ namespace PriroRo.Organizer
 
             var validateLicenseDlg = new PriroRo.Organizer.Views.ValidateLicenseView();
             var validateLicenseVm = new PriroRo.Organizer.ViewModels.ValidateLicenseViewModel();
-            ((IDialogWindow)validateLicenseVm).DialogResultCommand = new RelayCommand((o) => { validateLicenseDlg.DialogResult = (bool)o; });
+            validateLicenseVm.DialogResultCommand = new RelayCommand((o) => { validateLicenseDlg.DialogResult = (bool)o; });
             validateLicenseDlg.DataContext = validateLicenseVm;
 
             // ShowDialog returns null when the window is closed without a result, which is treated
@@ -132,15 +132,15 @@ namespace PriroRo.Organizer
             {
                 var connectionDlg = new PriroRo.Organizer.Views.ServerConnectionView();
                 var connectionVm = new PriroRo.Organizer.ViewModels.ServerConnectionViewModel();
-                ((IDialogWindow)connectionVm).DialogResultCommand = new RelayCommand((o) => { connectionDlg.DialogResult = (bool)o; });
+                connectionVm.DialogResultCommand = new RelayCommand((o) => { connectionDlg.DialogResult = (bool)o; });
                 connectionDlg.DataContext = connectionVm;
                 serverConnectionSuccessful = connectionDlg.ShowDialog();
 
                 if (serverConnectionSuccessful == true)
                 {
-                    var w = new PriroRo.Organizer.Views.SplashView();
-                    w.DataContext = new PriroRo.Organizer.ViewModels.SplashViewModel();
-                    w.Show();
+                    var splashView = new PriroRo.Organizer.Views.SplashView();
+                    splashView.DataContext = new PriroRo.Organizer.ViewModels.SplashViewModel();
+                    splashView.Show();
 
                     mainView.DataContext = new PriroRo.Organizer.ViewModels.MainViewModel();
                     mainView.Show();
@@ -176,7 +176,7 @@ namespace PriroRo.Organizer
 
         private void OnServerConnectionUnavailable(Exception e)
         {
-            ((IUIServiceProvider)UIServiceProvider.Instance).ShowMessageBox("Connection with Server lost. Please restart priroRo Organizer.", "Server Connection Lost", MessageBoxButton.OK, MessageBoxImage.Hand);
+            UIServiceProvider.Instance.ShowMessageBox("Connection with Server lost. Please restart priroRo Organizer.", "Server Connection Lost", MessageBoxButton.OK, MessageBoxImage.Hand);
             // Set before Shutdown so Application_Exit skips disconnecting from a server that is no
             // longer reachable.
             ErrorExit = true;
