@@ -5,7 +5,6 @@ using System.Text;
 using Lucene.Net.Store;
 using System.IO;
 using Lucene.Net.Index;
-using ICSharpCode.SharpZipLib;
 using PriroRo.Organizer.Lucene.Entities;
 using Lucene.Net.Search;
 using Lucene.Net.Analysis.Standard;
@@ -58,7 +57,7 @@ namespace PriroRo.Organizer.Lucene
         public static string DocumentDirectory { get; set; }
         public static string TextExtractPath { get; set; }
 
-        private static FSDirectory directoryTemp;
+        private static FSDirectory directory;
         private static FSDirectory Directory
         {
             get
@@ -67,21 +66,18 @@ namespace PriroRo.Organizer.Lucene
                 // calls reuse the cached instance.
                 if (!System.IO.Directory.Exists(IndexDirectory))
                     System.IO.Directory.CreateDirectory(IndexDirectory);
-                if (directoryTemp == null)
-                {
-                    var obj = new ICSharpCode.SharpZipLib.SharpZipBaseException();
-                    directoryTemp = FSDirectory.Open(new DirectoryInfo(IndexDirectory));
-                }
+                if (directory == null)
+                    directory = FSDirectory.Open(new DirectoryInfo(IndexDirectory));
                 // Only a lock file that no writer holds, left behind by one that ended, is removed;
                 // a writer of another program keeps its lock.
-                if (!IndexWriter.IsLocked(directoryTemp))
+                if (!IndexWriter.IsLocked(directory))
                 {
                     var lockFilePath = Path.Combine(IndexDirectory, "write.lock");
                     if (File.Exists(lockFilePath))
                         File.Delete(lockFilePath);
                 }
 
-                return directoryTemp;
+                return directory;
             }
         }
 
@@ -208,42 +204,42 @@ namespace PriroRo.Organizer.Lucene
             if (document.IsDeleted != true)
             {
                 var doc = new global::Lucene.Net.Documents.Document();
-                doc.Add(new Field(DOCUMENT_ID, document.ID.ToString(), global::Lucene.Net.Documents.Field.Store.YES, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+                doc.Add(new Field(DOCUMENT_ID, document.ID.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                 // Stored and NOT_ANALYZED so DeleteFileFromLuceneIndex can match the whole file
                 // name.
-                doc.Add(new Field(FILE_NAME, document.FileName, global::Lucene.Net.Documents.Field.Store.YES, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+                doc.Add(new Field(FILE_NAME, document.FileName, Field.Store.YES, Field.Index.NOT_ANALYZED));
                 // Kept with the dot and in lower case, the form GetDocumentFilterQuery matches
                 // exactly.
-                doc.Add(new Field(FILE_EXT, Path.GetExtension(document.FileName).ToLowerInvariant(), global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
-                doc.Add(new Field(FILE_TEXT, documentContent, global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
-                doc.Add(new Field(DOCUMENT_NAME, document.Name ?? "", global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
+                doc.Add(new Field(FILE_EXT, Path.GetExtension(document.FileName).ToLowerInvariant(), Field.Store.NO, Field.Index.NOT_ANALYZED));
+                doc.Add(new Field(FILE_TEXT, documentContent, Field.Store.NO, Field.Index.ANALYZED));
+                doc.Add(new Field(DOCUMENT_NAME, document.Name ?? "", Field.Store.NO, Field.Index.ANALYZED));
                 // Unanalyzed copy of Name used only for sorting, because the analyzed
                 // DOCUMENT_NAME is split into tokens and cannot sort by the whole name.
-                doc.Add(new Field(DOCUMENT_NAME_FOR_SORTING, document.Name ?? "", global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
-                doc.Add(new Field(DOCUMENT_EDOCID, document.PriroRoID, global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
-                doc.Add(new Field(DOCUMENT_COMMENT, document.Comments ?? "", global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
+                doc.Add(new Field(DOCUMENT_NAME_FOR_SORTING, document.Name ?? "", Field.Store.NO, Field.Index.NOT_ANALYZED));
+                doc.Add(new Field(DOCUMENT_EDOCID, document.PriroRoID, Field.Store.NO, Field.Index.ANALYZED));
+                doc.Add(new Field(DOCUMENT_COMMENT, document.Comments ?? "", Field.Store.NO, Field.Index.ANALYZED));
                 // Dates are indexed as Ticks in numeric fields so that range queries and LONG
                 // sorting work on them.
-                doc.Add(new Int64Field(DOCUMENT_CREATED_DATE, document.DateImported.Ticks, global::Lucene.Net.Documents.Field.Store.NO));
-                doc.Add(new Int64Field(DOCUMENT_MODIFIED_DATE, document.DateLastUpdated.Ticks, global::Lucene.Net.Documents.Field.Store.NO));
+                doc.Add(new Int64Field(DOCUMENT_CREATED_DATE, document.DateImported.Ticks, Field.Store.NO));
+                doc.Add(new Int64Field(DOCUMENT_MODIFIED_DATE, document.DateLastUpdated.Ticks, Field.Store.NO));
                 // Keywords and group names are joined into one analyzed field for text search. A
                 // group name appears once for each of its labels.
-                doc.Add(new Field(DOCUMENT_LABELS, string.Join(" ", document.Labels.Select(l => l.Keyword).ToList()), global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
-                doc.Add(new Field(DOCUMENT_LABELGROUPS, string.Join(" ", document.Labels.Select(l => l.LabelGroup.Name).ToList()), global::Lucene.Net.Documents.Field.Store.NO, global::Lucene.Net.Documents.Field.Index.ANALYZED));
+                doc.Add(new Field(DOCUMENT_LABELS, string.Join(" ", document.Labels.Select(l => l.Keyword).ToList()), Field.Store.NO, Field.Index.ANALYZED));
+                doc.Add(new Field(DOCUMENT_LABELGROUPS, string.Join(" ", document.Labels.Select(l => l.LabelGroup.Name).ToList()), Field.Store.NO, Field.Index.ANALYZED));
 
                 // LABEL_ID and LABELGROUP_ID hold one field per value, the multi-valued form that
                 // MultiValueFacetHandler reads.
                 if (document.Labels.Count > 0)
                 {
                     foreach (var l in document.Labels)
-                        doc.Add(new Field(LABEL_ID, l.ID.ToString(), global::Lucene.Net.Documents.Field.Store.YES, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+                        doc.Add(new Field(LABEL_ID, l.ID.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
 
                     // Distinct, so a group with several labels on the document is added once.
                     foreach (var labelGroupId in document.Labels.Select(l => l.LabelGroup.ID).Distinct())
-                        doc.Add(new Field(LABELGROUP_ID, labelGroupId.ToString(), global::Lucene.Net.Documents.Field.Store.YES, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+                        doc.Add(new Field(LABELGROUP_ID, labelGroupId.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
                 }
                 else  //add a tag to untagged documents
-                    doc.Add(new Field(LABEL_ID, NO_LABELS_APPLIED_TEXT, global::Lucene.Net.Documents.Field.Store.YES, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+                    doc.Add(new Field(LABEL_ID, NO_LABELS_APPLIED_TEXT, Field.Store.YES, Field.Index.NOT_ANALYZED));
 
                 writer.AddDocument(doc);
             }
@@ -324,7 +320,7 @@ namespace PriroRo.Organizer.Lucene
         /// If the user's syntax does not parse, for example an unbalanced "(", the search is
         /// retried with special characters escaped.
         /// </summary>
-        private static global::Lucene.Net.Search.Query parseQuery(string searchQuery, QueryParser parser)
+        private static Query parseQuery(string searchQuery, QueryParser parser)
         {
             try
             {
@@ -434,7 +430,7 @@ namespace PriroRo.Organizer.Lucene
                 foreach (var facet in res.FacetMap[LABEL_ID].GetFacets())
                 {
                     if (facet.Value != NO_LABELS_APPLIED_TEXT)      //exclude facet item for untagged documents
-                        result.WeightedLabels.Add(new Guid(facet.Value.ToString()), facet.FacetValueHitCount);
+                        result.WeightedLabels.Add(new Guid(facet.Value), facet.FacetValueHitCount);
                 }
             }
             return result;
@@ -532,13 +528,13 @@ namespace PriroRo.Organizer.Lucene
         {
             // Any other SortOrder leaves Sort unset, so the request keeps its default order.
             if (criteria.SortOrder == "Ascending")
-                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_CREATED_DATE, SortFieldType.INT64, false)).GetSort();
+                request.Sort = new Sort(new SortField(DOCUMENT_CREATED_DATE, SortFieldType.INT64, false)).GetSort();
             else if (criteria.SortOrder == "Descending")
-                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_CREATED_DATE, SortFieldType.INT64, true)).GetSort();
+                request.Sort = new Sort(new SortField(DOCUMENT_CREATED_DATE, SortFieldType.INT64, true)).GetSort();
             else if (criteria.SortOrder == "NameAZ")
-                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_NAME_FOR_SORTING, SortFieldType.STRING, false)).GetSort();
+                request.Sort = new Sort(new SortField(DOCUMENT_NAME_FOR_SORTING, SortFieldType.STRING, false)).GetSort();
             else if (criteria.SortOrder == "NameZA")
-                request.Sort = new global::Lucene.Net.Search.Sort(new global::Lucene.Net.Search.SortField(DOCUMENT_NAME_FOR_SORTING, SortFieldType.STRING, true)).GetSort();
+                request.Sort = new Sort(new SortField(DOCUMENT_NAME_FOR_SORTING, SortFieldType.STRING, true)).GetSort();
 
             return request;
         }
