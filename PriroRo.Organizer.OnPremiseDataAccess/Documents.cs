@@ -18,7 +18,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
         /// </summary>
         public void Insert(PriroRo.Organizer.Entities.Document document)
         {
-            var response = ServiceReference.MicrosoftHttpClient.PostAsJsonAsync($"/api/v1/documents", document).Result;
+            var response = ServiceReference.MicrosoftHttpClient.PostAsJsonAsync("/api/v1/documents", document).Result;
             // The added event is published only after a success status, so listeners never hear of
             // a document the server refused.
             response.EnsureSuccessStatusCode();
@@ -40,7 +40,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
             HashSet<Guid> searchLabelIDs, bool showOnlyUntagged, string documentFilter, int pageNumber, int pageSize,
             string dateFilter, DateTime? fromDate, DateTime? throughDate)
         {
-            return ServiceReference.EasyHttpClient.Post($"/api/v1/documents/getsortedandfiltered", new
+            return ServiceReference.EasyHttpClient.Post("/api/v1/documents/getsortedandfiltered", new
             {
                 searchText,
                 sortOrder,

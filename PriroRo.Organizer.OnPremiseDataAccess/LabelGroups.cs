@@ -18,14 +18,14 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
     {
         public List<LabelGroup> GetAll()
         {
-            return ServiceReference.EasyHttpClient.Get($"/api/v1/labelgroups/").Deserialize<List<LabelGroup>>();
+            return ServiceReference.EasyHttpClient.Get("/api/v1/labelgroups/").Deserialize<List<LabelGroup>>();
         }
 
         public LabelGroup Get(Guid id)
         {
             try
             {
-                return ServiceReference.EasyHttpClient.Get($"/api/v1/labelgroups/", new {id}).Deserialize<LabelGroup>();
+                return ServiceReference.EasyHttpClient.Get("/api/v1/labelgroups/", new {id}).Deserialize<LabelGroup>();
             }
             catch (HttpException e)
             {
@@ -38,20 +38,20 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
         public void Delete(LabelGroup labelGroup)
         {
             // Unlike document delete, a NotFound here throws and no deleted event is published.
-            ServiceReference.EasyHttpClient.Delete($"/api/v1/labelgroups/", new { id = labelGroup.ID });
+            ServiceReference.EasyHttpClient.Delete("/api/v1/labelgroups/", new { id = labelGroup.ID });
             EventAggregator.GetEvent<LabelGroupDeletedEvent>().Publish(labelGroup);
         }
 
         public void Insert(LabelGroup labelGroup)
         {
-            ServiceReference.EasyHttpClient.Post($"/api/v1/labelgroups/", labelGroup, "application/json");
+            ServiceReference.EasyHttpClient.Post("/api/v1/labelgroups/", labelGroup, "application/json");
             EventAggregator.GetEvent<LabelGroupAddedEvent>().Publish(labelGroup);
         }
 
         public void Update(LabelGroup labelGroup)
         {
             // The id rides as a path segment while the full group is the JSON body.
-            ServiceReference.EasyHttpClient.Put($"/api/v1/labelgroups/", labelGroup, "application/json", new { id = labelGroup.ID });
+            ServiceReference.EasyHttpClient.Put("/api/v1/labelgroups/", labelGroup, "application/json", new { id = labelGroup.ID });
             EventAggregator.GetEvent<LabelGroupUpdatedEvent>().Publish(labelGroup);
         }
 

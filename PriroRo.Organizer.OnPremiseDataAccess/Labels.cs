@@ -17,14 +17,14 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
     {
         public List<Label> GetAll()
         {
-            return ServiceReference.EasyHttpClient.Get($"/api/v1/labels/").Deserialize<List<Label>>();
+            return ServiceReference.EasyHttpClient.Get("/api/v1/labels/").Deserialize<List<Label>>();
         }
 
         public Label Get(Guid id)
         {
             try
             {
-                return ServiceReference.EasyHttpClient.Get($"/api/v1/labels/", new { id }).Deserialize<Label>();
+                return ServiceReference.EasyHttpClient.Get("/api/v1/labels/", new { id }).Deserialize<Label>();
             }
             catch (HttpException e)
             {
@@ -38,20 +38,20 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
         {
             // A NotFound throws here, so the deleted event is published only when the server
             // accepted the delete.
-            ServiceReference.EasyHttpClient.Delete($"/api/v1/labels/", new { id = label.ID });
+            ServiceReference.EasyHttpClient.Delete("/api/v1/labels/", new { id = label.ID });
             EventAggregator.GetEvent<LabelDeletedEvent>().Publish(label);
         }
 
         public void Insert(Label label)
         {
-            ServiceReference.EasyHttpClient.Post($"/api/v1/labels/", label, "application/json");
+            ServiceReference.EasyHttpClient.Post("/api/v1/labels/", label, "application/json");
             EventAggregator.GetEvent<LabelAddedEvent>().Publish(label);
         }
 
         public void Update(Label label)
         {
             // The id rides as a path segment while the full label is the JSON body.
-            ServiceReference.EasyHttpClient.Put($"/api/v1/labels/", label, "application/json", new { id = label.ID });
+            ServiceReference.EasyHttpClient.Put("/api/v1/labels/", label, "application/json", new { id = label.ID });
             EventAggregator.GetEvent<LabelUpdatedEvent>().Publish(label);
         }
 

@@ -140,7 +140,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
             catch
             {
                 AccessToken = string.Empty;
-                ServiceReference.lastLogin = DateTime.MinValue;
+                lastLogin = DateTime.MinValue;
                 return false;
             }
         }
@@ -151,7 +151,7 @@ namespace PriroRo.Organizer.OnPremiseDataAccess
         /// <summary>
         /// True in every mode except SingleComputer.
         /// </summary>
-        public static bool UserCredentialsRequiredToLogin => Configuration.InstallationMode == priroRo.Organizer.OP.Common.InstallationMode.SingleComputer == false;
+        public static bool UserCredentialsRequiredToLogin => Configuration.InstallationMode != priroRo.Organizer.OP.Common.InstallationMode.SingleComputer;
 
         public static string LicenseFileLocation => Configuration.ApplicationDataDirectoryPath;
 
