@@ -33,7 +33,7 @@ namespace priroRo.Organizer.OP.Search
             }
         }
 
-        private static PriroRo.Organizer.Lucene.Entities.Document ConvertToIndexableDocument(global::priroRo.Organizer.OP.SQLiteDAL.Document document)
+        private static PriroRo.Organizer.Lucene.Entities.Document ConvertToIndexableDocument(Document document)
         {
             var luceneDocument = new PriroRo.Organizer.Lucene.Entities.Document
             {
@@ -47,7 +47,7 @@ namespace priroRo.Organizer.OP.Search
                 IsDeleted = document.IsDeleted
             };
 
-            foreach(global::priroRo.Organizer.OP.SQLiteDAL.Label label in document.Labels)
+            foreach(Label label in document.Labels)
             {
                 var luceneLabel = new PriroRo.Organizer.Lucene.Entities.Label
                 {
