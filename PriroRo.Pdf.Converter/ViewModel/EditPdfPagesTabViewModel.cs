@@ -202,7 +202,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
 
 		private bool CanSavePdfFile()
 		{
-			return _pdfPages.Count() > 0 && !_conversionBW.IsBusy;
+			return _pdfPages.Count > 0 && !_conversionBW.IsBusy;
 		}
 		private void OnSavePdfFile()
 		{
@@ -324,8 +324,8 @@ namespace PriroRo.Pdf.Converter.ViewModel
 					else
 					{
 						// Get the number of pages.
-						int PageCount = pdfViewer.GetPageCount();
-						for (int i = 0; i < PageCount; i++)
+						int pageCount = pdfViewer.GetPageCount();
+						for (int i = 0; i < pageCount; i++)
 						{
 							// Select a page.
 							pdfViewer.SelectPage(i + 1);

@@ -63,14 +63,13 @@ namespace PriroRo.Pdf.Converter.ViewModel
                   "JPEG (*.jpg;*.jpeg)|*.jpg;*.jpeg|" +
                   "GIF (*.gif)|*.gif|" + "PNG (*.png)|*.png|" + "BMP (*.bmp)|*.bmp|" + "TIFF (*.tif;*.tiff)|*.tif;*.tiff|" +
                   "All files (*.*)|*.*";
-            dlg.Filter = dlg.Filter;
             dlg.Multiselect = true;
             dlg.Title = "Please select atleast one PICTURE file to convert";
             dlg.CheckFileExists = true;
             try
             {
                 bool? result = dlg.ShowDialog();
-                if (result.GetValueOrDefault() && result.HasValue)
+                if (result == true)
                 {
                     foreach (string fileName in dlg.FileNames)
                     {
@@ -446,7 +445,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
                     break;
                 // Codes without a display name are shown as the raw code.
                 default:
-                    ret = Value.ToString();
+                    ret = Value;
                     break;
             }
 

@@ -79,7 +79,6 @@ namespace PriroRo.Pdf.Converter.ViewModel
         {
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter += ConverterVM.PDF_FILE_FILTER;
-            openFileDialog.Filter = openFileDialog.Filter;
             openFileDialog.Multiselect = true;
             openFileDialog.Title = Properties.Resources.PdfToImage_Tab_Add_Pdf_Open_File_Dialog_Title;
             openFileDialog.CheckFileExists = true;
@@ -320,7 +319,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
 
         private void _conversionBW_DoWork(object sender, DoWorkEventArgs args)
         {
-            Task wait = Task.Factory.StartNew(() =>
+            Task conversionTask = Task.Factory.StartNew(() =>
             {
                 string outputFolder;
                 foreach (var file in _filesToConvert)
@@ -342,7 +341,7 @@ namespace PriroRo.Pdf.Converter.ViewModel
             });
             // DoWork blocks until every file has been processed. The completion message therefore
             // comes only after the whole batch, and RunWorkerCompleted fires only after that.
-            wait.Wait();
+            conversionTask.Wait();
 
             MessageBox.Show(Properties.Resources.PDF_Convert_Complete_Message_Box, Properties.Resources.PDF_Convert_Complete_Message_Box_Title, MessageBoxButton.OK, MessageBoxImage.Information);
         }
