@@ -3,24 +3,20 @@ using System;
 
 namespace PriroRo.Organizer.IDataAccess
 {
-    /// <summary>
-    /// Leading zeros do not mean octal in C#, so 000016 is decimal 16 and every value is a distinct
-    /// bit.
-    /// </summary>
     [Flags]
     public enum Permissions
     {        
         /// <summary>
         /// Read is zero, so every value has this flag, and HasFlag(Read) is always true.
         /// </summary>
-        Read = 000000,
-        Label_Add = 000001,
-        Label_Edit = 000002,
-        Label_Delete = 000004,
-        Document_Add = 000008,
-        Document_Edit = 000016,
-        Document_Delete = 000032,
-        Document_Export = 000064,
+        Read = 0,
+        Label_Add = 1,
+        Label_Edit = 2,
+        Label_Delete = 4,
+        Document_Add = 8,
+        Document_Edit = 16,
+        Document_Delete = 32,
+        Document_Export = 64,
         Administrator = Label_Add | Label_Edit | Label_Delete | Document_Add | Document_Edit | Document_Delete | Document_Export
     }
 
