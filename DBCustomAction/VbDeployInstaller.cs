@@ -51,7 +51,7 @@ namespace DBCustomAction
             //This call is required by the Component Designer.
             InitializeComponent();
 
-            //Add initialization code after the call to Inst allComponent
+            //Add initialization code after the call to InitializeComponent
         }
         private string GetSql(string Name)
         {
@@ -59,8 +59,7 @@ namespace DBCustomAction
 
             try
             {
-                string myname = default;
-                myname = Assembly.GetExecutingAssembly().GetName().Name;
+                string myname = Assembly.GetExecutingAssembly().GetName().Name;
                 var myAssembly = Assembly.GetExecutingAssembly();
                 // The resource name must be the assembly name plus "." plus the file name, or the
                 // stream is null and the reader throws.
