@@ -33,7 +33,7 @@ public sealed class Base32
                 hi += 5;
             }
 
-            _ = sb.Append(ValidChars[index]);
+            sb.Append(ValidChars[index]);
         }
 
         return sb.ToString();

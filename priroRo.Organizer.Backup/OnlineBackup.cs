@@ -197,27 +197,27 @@ namespace priroRo.Organizer.Backup
 
                 logger.Info("Creating backup file");
                 var categoryAdaptor = new BackupDataSetTableAdapters.CategoriesTableAdapter { Connection = connection };
-                _ = categoryAdaptor.Fill(backupDataSet.Categories);
+                categoryAdaptor.Fill(backupDataSet.Categories);
 
                 BackupDataSetTableAdapters.TagsTableAdapter tagAdaptor =
                     new BackupDataSetTableAdapters.TagsTableAdapter { Connection = connection };
-                _ = tagAdaptor.Fill(backupDataSet.Tags);
+                tagAdaptor.Fill(backupDataSet.Tags);
 
                 var documentAdaptor = new BackupDataSetTableAdapters.DocumentsTableAdapter { Connection = connection };
-                _ = documentAdaptor.Fill(backupDataSet.Documents);
+                documentAdaptor.Fill(backupDataSet.Documents);
 
                 var documentVersionAdaptor =
                     new BackupDataSetTableAdapters.DocumentVersionsTableAdapter { Connection = connection };
-                _ = documentVersionAdaptor.Fill(backupDataSet.DocumentVersions);
+                documentVersionAdaptor.Fill(backupDataSet.DocumentVersions);
 
                 var documentTagAdaptor = new BackupDataSetTableAdapters.DocumentTagsTableAdapter { Connection = connection };
-                _ = documentTagAdaptor.Fill(backupDataSet.DocumentTags);
+                documentTagAdaptor.Fill(backupDataSet.DocumentTags);
 
                 var usersAdaptor = new BackupDataSetTableAdapters.UsersTableAdapter { Connection = connection };
-                _ = usersAdaptor.Fill(backupDataSet.Users);
+                usersAdaptor.Fill(backupDataSet.Users);
 
                 var tagRoleAdaptor = new BackupDataSetTableAdapters.TagUsersTableAdapter { Connection = connection };
-                _ = tagRoleAdaptor.Fill(backupDataSet.TagUsers);
+                tagRoleAdaptor.Fill(backupDataSet.TagUsers);
 
 
                 // Upload all documents in the backup file to online store
