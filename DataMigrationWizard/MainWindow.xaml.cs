@@ -79,16 +79,10 @@ namespace DataMigrationWizard
                 // CreateSubKey opens the newest version key, or creates it if it is absent. If the
                 // key has no DataPath value, the cast gives null and this step fails before any
                 // data is deleted.
-                var rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(settingsRegKeyName + @"\" + maxVersion);
                 string path;
-                try
+                using (var rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(settingsRegKeyName + @"\" + maxVersion))
                 {
                     path = (string)rk.GetValue("DataPath");
-                }
-                finally
-                {
-                    if (rk != null)
-                        rk.Dispose();
                 }
                 if (maxVersion == null || string.IsNullOrEmpty(path))
                     throw new Exception("Unable to find priroRo Organizer Home Edition Data Path");
@@ -154,14 +148,14 @@ namespace DataMigrationWizard
                 using (var sqlCon = new SqlConnection(connectionString))
                 {
                     sqlCon.Open();
-                    var sqlCom = new SqlCommand("Delete from Categories", sqlCon);
-                    sqlCom.ExecuteNonQuery();
-                    var sqlCom2 = new SqlCommand("Delete from Tags", sqlCon);
-                    sqlCom2.ExecuteNonQuery();
-                    var sqlCom3 = new SqlCommand("Delete from Documents", sqlCon);
-                    sqlCom3.ExecuteNonQuery();
-                    var sqlCom4 = new SqlCommand("Delete from DocumentTags", sqlCon);
-                    sqlCom4.ExecuteNonQuery();
+                    var deleteCategories = new SqlCommand("Delete from Categories", sqlCon);
+                    deleteCategories.ExecuteNonQuery();
+                    var deleteTags = new SqlCommand("Delete from Tags", sqlCon);
+                    deleteTags.ExecuteNonQuery();
+                    var deleteDocuments = new SqlCommand("Delete from Documents", sqlCon);
+                    deleteDocuments.ExecuteNonQuery();
+                    var deleteDocumentTags = new SqlCommand("Delete from DocumentTags", sqlCon);
+                    deleteDocumentTags.ExecuteNonQuery();
                 }
                 bw.ReportProgress(100, "OK\r\n");
             }
@@ -175,8 +169,8 @@ namespace DataMigrationWizard
 
             try
             {
-                string SqlCeConnectionString = @"Data Source='" + edbPath + "';max database size=4091";
-                using (SqlCeConnection sqlCeCon = new SqlCeConnection(SqlCeConnectionString))
+                string sqlCeConnectionString = @"Data Source='" + edbPath + "';max database size=4091";
+                using (SqlCeConnection sqlCeCon = new SqlCeConnection(sqlCeConnectionString))
                 {
                     sqlCeCon.Open();
                     SqlCeCommand sqlCeCom = new SqlCeCommand(@"SELECT * from Categories;", sqlCeCon);
@@ -196,7 +190,7 @@ namespace DataMigrationWizard
                         }
                     }
                 }
-                using (SqlCeConnection sqlCeCon = new SqlCeConnection(SqlCeConnectionString))
+                using (SqlCeConnection sqlCeCon = new SqlCeConnection(sqlCeConnectionString))
                 {
                     sqlCeCon.Open();
                     SqlCeCommand sqlCeCom = new SqlCeCommand(@"SELECT * from Tags;", sqlCeCon);
@@ -211,7 +205,7 @@ namespace DataMigrationWizard
                         }
                     }
                 }
-                using (SqlCeConnection sqlCeCon = new SqlCeConnection(SqlCeConnectionString))
+                using (SqlCeConnection sqlCeCon = new SqlCeConnection(sqlCeConnectionString))
                 {
                     sqlCeCon.Open();
                     SqlCeCommand sqlCeCom = new SqlCeCommand(@"SELECT * from Documents;", sqlCeCon);
@@ -238,7 +232,7 @@ namespace DataMigrationWizard
                         "FileName, 'Original File' FROM Documents", sqlCon);
                     sqlCom.ExecuteNonQuery();
                 }
-                using (SqlCeConnection sqlCeCon = new SqlCeConnection(SqlCeConnectionString))
+                using (SqlCeConnection sqlCeCon = new SqlCeConnection(sqlCeConnectionString))
                 {
                     sqlCeCon.Open();
                     SqlCeCommand sqlCeCom = new SqlCeCommand(@"SELECT * from DocumentTags;", sqlCeCon);
