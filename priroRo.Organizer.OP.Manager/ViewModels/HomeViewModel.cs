@@ -549,7 +549,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
                 // The pending count is the number of Hangfire jobs waiting in "search_queue", not
                 // the number of documents found in the database.
-                var docsToIndex = _hangfireMonitor.EnqueuedCount("search_queue");
+                var docsToIndex = _hangfireMonitor.EnqueuedCount(SearchIndexHelper.SEARCH_QUEUE);
 
                 // An empty queue is reported as up to date.
                 if (docsToIndex == 0)
@@ -828,7 +828,6 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
                 {
                     // The dataset is no longer needed once the user has confirmed, so the
                     // reference is dropped before the long restore starts.
-                    ds = null;
                     var r = ProgressDialog.Execute("Restoring backup. Please wait...",
                                                    () =>
                                                    {

@@ -67,7 +67,7 @@ namespace priroRo.Organizer.OP.Manager.ViewModels
 
         public bool IsAdministrator
         {
-            get { return (_user.IsAdministrator == true) ? true : false; }
+            get { return _user.IsAdministrator == true; }
             set
             {
                 _user.IsAdministrator = value;
