@@ -42,7 +42,7 @@ namespace Client.Tests
 
         private static Process StartServer()
         {
-            var server = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "019_priroRoOrganizerOPServer", "bin",
+            var server = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "priroRo.Organizer.OP.Server", "bin",
                 Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/'))), "net10.0", "priroRo.Organizer.OP.Server.dll"));
             // The server writes its marker once its data is ready; a stopped one leaves it behind.
             var marker = Path.Combine(ServerData, "priroRo Organizer", "Server.running");
