@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using priroRo.Organizer.OP.Backup;
 using priroRo.Organizer.OP.Common;
+using priroRo.Organizer.OP.Search;
 using priroRo.Organizer.OP.SQLiteDAL;
 using PriroRo.Organizer.Lucene;
 using priroRo.Organizer.Reporting.Clients;
@@ -132,7 +133,7 @@ namespace priroRo.Organizer.OP.Server
             var primaryProcessorOptions = new BackgroundJobServerOptions
             {
                 WorkerCount = 1,
-                Queues = new[] { "search_queue" }
+                Queues = new[] { SearchIndexHelper.SEARCH_QUEUE }
             };
 
             searchIndexProcessor = new BackgroundJobServer(primaryProcessorOptions);

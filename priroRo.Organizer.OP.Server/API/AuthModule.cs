@@ -9,7 +9,7 @@ namespace priroRo.Organizer.OP.Server.API
 {
     public class AuthModule : NancyModule
     {
-        private Permission AllPermissions => (Permission)Permission.AllPermissions;
+        private Permission AllPermissions => Permission.AllPermissions;
 
         public AuthModule(ITokenizer tokenizer) : base()
         {
@@ -49,12 +49,12 @@ namespace priroRo.Organizer.OP.Server.API
                 if (Context.CurrentUser != null)
                 {
                     Settings.Configuration.Read();
-                    var BackupInfo = new
+                    var backupInfo = new
                     {
                         BackupMode = Settings.Configuration.BackupMode,
                         LastBackupcreated = Settings.Configuration.LastBackupCreated
                     };
-                    return BackupInfo;
+                    return backupInfo;
                 }
                 return HttpStatusCode.Unauthorized;
             };

@@ -122,8 +122,7 @@ namespace priroRo.Organizer.OP.Server.API
 
             if (string.IsNullOrWhiteSpace(viewModel.SearchText))
             {
-                var returnVal = initialDocs
-                    .Select(doc => doc);
+                var returnVal = initialDocs;
 
                 if (viewModel.FromDate != null)
                 {
@@ -289,7 +288,7 @@ namespace priroRo.Organizer.OP.Server.API
                 }
             }
 
-            if (weightedLabels.Count() > 0)
+            if (weightedLabels.Count > 0)
             {
                 Dictionary<string, Label> labelsInDatabase = DB.Labels.AsLabelAggregate().ToDictionary(l => l.LabelId);
                 // Labels that no longer exist in the database are dropped. Otherwise the
@@ -307,7 +306,7 @@ namespace priroRo.Organizer.OP.Server.API
                 returnValue.WeightedLabels = labels.Select(g => new WeightedLabel
                 {
                     Label = labelsInDatabase[g.LabelId],
-                    Weight = GetWeightFromPercentage(((float)(g.Count - minCount) / (float)(maxCount - minCount)) * 100.0f),
+                    Weight = GetWeightFromPercentage(((float)(g.Count - minCount) / (maxCount - minCount)) * 100.0f),
                     Count = g.Count
                 })
                     .OrderBy(g => g.Label.Keyword).ToList();

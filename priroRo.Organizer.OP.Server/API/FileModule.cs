@@ -158,9 +158,9 @@ namespace priroRo.Organizer.OP.Server.API {
 					int numberOfVersions = DB.DocumentVersions.Where(d => d.DocumentId == documentId).Count();
 					if ((Settings.MaxNumberOfVersions > 0) && ((Settings.MaxNumberOfVersions + 1) < numberOfVersions)) {
 						for (int i = numberOfVersions; i > (Settings.MaxNumberOfVersions + 1); i--) {
-							DocumentVersion documentVersionToDeleteileName = DB.DocumentVersions.Where(d => d.DocumentId == documentId).OrderBy(d => d.Version).First();
-							File.Delete(Path.Combine(RepositoryDirectory, documentVersionToDeleteileName.FileName));
-							DB.DocumentVersions.Remove(documentVersionToDeleteileName);
+							DocumentVersion documentVersionToDelete = DB.DocumentVersions.Where(d => d.DocumentId == documentId).OrderBy(d => d.Version).First();
+							File.Delete(Path.Combine(RepositoryDirectory, documentVersionToDelete.FileName));
+							DB.DocumentVersions.Remove(documentVersionToDelete);
 							DB.SaveChanges();
 						}
 					}
@@ -184,8 +184,8 @@ namespace priroRo.Organizer.OP.Server.API {
 
 		public static string GetChecksum(string file) {
 			using(FileStream stream = File.OpenRead(file)) {
-				MD5CryptoServiceProvider sha = new MD5CryptoServiceProvider();
-				return Convert.ToBase64String(sha.ComputeHash(stream));
+				MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+				return Convert.ToBase64String(md5.ComputeHash(stream));
 			}
 		}
 	}
