@@ -4,7 +4,6 @@ using System.Windows.Media.Animation;
 using System.IO;
 using System.Windows.Threading;
 using System.Runtime.ExceptionServices;
-using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using Microsoft.VisualBasic.Devices;
 using PriroRo.Organizer.Server.Code;
@@ -23,7 +22,6 @@ namespace PriroRo.Organizer.Server
         /// Last-chance handler for exceptions on the UI thread. It records machine details and the
         /// exception, then closes the application.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             ComputerInfo ci = new ComputerInfo(); 
@@ -44,12 +42,10 @@ namespace PriroRo.Organizer.Server
             e.Handled = true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Application_Startup(object sender, StartupEventArgs e)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static private void FirstChanceHandler(object source, FirstChanceExceptionEventArgs e)
         {
         }

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Runtime.CompilerServices;
 
 using PriroRo.Organizer.Server.Code;
 
@@ -12,13 +11,11 @@ namespace PriroRo.Organizer.Server
     /// </summary>
     public partial class Main : Window
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Main()
         {
             InitializeComponent();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             // The cast expects MainView's DataContext to be a MainViewModel and throws otherwise.
@@ -37,7 +34,6 @@ namespace PriroRo.Organizer.Server
             }   
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Shutdown does not end this handler, so the lines below still run after a failed

@@ -19,7 +19,6 @@ namespace PriroRo.Organizer.Server.Code
 {
     public static class ApplicationHelper
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void OpenUrl(string Url)
         {
             // Any failure to launch the URL is swallowed, and the finally block restores the
@@ -38,7 +37,6 @@ namespace PriroRo.Organizer.Server.Code
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Window GetActiveWindow()
         {
             // Returns whichever open window currently has focus, and falls back to the main window
@@ -53,7 +51,6 @@ namespace PriroRo.Organizer.Server.Code
 
         public static string DataPath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get        
             {
                 // Per-machine folder under CommonApplicationData, shared by all users of the
@@ -100,7 +97,6 @@ namespace PriroRo.Organizer.Server.Code
 
         public static string ConnectionString
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // An empty or whitespace setting falls back to the built-in local instance string.
@@ -115,7 +111,6 @@ namespace PriroRo.Organizer.Server.Code
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CheckDatabase()
         {
             try

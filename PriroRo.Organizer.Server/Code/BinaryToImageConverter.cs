@@ -2,7 +2,6 @@ using System;
 using System.Windows.Data;
 using System.IO;
 using System.Windows.Media.Imaging;
-using System.Runtime.CompilerServices;
 
 namespace PriroRo.Organizer.Server.Code
 {
@@ -10,7 +9,6 @@ namespace PriroRo.Organizer.Server.Code
     {
         #region IValueConverter Members
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Null, a non-byte-array value and an empty array all yield null, so the binding shows
@@ -34,7 +32,6 @@ namespace PriroRo.Organizer.Server.Code
             return image;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // One-way only; binding back from an image is not supported.

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace PriroRo.Organizer.Server.Code
 {
@@ -22,7 +21,6 @@ namespace PriroRo.Organizer.Server.Code
         /// </summary>
         private static readonly DependencyProperty UpdatingPassword = DependencyProperty.RegisterAttached("UpdatingPassword", typeof(bool), typeof(PasswordBoxAssistant));
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnBoundPasswordChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var box = d as PasswordBox;
@@ -49,7 +47,6 @@ namespace PriroRo.Organizer.Server.Code
             box.PasswordChanged += HandlePasswordChanged;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnBindPasswordChanged(DependencyObject dp, DependencyPropertyChangedEventArgs e)
         {
             // when the BindPassword attached property is set on a PasswordBox,
@@ -78,7 +75,6 @@ namespace PriroRo.Organizer.Server.Code
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void HandlePasswordChanged(object sender, RoutedEventArgs e)
         {
             var passwordBox = sender as PasswordBox;
@@ -92,37 +88,31 @@ namespace PriroRo.Organizer.Server.Code
             SetUpdatingPassword(passwordBox, false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetBindPassword(DependencyObject dp, bool value)
         {
             dp.SetValue(BindPassword, value);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GetBindPassword(DependencyObject dp)
         {
             return (bool)dp.GetValue(BindPassword);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetBoundPassword(DependencyObject dp)
         {
             return (string)dp.GetValue(BoundPassword);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetBoundPassword(DependencyObject dp, string value)
         {
             dp.SetValue(BoundPassword, value);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool GetUpdatingPassword(DependencyObject dp)
         {
             return (bool)dp.GetValue(UpdatingPassword);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SetUpdatingPassword(DependencyObject dp, bool value)
         {
             dp.SetValue(UpdatingPassword, value);

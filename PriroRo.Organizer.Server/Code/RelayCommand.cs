@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using System.Runtime.CompilerServices;
 
 namespace PriroRo.Organizer.Server.Code
 {    
@@ -18,7 +17,6 @@ namespace PriroRo.Organizer.Server.Code
 
         #region Constructors        
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public RelayCommand(Action<object> execute): this(execute, null)
         {
         }
@@ -28,7 +26,6 @@ namespace PriroRo.Organizer.Server.Code
         /// </summary>
         /// <param name="execute">The execution logic.</param>
         /// <param name="canExecute">The execution status logic.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public RelayCommand(Action<object> execute, Predicate<object> canExecute)
         {
             // execute is required; canExecute may be null.
@@ -45,7 +42,6 @@ namespace PriroRo.Organizer.Server.Code
 
         #region ICommand Members
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Diagnostics.DebuggerStepThrough]
         public bool CanExecute(object parameter)
         {
@@ -55,7 +51,6 @@ namespace PriroRo.Organizer.Server.Code
 
         public event EventHandler CanExecuteChanged
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             add
             {
                 // Uses CommandManager.RequerySuggested, so WPF re-queries CanExecute on input
@@ -63,14 +58,12 @@ namespace PriroRo.Organizer.Server.Code
                 // must keep their delegate alive.
                 CommandManager.RequerySuggested += value;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             remove
             {
                 CommandManager.RequerySuggested -= value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Execute(object parameter)
         {
             _execute(parameter);

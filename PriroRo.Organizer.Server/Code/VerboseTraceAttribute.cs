@@ -6,7 +6,6 @@ using System.Reflection;
 using PostSharp.Aspects;
 using PostSharp.Extensibility;
 using NLog;
-using System.Runtime.CompilerServices;
 
 namespace PriroRo.Organizer.Server.Code
 {
@@ -21,26 +20,22 @@ namespace PriroRo.Organizer.Server.Code
         /// </summary>
         string methodName;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void CompileTimeInitialize(MethodBase method, AspectInfo aspectInfo)
         {
             // For example, "PriroRo.Organizer.Server.Code.ApplicationHelper.CheckDatabase".
             methodName = method.DeclaringType.FullName + "." + method.Name;
         }
                 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnEntry(MethodExecutionArgs args)
         {
             LogManager.GetLogger("Diagnostics").Info("Enter {0}", methodName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnSuccess(MethodExecutionArgs args)
         {
             LogManager.GetLogger("Diagnostics").Info("Success {0}", methodName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnException(MethodExecutionArgs args)
         {
             StringBuilder message = new StringBuilder(1024);

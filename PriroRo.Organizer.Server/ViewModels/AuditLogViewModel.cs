@@ -28,7 +28,7 @@ namespace PriroRo.Organizer.Server.ViewModels
         }
 
         public ReadOnlyObservableCollection<Log> LogEntries { get { return new ReadOnlyObservableCollection<Log>(logEntries); } }
-        public System.Windows.Input.ICommand ClearLogCommand { get { if (clearLogCommand == null) clearLogCommand = new DelegateCommand(new Action(OnClearLog)); return clearLogCommand; } }
+        public System.Windows.Input.ICommand ClearLogCommand { get { if (clearLogCommand == null) clearLogCommand = new DelegateCommand(OnClearLog); return clearLogCommand; } }
 
         private void OnClearLog()
         {

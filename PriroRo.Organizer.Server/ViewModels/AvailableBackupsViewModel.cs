@@ -41,7 +41,7 @@ namespace PriroRo.Organizer.Server.ViewModels
         private DelegateCommand restoreCommand;
         public System.Windows.Input.ICommand RestoreCommand
         {
-            get { if (restoreCommand == null) restoreCommand = new DelegateCommand(new System.Action(OnRestore), new System.Func<bool>(CanRestore)); return restoreCommand; }
+            get { if (restoreCommand == null) restoreCommand = new DelegateCommand(OnRestore, CanRestore); return restoreCommand; }
         }
 
         private void OnRestore()

@@ -71,8 +71,8 @@ namespace PriroRo.Organizer.Server.ViewModels
                 {
                     try
                     {
-                        var mutex = Settings.GetLock();
-                        if (mutex)
+                        var lockTaken = Settings.GetLock();
+                        if (lockTaken)
                         {
                             // The lock is released before launching so the new process can take
                             // it.
@@ -134,7 +134,7 @@ namespace PriroRo.Organizer.Server.ViewModels
         private DelegateCommand learnAboutOnlineBackupCommand;
         public System.Windows.Input.ICommand LearnAboutOnlineBackupCommand
         {
-            get { if (learnAboutOnlineBackupCommand == null) learnAboutOnlineBackupCommand = new DelegateCommand(new System.Action(OnLearnMoreAboutOnlineBackup)); return learnAboutOnlineBackupCommand; }
+            get { if (learnAboutOnlineBackupCommand == null) learnAboutOnlineBackupCommand = new DelegateCommand(OnLearnMoreAboutOnlineBackup); return learnAboutOnlineBackupCommand; }
         }
 
         private void OnLearnMoreAboutOnlineBackup()
@@ -209,7 +209,7 @@ namespace PriroRo.Organizer.Server.ViewModels
         private DelegateCommand performLocalBackupCommand;
         public System.Windows.Input.ICommand PerformLocalBackupCommand
         {
-            get { if (performLocalBackupCommand == null) performLocalBackupCommand = new DelegateCommand(new System.Action(OnPerformLocalBackup)); return performLocalBackupCommand; }
+            get { if (performLocalBackupCommand == null) performLocalBackupCommand = new DelegateCommand(OnPerformLocalBackup); return performLocalBackupCommand; }
         }
 
         private void OnPerformLocalBackup()
@@ -248,7 +248,7 @@ namespace PriroRo.Organizer.Server.ViewModels
         private DelegateCommand validatePasswordCommand;
         public System.Windows.Input.ICommand ValidatePasswordCommand
         {
-            get { if (validatePasswordCommand == null) validatePasswordCommand = new DelegateCommand(new System.Action(OnValidatePassword), new System.Func<bool>(CanValidatePassword)); return validatePasswordCommand; }
+            get { if (validatePasswordCommand == null) validatePasswordCommand = new DelegateCommand(OnValidatePassword, CanValidatePassword); return validatePasswordCommand; }
         }
 
         private void OnValidatePassword()
@@ -313,7 +313,7 @@ namespace PriroRo.Organizer.Server.ViewModels
         private DelegateCommand performOnlineBackupCommand;
         public System.Windows.Input.ICommand PerformOnlineBackupCommand
         {
-            get { if (performOnlineBackupCommand == null) performOnlineBackupCommand = new DelegateCommand(new System.Action(OnPerformOnlineBackup), new System.Func<bool>(CanPerformOnlineBackup)); return performOnlineBackupCommand; }
+            get { if (performOnlineBackupCommand == null) performOnlineBackupCommand = new DelegateCommand(OnPerformOnlineBackup, CanPerformOnlineBackup); return performOnlineBackupCommand; }
         }
 
         /// <summary>
@@ -341,7 +341,7 @@ namespace PriroRo.Organizer.Server.ViewModels
         private DelegateCommand stopOnlineBackupCommand;
         public System.Windows.Input.ICommand StopOnlineBackupCommand
         {
-            get { if (stopOnlineBackupCommand == null) stopOnlineBackupCommand = new DelegateCommand(new System.Action(OnStopOnlineBackup), new System.Func<bool>(CanStopOnlineBackup)); return stopOnlineBackupCommand; }
+            get { if (stopOnlineBackupCommand == null) stopOnlineBackupCommand = new DelegateCommand(OnStopOnlineBackup, CanStopOnlineBackup); return stopOnlineBackupCommand; }
         }
 
         /// <summary>

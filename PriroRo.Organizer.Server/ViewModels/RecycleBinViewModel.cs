@@ -118,9 +118,9 @@ namespace PriroRo.Organizer.Server.ViewModels
             }
 
             // Add search index on restore, once the restore flags are saved.
-            var efDdocService = new Organizer.ServiceLibrary.priroRoService();
+            var documentService = new Organizer.ServiceLibrary.priroRoService();
             foreach (var doc in _selectedDocuments)
-                efDdocService.AddSearchIndex(doc.ID);
+                documentService.AddSearchIndex(doc.ID);
 
             // Clearing the cache makes the next read of DeletedDocuments query the database again.
             deletedDocuments = null;

@@ -83,7 +83,6 @@ namespace PriroRo.Organizer.Server.ViewModels
                     // The dataset was only read to show the backup date; dropping it before the
                     // long restore lets that copy of the file be collected while Restore reads the
                     // file again.
-                    ds = null;
 
                     // The restore runs inside the progress dialog; a thrown exception comes back
                     // as OperationFailed with Error instead of propagating here.
@@ -175,7 +174,7 @@ namespace PriroRo.Organizer.Server.ViewModels
 
             // ShowDialog returns a nullable bool; only an explicit true continues, while false or
             // null (dialog dismissed) ends the method without restoring.
-            if (res == true && res.HasValue)
+            if (res == true)
             {
                 ProgressDialogResult dialogResult = ProgressDialog.Execute(Messages.GetMessage(7872), () =>
                 {

@@ -96,7 +96,7 @@ namespace PriroRo.Organizer.Server.ViewModels
 
                 // Only an explicit OK result saves; a cancelled or closed dialog leaves the
                 // database unchanged.
-                if (dialogResult.GetValueOrDefault() == true && dialogResult.HasValue)
+                if (dialogResult == true)
                 {
                     // SingleOrDefault throws if duplicate names already exist in the database.
                     User existingUserWithSameName = serverDBContainer.Users.SingleOrDefault(existingUser => existingUser.Username == viewModel.UserName);
