@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 
 namespace PriroRo.Organizer.Server.BackupService
@@ -12,13 +11,12 @@ namespace PriroRo.Organizer.Server.BackupService
     [Localizable(false)]
     public class BackupCommand
     {
-        public Command Command { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        public Command Command { get; set; }
 
         /// <summary>
         /// Reading a command consumes it: the file is deleted once parsed, so each command acts
         /// only once.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static BackupCommand Load()
         {
             if (File.Exists(FilePath) && File.ReadAllLines(FilePath).Count() > 0)
@@ -48,7 +46,6 @@ namespace PriroRo.Organizer.Server.BackupService
 
         private static string FilePath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 string fp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "priroRo Organizer v2", "Server", "backupCommand.xml");
@@ -58,7 +55,6 @@ namespace PriroRo.Organizer.Server.BackupService
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Save()
         {
             XmlSerializer s = new XmlSerializer(typeof(BackupCommand));

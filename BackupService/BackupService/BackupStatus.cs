@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 
 namespace PriroRo.Organizer.Server.BackupService
@@ -11,16 +10,15 @@ namespace PriroRo.Organizer.Server.BackupService
     [XmlRoot(ElementName = "Status")]
     public class BackupStatus
     {
-        public bool InProgress { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
-        public bool RestoreInProgress { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
-        public int Progress { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
-        public string Message { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        public bool InProgress { get; set; }
+        public bool RestoreInProgress { get; set; }
+        public int Progress { get; set; }
+        public string Message { get; set; }
 
         /// <summary>
         /// Returns an empty status when the file is missing, empty or unreadable, so callers never
         /// get null.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static BackupStatus Load()
         {
             // The empty-file check avoids a deserialisation error when another process has created
@@ -47,7 +45,6 @@ namespace PriroRo.Organizer.Server.BackupService
 
         private static string FilePath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 string fp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "priroRo Organizer v2", "Server", "backupstatus.xml");
@@ -58,7 +55,6 @@ namespace PriroRo.Organizer.Server.BackupService
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Save()
         {
             XmlSerializer s = new XmlSerializer(typeof(BackupStatus));

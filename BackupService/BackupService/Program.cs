@@ -55,7 +55,6 @@ namespace PriroRo.Organizer.Server.BackupService
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void StartProcessLoop()
         {
             while (true)
@@ -115,7 +114,6 @@ namespace PriroRo.Organizer.Server.BackupService
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static void process_Exited(object sender, EventArgs e)
         {
             // Raised on a pool thread; exiting here also ends both loops.
@@ -124,7 +122,6 @@ namespace PriroRo.Organizer.Server.BackupService
 
         private static string Email
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return onlineBackupSettings.Email;
@@ -133,7 +130,6 @@ namespace PriroRo.Organizer.Server.BackupService
 
         private static string Password
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (!string.IsNullOrEmpty(onlineBackupSettings.Password))
@@ -146,7 +142,6 @@ namespace PriroRo.Organizer.Server.BackupService
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void StartBackupLoop()
         {
             while (true)
@@ -178,7 +173,6 @@ namespace PriroRo.Organizer.Server.BackupService
 
         static ThreadStart BackupThread;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Thread StartBackup()
         {
             // The delegate is built once and reused; each call still starts a new thread.

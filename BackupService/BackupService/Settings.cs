@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 
 namespace PriroRo.Organizer.Server.BackupService
 {
@@ -13,7 +12,6 @@ namespace PriroRo.Organizer.Server.BackupService
 
         private static FileStream lockStream = null;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GetLock()
         {
             bool success = false;
@@ -32,7 +30,6 @@ namespace PriroRo.Organizer.Server.BackupService
             return success;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CloseStream()
         {
             if (lockStream != null)
