@@ -467,7 +467,7 @@ namespace PriroRo.Organizer.ServiceLibrary
 				}
 			}			
 
-			if (isAdmin != null && isAdmin.Value == true)
+			if (isAdmin == true)
 			{
 				return true;
 			}
